@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Only an empty Start.
+/// </summary>
+public class EnemySphereTrigger : MonoBehaviour {
+
+    private void Start() {
+        
+    }
+}

@@ -1,0 +1,100 @@
+using UnityEngine;
+
+/// <summary>
+/// Wraps PlayerPrefs so numbers are stored as text in the form "hash$value" under a key prefixed
+/// with the key's hash. For example, 42 is stored as "42$42". Plain strings are stored as given.
+/// </summary>
+public static class KTPlayerPrefs {
+	public static void SetInt (string key, int val) {
+		PlayerPrefs.SetString (GetKey (key), GetValue (val));
+		PlayerPrefs.Save ();
+	}
+
+	/// <summary>
+	/// Returns 0 when the key is missing or its value fails to parse.
+	/// </summary>
+	public static int GetInt(string key){
+
+		return GetActualValue(key);
+	}
+
+	public static void SetString (string key, string val) {
+		PlayerPrefs.SetString (key, val);
+		PlayerPrefs.Save ();
+	}
+
+	public static string GetString(string key){
+		return PlayerPrefs.GetString(key);
+	}
+
+	public static void SetLong (string key, long val) {
+		PlayerPrefs.SetString (GetKey (key), GetLongValue (val));
+		PlayerPrefs.Save ();
+	}
+	public static long GetLong(string key){
+		return GetActualLongValue(key);
+	}
+
+	/// <summary>
+	/// Deletes every PlayerPrefs entry, including plain strings.
+	/// </summary>
+	public static void Reset(){
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.Save();
+	}
+	
+	/// <summary>
+	/// Only the part after '$' is read; the hash before it is not compared. A stored value with no
+	/// '$' gives 0.
+	/// </summary>
+	private static int GetActualValue(string key){
+		string keyValue = PlayerPrefs.GetString (GetKey (key));
+		if (keyValue != null) {
+			string[] keyValues = keyValue.Split(new char[]{'$'});
+			if(keyValues.Length>1){
+				string actualValue = keyValues[1];
+				int actualValueInt = 0;
+				int.TryParse(actualValue,out actualValueInt);
+
+				return actualValueInt;
+			}
+		}
+		return 0;
+	}
+
+	private static long GetActualLongValue(string key){
+		string keyValue = PlayerPrefs.GetString (GetKey (key));
+		if (keyValue != null) {
+			string[] keyValues = keyValue.Split(new char[]{'$'});
+			if(keyValues.Length>1){
+				string actualValue = keyValues[1];
+				long actualValueInt = 0;
+				long.TryParse(actualValue,out actualValueInt);
+				
+				return actualValueInt;
+			}
+		}
+		return 0;
+	}
+
+	/// <summary>
+	/// Stored keys only match if GetHashCode returns the same result for the same string on every
+	/// run.
+	/// </summary>
+	private static string GetKey(string key){
+		string keyValue = string.Empty;
+		keyValue = string.Empty + key.GetHashCode() + key;
+		return keyValue;
+	}
+	private static string GetValue(int val){
+		string keyValue = string.Empty;
+		keyValue = string.Empty + val.GetHashCode() + "$" + val;
+		return keyValue;
+	}
+
+	private static string GetLongValue(long val){
+		string keyValue = string.Empty;
+		keyValue = string.Empty + val.GetHashCode() + "$" + val;
+		return keyValue;
+	}
+}

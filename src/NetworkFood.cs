@@ -1,0 +1,29 @@
+using UnityEngine;
+
+public class NetworkFood : Photon.MonoBehaviour {
+
+	// Use this for initialization
+	void Start () {
+	}
+
+	void DestroyAfterDelay() {
+		PhotonNetwork.Destroy (gameObject);
+	}
+
+	public void RequestOwnership() {
+		print ("Before myOwner = " + photonView.ownerId + " playerId = " + PhotonNetwork.player.ID);
+		if (photonView.ownerId != PhotonNetwork.player.ID) {
+			photonView.RequestOwnership ();
+			Invoke ("PrintOwnerInfo", 0.5f);
+		}
+	}
+
+	void PrintOwnerInfo() {
+		print ("After myOwner = " + photonView.ownerId + " playerId = " + PhotonNetwork.player.ID);
+	}
+
+	public void DestroySelf() {
+		RequestOwnership ();
+		Invoke ("DestroyAfterDelay", 0.5f);
+	}
+}
