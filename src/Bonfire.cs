@@ -18,6 +18,16 @@ public class Bonfire : MonoBehaviour {
     bl_MiniMapItem mapItem;
 
     void Start() {
+        Invoke("RegisterForGameStart", 0.25f);
+    }
+
+    void RegisterForGameStart() {
+        GameController.SharedController().OnGameStarted += OnGameStarted;
+    }
+
+    void OnGameStarted(GameModeType gameMode) {
+        GameController.SharedController().OnGameStarted -= OnGameStarted;
+        Init();
     }
 
     /// <summary>
@@ -114,7 +124,7 @@ public class Bonfire : MonoBehaviour {
 
             cutSceneCamera = GameController.SharedController().cutSceneCamera;
 
-            if (Controller.gameModeType == GameModeType.kOnline) {//Online Mode
+            if (Controller.gameModeType == GameModeType.kOnlineMultiplayer) {//Online Mode
                 // Online, only the owner of the view gets points and the cutscene. Other clients
                 // just light the fire and play sounds.
                 if (!GetComponent<NetworkBonFire>().photonView.isMine) {

@@ -702,6 +702,7 @@ public class Enemy : MonoBehaviour {
 	private void CheckForEnemyClanBossKill(){
 		if (GetComponent<EnemyClanBoss>()) {
 			GetComponent<EnemyClanBoss>().Killed();
+			KillEnemyClan(GetComponent<EnemyClanBoss>().enemyClanNumber);
 		}
 	}
 	

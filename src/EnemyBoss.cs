@@ -53,6 +53,14 @@ public class EnemyBoss : MonoBehaviour {
     public void Killed() {
         CheckForTask();
         HideMiniMapItem();
+
+        if (bossCategory == Constants.BossCategory.kSimpleBoss) {
+            Controller.KillBoss(bossType);
+            GameController.SharedController().ShowBossAlert();
+        } else {
+            Controller.KillSuperBoss(bossType);
+            GameController.SharedController().ShowSuperBossAlert();
+        }
     }
 
     private void CheckForTask() {

@@ -135,16 +135,15 @@ public class EnemyGenerator : MonoBehaviour
 
         do
         {
-            // Draws 1..maxEnemies and takes the first entry whose running maxCount sum exceeds the
-            // draw. With counts 3 and 2, draws 1-2 pick the first type, 3-4 pick the second, and 5
-            // leaves kEnemyNone.
+            // Draws 1..maxEnemies and takes the first entry whose running maxCount sum reaches the
+            // draw. With counts 3 and 2, draws 1-3 pick the first type and 4-5 pick the second.
             int randomIndex = Random.Range(0, maxEnemies) + 1;
             int enemySampleCount = 0;
             for (int j = 0; j < enemiesData.Length; j++)
             {
                 EnemyData dataForType = enemiesData[j];
                 enemySampleCount += dataForType.maxCount;
-                if (randomIndex < enemySampleCount)
+                if (randomIndex <= enemySampleCount)
                 {
                     enemyType = dataForType.prefab.type;
                     break;

@@ -78,13 +78,20 @@ public static class KTPlayerPrefs {
 	}
 
 	/// <summary>
-	/// Stored keys only match if GetHashCode returns the same result for the same string on every
-	/// run.
+	/// The key's hash is computed the same way on every run, so stored keys match after a restart.
 	/// </summary>
 	private static string GetKey(string key){
 		string keyValue = string.Empty;
-		keyValue = string.Empty + key.GetHashCode() + key;
+		keyValue = string.Empty + GetStableHashCode(key) + key;
 		return keyValue;
+	}
+
+	private static int GetStableHashCode(string key){
+		int hash = 23;
+		foreach (char c in key) {
+			hash = unchecked(hash * 31 + c);
+		}
+		return hash;
 	}
 	private static string GetValue(int val){
 		string keyValue = string.Empty;

@@ -1,0 +1,6 @@
+/// <summary>
+/// Areas of the map; area objects in the scene are tagged with these names.
+/// </summary>
+public enum EnemyAreaType {
+	AllArea
+}

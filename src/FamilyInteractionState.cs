@@ -1,0 +1,5 @@
+public enum FamilyInteractionState {
+	kNone,
+	kBecomingFamily,
+	kBecameFamily
+}

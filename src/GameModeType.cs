@@ -1,0 +1,4 @@
+public enum GameModeType {
+	kOffline,
+	kOnlineMultiplayer
+}

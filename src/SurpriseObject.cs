@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Question mark: the local player touching it gets a few points and it hides.
+/// </summary>
+public class SurpriseObject : MonoBehaviour {
+
+	public int points = 50;
+
+	void OnTriggerEnter (Collider other) {
+		KTPlayer player = GameController.SharedController ().player;
+		if (other.CompareTag ("Player") && player && other.transform.root == player.transform) {
+			GameController.SharedController ().soundManager.PlayTouchQuestionMarkSound ();
+			Controller.UpdateCurrency (points);
+			GameController.SharedController ().UpdateData (points);
+			gameObject.SetActive (false);
+		}
+	}
+}

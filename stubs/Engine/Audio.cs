@@ -1,0 +1,37 @@
+// Stand-in for the Unity engine's sound, plainly: sources that "play" for their clip's length, clips and the listener (no output).
+namespace UnityEngine {
+
+	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+
+	public class AudioClip : Object {
+		public int samples, channels = 1, frequency = 44100;
+		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
+		/// A blank placeholder clip; length = lengthSamples / frequency.
+		public static AudioClip Create (string name, int lengthSamples, int channels, int frequency, bool stream) {
+			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+		}
+	}
+
+	public class AudioSource : Behaviour {
+		bool playing;
+		double started;
+		public AudioClip clip;
+		public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f, spatialBlend;
+		public bool loop, mute, playOnAwake = true;
+		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
+		/// True until the clip's length has passed (real time), unless looping.
+		public bool isPlaying { get { return playing && !Object.IsNull(clip) && (loop || Time.unscaled - started < clip.length); } }
+		public void Play () { if (!enabledCalled) return; playing = true; started = Time.unscaled; }
+		public void Stop () { playing = false; }
+		public void Pause () { playing = false; }
+		public void PlayOneShot (AudioClip oneShot, float volumeScale = 1f) { }
+		internal override void EngineEnable () { if (playOnAwake && !Object.IsNull(clip)) Play(); }
+		internal override void EngineDisable () { playing = false; }
+		internal override void Cloned () { base.Cloned(); playing = false; }
+	}
+
+	public class AudioListener : Behaviour {
+		public static float volume = 1f;
+		public static bool pause;
+	}
+}

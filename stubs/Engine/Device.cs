@@ -1,0 +1,96 @@
+// Stand-in for the Unity engine's device side: saved preferences, application, screen, keys, console log and editor attributes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
+
+namespace UnityEngine {
+
+	public enum RuntimePlatform {
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
+		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, BlackBerryPlayer = 22, WSAPlayerX86 = 19
+	}
+
+	public static class Application {
+		/// Set by the host from its environment.
+		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
+		public static string persistentDataPath = "gamedata";
+		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+		/// Sends OnApplicationQuit and asks the host's loop to end.
+		public static void Quit () {
+			if (EngineLoop.QuitRequested) return;
+			EngineLoop.SendAll("OnApplicationQuit", null);
+			PlayerPrefs.Save();
+			EngineLoop.QuitRequested = true;
+		}
+	}
+
+	/// Kept as JSON in PlayerPrefs.json under Application.persistentDataPath, so values survive a restart.
+	public static class PlayerPrefs {
+		static Dictionary<string, string> values;
+		static string loadedFrom;
+		static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static Dictionary<string, string> Values {
+			get {
+				if (values == null || loadedFrom != File_) {
+					loadedFrom = File_;
+					values = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
+				}
+				return values;
+			}
+		}
+		public static void SetString (string key, string value) { Values[key] = value; Save(); }
+		public static string GetString (string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
+		public static bool HasKey (string key) { return Values.ContainsKey(key); }
+		public static void DeleteKey (string key) { Values.Remove(key); Save(); }
+		public static void DeleteAll () { Values.Clear(); Save(); }
+		public static void Save () {
+			if (values == null) return;
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(loadedFrom)));
+			File.WriteAllText(loadedFrom, JsonSerializer.Serialize(values));
+		}
+		internal static void Forget () { values = null; loadedFrom = null; }
+	}
+
+	public static class SleepTimeout {
+		public const int NeverSleep = -1, SystemSetting = -2;
+	}
+	public static class Screen {
+		public static int sleepTimeout = SleepTimeout.SystemSetting;
+		public static int width = 1280, height = 720;
+	}
+
+	public enum KeyCode {
+		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		UpArrow = 273, DownArrow, RightArrow, LeftArrow
+	}
+
+	public static class Input {
+		static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
+		/// GetKeyDown(key) is true during the next frame only.
+		public static void PressKey (KeyCode key) { queued.Add(key); }
+		public static bool GetKeyDown (KeyCode key) { return down.Contains(key); }
+		internal static void NextFrame () { down.Clear(); down.UnionWith(queued); queued.Clear(); }
+		internal static void Clear () { queued.Clear(); down.Clear(); }
+	}
+
+	/// Log lines go to standard output; errors and exceptions to standard error.
+	public static class Debug {
+		public static void Log (object message) { Console.WriteLine(message); }
+		public static void LogWarning (object message) { Console.WriteLine(message); }
+		public static void LogError (object message) { Console.Error.WriteLine(message); }
+		public static void LogException (Exception exception) { Console.Error.WriteLine(exception); }
+		public static void LogFormat (string format, params object[] args) { Log(string.Format(format, args)); }
+		public static void DrawRay (Vector3 start, Vector3 dir) { }
+		public static void DrawLine (Vector3 start, Vector3 end) { }
+	}
+
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute (string header) { } }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute (string tooltip) { } }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute (float min, float max) { } }
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent (Type type) { } }
+}

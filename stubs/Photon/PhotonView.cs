@@ -1,0 +1,46 @@
+// Stand-in for Photon PUN's PhotonView: network identity, owner, RPCs and ownership of one object.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PhotonView : UnityEngine.MonoBehaviour {
+	internal static Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
+	int id;
+	// Actor that owns the view; 0 means the room's (the master client's). Scene views start at 0.
+	public int ownerId;
+	// Actor that network-instantiated it (0 for scene objects made at run time, -1 for views placed in the scene).
+	internal int creatorId = -1;
+	public object[] instantiationData;
+
+	public int viewID {
+		get { return id; }
+		set {
+			if (id != 0 && views.TryGetValue(id, out PhotonView old) && old == this) views.Remove(id);
+			id = value;
+			if (id != 0) views[id] = this;
+		}
+	}
+
+	// Owned by this client, or the room's (also when its owner has left) and this client is the master.
+	public bool isMine {
+		get {
+			if (PhotonNetwork.room == null) return false;
+			return ownerId == PhotonNetwork.player.ID || (PhotonNetwork.isMasterClient && !PhotonNetwork.IsPresent(ownerId));
+		}
+	}
+
+	public static PhotonView Find (int viewID) {
+		return views.TryGetValue(viewID, out PhotonView v) && v != null ? v : null;
+	}
+
+	public void RPC (string methodName, PhotonTargets target, params object[] parameters) {
+		PhotonNetwork.SendRPC(this, methodName, target, parameters);
+	}
+
+	public void RequestOwnership () {
+		PhotonNetwork.SendOwnership(this);
+	}
+
+	void OnDestroy () {
+		if (id != 0 && views.TryGetValue(id, out PhotonView v) && v == this) views.Remove(id);
+	}
+}
