@@ -107,8 +107,7 @@ public static class Controller {
 	}
 
 	public static string GetUserName () {
-		string userName = KTPlayerPrefs.GetString (kUserNameKey);
-		return string.IsNullOrEmpty (userName) ? "Player" : userName;
+		return KTPlayerPrefs.GetString (kUserNameKey);
 	}
 
 	public static int GetTextureIndex (int characterIndex) {

@@ -43,8 +43,6 @@ public class KTPlayer : MonoBehaviour {
 	public Material currentTatoo;
 
 	private Constants.PlayerState state = Constants.PlayerState.kPlayerIdle;
-	private bool isCameraRotationComplete;
-	private bool isInvincible;
 	private bool isHighFlying;
 	private bool isFeetBurning;
 	private bool isAtWater;
@@ -63,10 +61,6 @@ public class KTPlayer : MonoBehaviour {
 		if (model != null) {
 			targetModelYPos = model.transform.localPosition.y;
 		}
-	}
-
-	void OnDestroy () {
-		CancelInvoke ();
 	}
 	#endregion Init Methods
 
@@ -294,7 +288,7 @@ public class KTPlayer : MonoBehaviour {
 	}
 
 	public bool CanTakeDamage () {
-		return IsAlive && !isInvincible;
+		return IsAlive && !IsInvincible;
 	}
 
 	public void ApplyDamage (int damage, bool isNetworkDamage, bool showHurt) {
@@ -552,26 +546,12 @@ public class KTPlayer : MonoBehaviour {
 		}
 	}
 
-	public bool IsCameraRotationComplete {
-		get {
-			return isCameraRotationComplete;
-		}
-		set {
-			isCameraRotationComplete = value;
-		}
-	}
+	public bool IsCameraRotationComplete { get; set; }
 
 	/// <summary>
 	/// Set by PlayerActions.MagicInvincible for its duration.
 	/// </summary>
-	public bool IsInvincible {
-		get {
-			return isInvincible;
-		}
-		set {
-			isInvincible = value;
-		}
-	}
+	public bool IsInvincible { get; set; }
 
 	bool IsAlive {
 		get {

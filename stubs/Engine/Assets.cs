@@ -5,9 +5,7 @@ using System.Linq;
 
 namespace UnityEngine {
 
-	public class AsyncOperation : YieldInstruction {
-		public bool isDone { get { return true; } }
-	}
+	public class AsyncOperation : YieldInstruction { }
 
 	public static class Resources {
 		static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();

@@ -16,22 +16,17 @@ namespace UnityEngine {
 		bool playing;
 		double started;
 		public AudioClip clip;
-		public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f, spatialBlend;
+		public float volume = 1f, maxDistance = 500f, spatialBlend;
 		public bool loop, mute, playOnAwake = true;
 		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 		/// True until the clip's length has passed (real time), unless looping.
 		public bool isPlaying { get { return playing && !Object.IsNull(clip) && (loop || Time.unscaled - started < clip.length); } }
 		public void Play () { if (!enabledCalled) return; playing = true; started = Time.unscaled; }
 		public void Stop () { playing = false; }
-		public void Pause () { playing = false; }
-		public void PlayOneShot (AudioClip oneShot, float volumeScale = 1f) { }
 		internal override void EngineEnable () { if (playOnAwake && !Object.IsNull(clip)) Play(); }
 		internal override void EngineDisable () { playing = false; }
 		internal override void Cloned () { base.Cloned(); playing = false; }
 	}
 
-	public class AudioListener : Behaviour {
-		public static float volume = 1f;
-		public static bool pause;
-	}
+	public class AudioListener : Behaviour { }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine {
 		/// Set by the host from its environment.
 		public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
 		public static string persistentDataPath = "gamedata";
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		/// Sends OnApplicationQuit and asks the host's loop to end.
 		public static void Quit () {
 			if (EngineLoop.QuitRequested) return;
@@ -41,8 +40,6 @@ namespace UnityEngine {
 		}
 		public static void SetString (string key, string value) { Values[key] = value; Save(); }
 		public static string GetString (string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static bool HasKey (string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey (string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll () { Values.Clear(); Save(); }
 		public static void Save () {
 			if (values == null) return;
@@ -57,14 +54,10 @@ namespace UnityEngine {
 	}
 	public static class Screen {
 		public static int sleepTimeout = SleepTimeout.SystemSetting;
-		public static int width = 1280, height = 720;
 	}
 
 	public enum KeyCode {
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		UpArrow = 273, DownArrow, RightArrow, LeftArrow
+		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32
 	}
 
 	public static class Input {
@@ -79,18 +72,10 @@ namespace UnityEngine {
 	/// Log lines go to standard output; errors and exceptions to standard error.
 	public static class Debug {
 		public static void Log (object message) { Console.WriteLine(message); }
-		public static void LogWarning (object message) { Console.WriteLine(message); }
 		public static void LogError (object message) { Console.Error.WriteLine(message); }
 		public static void LogException (Exception exception) { Console.Error.WriteLine(exception); }
-		public static void LogFormat (string format, params object[] args) { Log(string.Format(format, args)); }
-		public static void DrawRay (Vector3 start, Vector3 dir) { }
-		public static void DrawLine (Vector3 start, Vector3 end) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute (string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute (string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute (float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent (Type type) { } }
 }

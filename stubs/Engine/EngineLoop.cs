@@ -17,10 +17,6 @@ namespace UnityEngine {
 		public static float deltaTime { get { return inFixed ? fixedDeltaTime : EngineLoop.FrameTime * timeScale; } }
 		public static float unscaledDeltaTime { get { return EngineLoop.FrameTime; } }
 		public static float time { get { return (float)(inFixed ? fixedNow : now); } }
-		public static float fixedTime { get { return (float)fixedNow; } }
-		public static float unscaledTime { get { return (float)unscaled; } }
-		public static float realtimeSinceStartup { get { return (float)unscaled; } }
-		public static int frameCount { get { return frames; } }
 	}
 
 	public class YieldInstruction { }
@@ -28,8 +24,6 @@ namespace UnityEngine {
 		internal float seconds;
 		public WaitForSeconds (float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction {
 		internal MonoBehaviour owner;
@@ -39,7 +33,6 @@ namespace UnityEngine {
 		internal int afterFrame;
 		internal Coroutine waitFor;
 		internal bool done;
-		internal bool Runs (IEnumerator e) { return stack.Contains(e); }
 	}
 
 	public static class EngineLoop {
@@ -80,7 +73,7 @@ namespace UnityEngine {
 			RunRoutines();
 			Send("LateUpdate");
 			Renderer.UpdateVisibility();
-			foreach (var d in timedDestroys.Where(d => d.due <= Time.now).ToArray()) { timedDestroys.Remove(d); destroys.Add(d.obj); }
+			foreach (var d in timedDestroys.Where(d => d.due <= Time.now).ToArray()) { timedDestroys.Remove(d); Destroy(d.obj, 0f); }
 			FlushDestroys();
 			SceneManagement.SceneManager.LoadPending();
 		}
@@ -94,17 +87,18 @@ namespace UnityEngine {
 		/// Sends OnApplicationPause(paused) to every active behaviour.
 		public static void SendApplicationPause (bool paused) { SendAll("OnApplicationPause", paused); }
 		internal static void SendAll (string message, object arg) {
-			foreach (MonoBehaviour b in behaviours.ToArray()) if (b.enabledCalled && !b.destroyed) Call(b, message, arg, true);
+			foreach (MonoBehaviour b in behaviours.ToArray()) if (b.enabledCalled && !b.destroyed) Call(b, message, arg);
 		}
 
 		/// Destroys every object and clears scenes, prefabs, input and time (tests running several games).
 		public static void ResetWorld () {
 			foreach (GameObject go in objects.ToArray()) if (go.tr.par == null) Kill(go);
+			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.comps) c.destroyed = true; }
 			objects.Clear(); behaviours.Clear(); invokes.Clear(); routines.Clear(); timedDestroys.Clear(); destroys.Clear();
 			suspend = 0;
 			Time.now = Time.unscaled = Time.fixedNow = 0; Time.frames = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; Time.inFixed = false;
 			QuitRequested = false;
-			Input.Clear(); Physics.Clear(); Resources.Clear(); SceneManagement.SceneManager.Clear(); PlayerPrefs.Forget();
+			Input.Clear(); Physics.Clear(); Renderer.Clear(); Camera.Clear(); Resources.Clear(); SceneManagement.SceneManager.Clear(); PlayerPrefs.Forget();
 		}
 
 		static void Send (string message) {
@@ -132,10 +126,8 @@ namespace UnityEngine {
 			return m;
 		}
 
-		internal static bool Has (Component target, string name) { return Find(target.GetType(), name) != null; }
-
 		/// Calls a message (private or public method found by name); an exception is logged, as the engine does.
-		internal static object Call (Component target, string name, object arg = null, bool hasArg = false) {
+		internal static object Call (Component target, string name, object arg = null) {
 			Msg m = Find(target.GetType(), name);
 			if (m == null) return null;
 			if (m.arg != null && arg == null && m.arg.IsValueType) arg = Activator.CreateInstance(m.arg);
@@ -146,7 +138,7 @@ namespace UnityEngine {
 		/// Sends a message to every behaviour of an active object, enabled or not (physics and visibility).
 		internal static void SendTo (GameObject go, string name, object arg) {
 			if (Object.IsNull(go) || !go.live) return;
-			foreach (Component c in go.comps.ToArray()) if (c is MonoBehaviour b && !b.destroyed) Call(b, name, arg, true);
+			foreach (Component c in go.comps.ToArray()) if (c is MonoBehaviour b && !b.destroyed) Call(b, name, arg);
 		}
 		#endregion
 
@@ -216,8 +208,9 @@ namespace UnityEngine {
 
 		#region Invoke and coroutines
 		static void RunInvokes () {
+			HashSet<Pending> listed = new HashSet<Pending>(invokes);
 			for (int guard = 0; guard < 1000; guard++) {
-				Pending p = invokes.Where(x => x.due <= Time.now && !x.owner.destroyed && x.owner.go.live).OrderBy(x => x.due).FirstOrDefault();
+				Pending p = invokes.Where(x => listed.Contains(x) && x.due <= Time.now && !x.owner.destroyed && x.owner.go.live).OrderBy(x => x.due).FirstOrDefault();
 				if (p == null) break;
 				if (p.rate > 0f) p.due += p.rate; else invokes.Remove(p);
 				if (Find(p.owner.GetType(), p.method) == null) { Debug.LogError("Trying to Invoke method: " + p.owner.GetType().Name + "." + p.method + " couldn't be called."); invokes.Remove(p); continue; }

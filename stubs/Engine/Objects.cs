@@ -6,8 +6,6 @@ using System.Linq;
 
 namespace UnityEngine {
 
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
 	public class Object {
 		internal bool destroyed, dying;
 		static int count;
@@ -108,8 +106,8 @@ namespace UnityEngine {
 		}
 		internal void Attach (Component c) { c.go = this; comps.Add(c); c.Attached(); }
 
-		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			foreach (Component c in comps.ToArray()) if (c is MonoBehaviour m && !m.destroyed) EngineLoop.Call(m, methodName, value, true);
+		public void SendMessage (string methodName, object value = null) {
+			foreach (Component c in comps.ToArray()) if (c is MonoBehaviour m && !m.destroyed) EngineLoop.Call(m, methodName, value);
 		}
 		public static GameObject Find (string name) {
 			if (name.Contains('/')) {
@@ -124,9 +122,6 @@ namespace UnityEngine {
 			foreach (GameObject go in EngineLoop.objects) if (go.live && go.name == name) return go;
 			return null;
 		}
-		public static GameObject FindWithTag (string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindGameObjectWithTag (string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag (string tag) { return EngineLoop.objects.Where(g => g.live && g.tag == tag).ToArray(); }
 	}
 
 	public class Component : Object {
@@ -142,7 +137,7 @@ namespace UnityEngine {
 		public T GetComponentInChildren<T> (bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T> () { return go.GetComponentInParent<T>(); }
-		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { go.SendMessage(methodName, value, options); }
+		public void SendMessage (string methodName, object value = null) { go.SendMessage(methodName, value); }
 		/// Called once the component sits on its object (added or cloned).
 		internal virtual void Attached () { }
 		/// Resets what a clone must not share with its original.
@@ -156,7 +151,6 @@ namespace UnityEngine {
 			get { return on; }
 			set { if (on == value) return; on = value; EngineLoop.Sync(this); }
 		}
-		public bool isActiveAndEnabled { get { return enabledCalled; } }
 		internal virtual void EngineAwake () { }
 		internal virtual void EngineEnable () { }
 		internal virtual void EngineDisable () { }
@@ -181,13 +175,10 @@ namespace UnityEngine {
 
 		public Coroutine StartCoroutine (IEnumerator routine) { return EngineLoop.StartRoutine(this, routine, null); }
 		public Coroutine StartCoroutine (string methodName, object value = null) {
-			IEnumerator e = EngineLoop.Call(this, methodName, value, value != null) as IEnumerator;
+			IEnumerator e = EngineLoop.Call(this, methodName, value) as IEnumerator;
 			return e == null ? null : EngineLoop.StartRoutine(this, e, methodName);
 		}
 		public void StopCoroutine (string methodName) { EngineLoop.StopRoutines(c => c.owner == this && c.method == methodName); }
-		public void StopCoroutine (IEnumerator routine) { EngineLoop.StopRoutines(c => c.owner == this && c.Runs(routine)); }
-		public void StopCoroutine (Coroutine routine) { EngineLoop.StopRoutines(c => c == routine); }
-		public void StopAllCoroutines () { EngineLoop.StopRoutines(c => c.owner == this); }
 	}
 
 	/// Instantiate: deep-clones a hierarchy, copies fields the way the engine serializes them and remaps
@@ -251,7 +242,7 @@ namespace UnityEngine {
 						f.SetValue(to, v is Object o && map.TryGetValue(o, out Object m) ? m : v);
 						continue;
 					}
-					if (f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
+					if (f.IsDefined(typeof(NonSerializedAttribute), false) || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true))) continue;
 					if (!Serializable(f.FieldType)) continue;
 					f.SetValue(to, Value(f.GetValue(from), map, depth));
 				}
@@ -261,7 +252,7 @@ namespace UnityEngine {
 			if (t.IsPrimitive || t.IsEnum || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsArray) return Serializable(t.GetElementType());
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-			return t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
+			return t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && (t.Namespace == null || !t.Namespace.StartsWith("System"));
 		}
 		static object Value (object v, Dictionary<Object, Object> map, int depth) {
 			if (v == null) return null;

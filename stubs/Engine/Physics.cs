@@ -19,8 +19,6 @@ namespace UnityEngine {
 		/// The project's layer names; the index is the layer number.
 		public static void SetLayerNames (params string[] layerNames) { names = layerNames; }
 		public static int NameToLayer (string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName); }
-		public static string LayerToName (int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
-		public static int GetMask (params string[] layerNames) { int m = 0; foreach (string n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
 	}
 
 	public class Collider : Component {
@@ -52,17 +50,15 @@ namespace UnityEngine {
 	}
 
 	public class Rigidbody : Component {
-		public Vector3 velocity, angularVelocity;
-		public bool isKinematic, useGravity = true;
-		public float drag, angularDrag = 0.05f, mass = 1f;
+		public Vector3 velocity;
+		public bool isKinematic;
+		public float drag, mass = 1f;
 		public RigidbodyConstraints constraints;
-		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public void AddForce (Vector3 force, ForceMode mode = ForceMode.Force) {
 			if (isKinematic) return;
 			float dt = Time.fixedDeltaTime;
 			velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : mode == ForceMode.Acceleration ? force * dt : force * dt / mass;
 		}
-		public void MovePosition (Vector3 p) { transform.position = p; }
 		internal override void Attached () { Physics.bodies.Add(this); }
 		/// One fixed step: moves by the velocity, honouring frozen position axes; no gravity.
 		internal void Move (float dt) {
@@ -86,7 +82,6 @@ namespace UnityEngine {
 	public class Collision {
 		public Collider collider;
 		public Rigidbody rigidbody;
-		public Vector3 relativeVelocity;
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider.transform; } }
 	}
@@ -130,13 +125,12 @@ namespace UnityEngine {
 		}
 		static void Tell (Collider self, Collider other, bool trigger, string phase) {
 			if (self.destroyed || other.destroyed) return;
-			object arg = trigger ? (object)other : new Collision { collider = other, rigidbody = other.attachedRigidbody, relativeVelocity = Velocity(other) - Velocity(self) };
+			object arg = trigger ? (object)other : new Collision { collider = other, rigidbody = other.attachedRigidbody };
 			string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
 			EngineLoop.SendTo(self.go, message, arg);
 			Rigidbody r = self.attachedRigidbody;
 			if (r != null && r.go != self.go) EngineLoop.SendTo(r.go, message, arg);
 		}
-		static Vector3 Velocity (Collider c) { Rigidbody r = c.attachedRigidbody; return r == null ? Vector3.zero : r.velocity; }
 
 		static IEnumerable<Collider> Query (int layerMask) {
 			return colliders.ToArray().Where(c => c.Usable && (layerMask & (1 << c.go.layer)) != 0);
@@ -177,14 +171,14 @@ namespace UnityEngine {
 		public static bool Raycast (Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
 		public static bool Raycast (Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) { return Raycast(origin, direction, out RaycastHit h, maxDistance, layerMask); }
 
-		/// Every collider the swept sphere touches; those it starts in have distance 0.
+		/// Every collider the swept sphere touches; those it starts in have distance 0 and point zero, as the engine does.
 		public static RaycastHit[] SphereCastAll (Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) {
 			Vector3 d = direction.normalized;
 			List<RaycastHit> hits = new List<RaycastHit>();
 			foreach (Collider c in Query(layerMask)) {
 				Bounds b = c.bounds, grown = b;
 				grown.extents += Vector3.one * radius;
-				if ((b.ClosestPoint(origin) - origin).magnitude <= radius) hits.Add(new RaycastHit { collider = c, point = origin, normal = -d });
+				if ((b.ClosestPoint(origin) - origin).magnitude <= radius) hits.Add(new RaycastHit { collider = c, normal = -d });
 				else if (Hit(origin, d, grown, out float t, out Vector3 n) && t <= maxDistance) hits.Add(new RaycastHit { collider = c, distance = t, point = b.ClosestPoint(origin + d * t), normal = n });
 			}
 			return hits.ToArray();

@@ -13,8 +13,8 @@ namespace UnityEngine {
 		static readonly List<Renderer> all = new List<Renderer>();
 		internal bool visible;
 		public bool enabled = true;
-		public Material material, sharedMaterial;
-		public Material[] materials = new Material[0], sharedMaterials = new Material[0];
+		public Material material;
+		public Material[] materials = new Material[0];
 		public bool isVisible { get { return visible; } }
 		internal override void Attached () { all.Add(this); }
 		internal override void Cloned () { base.Cloned(); visible = false; }
@@ -39,7 +39,7 @@ namespace UnityEngine {
 
 	public class Camera : Behaviour {
 		static readonly List<Camera> all = new List<Camera>();
-		public float farClipPlane = 1000f, nearClipPlane = 0.3f, fieldOfView = 60f, aspect = 1f;
+		public float farClipPlane = 1000f, fieldOfView = 60f, aspect = 1f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		internal override void Attached () { all.Add(this); }
@@ -60,8 +60,6 @@ namespace UnityEngine {
 
 	public class Light : Behaviour {
 		public LightShadows shadows;
-		public float intensity = 1f;
-		public Color color = Color.white;
 	}
 
 	public class Terrain : Behaviour {
@@ -77,22 +75,13 @@ namespace UnityEngine {
 	}
 
 	public class Material : Object {
-		public Color color = Color.white;
-		public Texture mainTexture;
-		public Material (Material source) { name = source.name; color = source.color; mainTexture = source.mainTexture; }
 		public Material (string name) { this.name = name; }
 	}
 	public class Sprite : Object { }
-	public class Texture : Object {
-		public int width, height;
-	}
-
-	public class Texture2D : Texture {
+	public class Texture2D : Object {
 		internal Color[] pixels;
+		public int width, height;
 		public Texture2D (int width, int height) { this.width = width; this.height = height; pixels = Enumerable.Repeat(Color.white, width * height).ToArray(); }
-		public void SetPixel (int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-		public Color GetPixel (int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-		public void Apply () { }
 		/// A real PNG (8-bit RGBA) of the pixels.
 		public byte[] EncodeToPNG () {
 			MemoryStream raw = new MemoryStream();

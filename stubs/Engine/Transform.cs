@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 
-	public enum Space { World, Self }
-
 	public class Transform : Component, IEnumerable {
 		internal Transform par;
 		internal List<Transform> kids = new List<Transform>();
@@ -45,7 +43,6 @@ namespace UnityEngine {
 		static Vector3 Inv (Vector3 s) { return new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z); }
 		public Vector3 TransformDirection (Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection (Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector (Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
 
 		public void LookAt (Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt (Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
@@ -53,21 +50,6 @@ namespace UnityEngine {
 		public void LookAt (Vector3 worldPosition, Vector3 worldUp) {
 			Vector3 d = worldPosition - position;
 			if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d, worldUp);
-		}
-		public void Translate (Vector3 translation, Space relativeTo = Space.Self) { position += relativeTo == Space.Self ? TransformDirection(translation) : translation; }
-		public void Translate (float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-		public void Rotate (Vector3 eulers, Space relativeTo = Space.Self) {
-			Quaternion q = Quaternion.Euler(eulers);
-			if (relativeTo == Space.Self) localRotation = localRotation * q; else rotation = q * rotation;
-		}
-		public void Rotate (float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
-		public void Rotate (Vector3 axis, float angle, Space relativeTo = Space.Self) {
-			if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis); else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-		public void RotateAround (Vector3 point, Vector3 axis, float angle) {
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 
 		public void SetParent (Transform p) { SetParent(p, true); }
@@ -96,15 +78,12 @@ namespace UnityEngine {
 			return t;
 		}
 		public Transform FindChild (string path) { return Find(path); }
-		public bool IsChildOf (Transform p) { for (Transform t = this; t != null; t = t.par) if (t == (object)p) return true; return false; }
-		public int GetSiblingIndex () { return par == null ? 0 : par.kids.IndexOf(this); }
 		public void SetSiblingIndex (int index) {
 			if (par == null) return;
 			par.kids.Remove(this);
 			par.kids.Insert(Mathf.Clamp(index, 0, par.kids.Count), this);
 		}
 		public void SetAsLastSibling () { SetSiblingIndex(int.MaxValue); }
-		public void SetAsFirstSibling () { SetSiblingIndex(0); }
 
 		/// Replaces this object's Transform with a RectTransform in place, as adding a UI component does.
 		internal void MakeRect () {

@@ -5,21 +5,11 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.Events {
-	public delegate void UnityAction ();
 	public delegate void UnityAction<T0> (T0 arg0);
 
-	public class UnityEvent {
-		readonly List<UnityAction> calls = new List<UnityAction>();
-		public void AddListener (UnityAction call) { calls.Add(call); }
-		public void RemoveListener (UnityAction call) { calls.Remove(call); }
-		public void RemoveAllListeners () { calls.Clear(); }
-		public void Invoke () { foreach (UnityAction a in calls.ToArray()) a(); }
-	}
 	public class UnityEvent<T0> {
 		readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 		public void AddListener (UnityAction<T0> call) { calls.Add(call); }
-		public void RemoveListener (UnityAction<T0> call) { calls.Remove(call); }
-		public void RemoveAllListeners () { calls.Clear(); }
 		public void Invoke (T0 arg0) { foreach (UnityAction<T0> a in calls.ToArray()) a(arg0); }
 	}
 }
@@ -28,25 +18,18 @@ namespace UnityEngine.UI {
 
 	public class Graphic : Behaviour {
 		public Color color = Color.white;
-		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 	public class Text : Graphic {
 		public string text = "";
-		public int fontSize = 14;
 	}
 	public class Image : Graphic {
 		public Sprite sprite;
-		public float fillAmount = 1f;
 	}
 
 	public class Selectable : Behaviour {
 		public bool interactable = true;
 	}
-	public class Button : Selectable {
-		public class ButtonClickedEvent : UnityEvent { }
-		public ButtonClickedEvent onClick = new ButtonClickedEvent();
-		internal override void Cloned () { base.Cloned(); onClick = new ButtonClickedEvent(); }
-	}
+	public class Button : Selectable { }
 	public class Toggle : Selectable {
 		public class ToggleEvent : UnityEvent<bool> { }
 		bool on;
@@ -59,17 +42,14 @@ namespace UnityEngine.UI {
 		internal override void Cloned () { base.Cloned(); onValueChanged = new ToggleEvent(); }
 	}
 	public class Slider : Selectable {
-		public class SliderEvent : UnityEvent<float> { }
 		float min, max = 1f, val;
-		public SliderEvent onValueChanged = new SliderEvent();
 		public float minValue { get { return min; } set { min = value; this.value = val; } }
 		public float maxValue { get { return max; } set { max = value; this.value = val; } }
 		/// Clamped to minValue..maxValue.
 		public float value {
 			get { return val; }
-			set { float v = Mathf.Clamp(value, min, max); if (v == val) return; val = v; onValueChanged.Invoke(v); }
+			set { float v = Mathf.Clamp(value, min, max); val = v; }
 		}
-		internal override void Cloned () { base.Cloned(); onValueChanged = new SliderEvent(); }
 	}
 	public class InputField : Selectable {
 		public string text = "";
@@ -88,7 +68,7 @@ namespace UnityEngine.EventSystems {
 		public BaseEventData (EventSystem eventSystem) { }
 	}
 	public class PointerEventData : BaseEventData {
-		public Vector2 position, delta, pressPosition;
+		public Vector2 position;
 		public PointerEventData (EventSystem eventSystem) : base(eventSystem) { }
 	}
 	public interface IEventSystemHandler { }

@@ -25,13 +25,11 @@ public class KTInApp : MonoBehaviour {
 	}
 
 	public void PurchaseProduct (string productId) {
-		string reason = Array.IndexOf (productIds, productId) < 0 ? "unknown product " + productId : "the store is not available (unpaid)";
-		Debug.Log ("[store] purchase of " + productId + " refused: " + reason);
+		string reason = Array.IndexOf (productIds, productId) < 0 ? "unknown product " + productId : "the store stand-in answers unpaid";
 		if (KTPurchaseFailed != null) KTPurchaseFailed (reason);
 	}
 
 	public void RestorePurchases () {
-		Debug.Log ("[store] restore refused: no purchases on record");
 		if (KTRestorePurchaseFailed != null) KTRestorePurchaseFailed ("no purchases on record");
 	}
 

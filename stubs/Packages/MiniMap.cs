@@ -26,6 +26,8 @@ public class bl_MiniMapItem : MonoBehaviour {
 		if (GraphicPrefab != null) {
 			cacheItem = Instantiate (GraphicPrefab);
 			cacheItem.name = "MapIcon " + name;
+			bl_MiniMap map = FindObjectOfType<bl_MiniMap> ();
+			if (map != null) cacheItem.transform.SetParent (map.transform, false);
 		}
 	}
 

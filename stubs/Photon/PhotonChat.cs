@@ -4,11 +4,11 @@ using System.Linq;
 using System.Text.Json.Nodes;
 
 namespace ExitGames.Client.Photon {
-	public enum DebugLevel { OFF, ERROR, WARNING, INFO, ALL }
+	public enum DebugLevel { OFF, ERROR, WARNING, INFO }
 }
 
 namespace ExitGames.Client.Photon.Chat {
-	public enum ChatState { Uninitialized, ConnectingToFrontEnd, ConnectedToFrontEnd, Disconnecting, Disconnected }
+	public enum ChatState { Uninitialized, ConnectingToFrontEnd, ConnectedToFrontEnd, Disconnected }
 
 	public class AuthenticationValues {
 		public string UserId;
@@ -16,15 +16,12 @@ namespace ExitGames.Client.Photon.Chat {
 	}
 
 	public interface IChatClientListener {
-		void DebugReturn (DebugLevel level, string message);
 		void OnDisconnected ();
 		void OnConnected ();
 		void OnChatStateChange (ChatState state);
 		void OnGetMessages (string channelName, string[] senders, object[] messages);
-		void OnPrivateMessage (string sender, object message, string channelName);
 		void OnSubscribed (string[] channels, bool[] results);
 		void OnUnsubscribed (string[] channels);
-		void OnStatusUpdate (string user, int status, bool gotMessage, object message);
 	}
 
 	public class ChatClient {

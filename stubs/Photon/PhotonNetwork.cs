@@ -131,23 +131,19 @@ public static class PhotonNetwork {
 	}
 
 	static GameObject Spawn (string prefabName, Vector3 position, Quaternion rotation, object[] data, int creator) {
-		int[] ids = new int[CountViews(prefabName)];
-		for (int i = 0; i < ids.Length; i++) ids[i] = player.ID * 1000 + (++lastViewNumber);
+		GameObject go = Create(prefabName, position, rotation, data, null, creator);
+		if (go == null) return null;
 		JsonObject msg = Op("inst", "p", prefabName);
 		msg["pos"] = PhotonLink.Encode(position);
 		msg["rot"] = PhotonLink.Encode(rotation);
 		msg["d"] = PhotonLink.Encode(data);
-		msg["ids"] = new JsonArray(ids.Select(id => (JsonNode)id).ToArray());
+		msg["ids"] = new JsonArray(go.GetComponentsInChildren<PhotonView>(true).Select(v => (JsonNode)v.viewID).ToArray());
 		msg["c"] = creator;
 		link.Send(msg);
-		return Create(prefabName, position, rotation, data, ids, creator);
+		return go;
 	}
 
-	static int CountViews (string prefabName) {
-		GameObject prefab = Resources.Load(prefabName) as GameObject;
-		return prefab != null ? prefab.GetComponentsInChildren<PhotonView>(true).Length : 0;
-	}
-
+	// Makes the object from the Resources prefab; its views get the given IDs, or new ones (actorId * 1000 + n).
 	static GameObject Create (string prefabName, Vector3 position, Quaternion rotation, object[] data, int[] ids, int creator) {
 		GameObject prefab = Resources.Load(prefabName) as GameObject;
 		if (prefab == null) {
@@ -156,8 +152,8 @@ public static class PhotonNetwork {
 		}
 		GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
 		PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
-		for (int i = 0; i < views.Length && i < ids.Length; i++) {
-			views[i].viewID = ids[i];
+		for (int i = 0; i < views.Length; i++) {
+			views[i].viewID = ids != null && i < ids.Length ? ids[i] : player.ID * 1000 + (++lastViewNumber);
 			views[i].ownerId = creator;
 			views[i].creatorId = creator;
 			views[i].instantiationData = data;
@@ -191,7 +187,7 @@ public static class PhotonNetwork {
 	}
 
 	static void ExecuteRPC (PhotonView view, string method, object[] args, PhotonPlayer sender) {
-		if (view != null) Call(view.gameObject, method, args, true, new PhotonMessageInfo { sender = sender, photonView = view });
+		if (view != null) Call(view.gameObject, method, args, true, new PhotonMessageInfo { sender = sender });
 	}
 
 	// Sends a PUN callback to every active MonoBehaviour that has it.
@@ -221,7 +217,7 @@ public static class PhotonNetwork {
 		foreach (PhotonView view in PhotonView.views.Values.ToList()) {
 			if (view == null || !view.isMine || !view.gameObject.activeInHierarchy) continue;
 			PhotonStream stream = new PhotonStream(true, null);
-			Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = player, photonView = view } }, false, null);
+			Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = player } }, false, null);
 			if (stream.data.Count > 0) {
 				JsonObject msg = Op("ser", "v", view.viewID);
 				msg["d"] = PhotonLink.EncodeAll(stream.data);
@@ -318,7 +314,7 @@ public static class PhotonNetwork {
 			case "ser":
 				if (view != null && !view.isMine) {
 					PhotonStream stream = new PhotonStream(false, PhotonLink.DecodeAll(msg["d"]).ToList());
-					Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = sender, photonView = view } }, false, null);
+					Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = sender } }, false, null);
 				}
 				break;
 		}

@@ -9,7 +9,7 @@ public enum PhotonTargets { All, Others, AllViaServer }
 public class PunRPC : Attribute { }
 
 public class ServerSettings {
-	public enum CloudRegionCode { eu, us, asia, jp, au }
+	public enum CloudRegionCode { eu, us }
 	public string ChatAppID = "chat";
 	public CloudRegionCode PreferredRegion = CloudRegionCode.eu;
 	public string ServerAddress = "127.0.0.1";
@@ -43,14 +43,12 @@ public class Room {
 
 public class PhotonMessageInfo {
 	public PhotonPlayer sender;
-	public PhotonView photonView;
 }
 
 public class PhotonStream {
 	internal List<object> data = new List<object>();
 	int index;
 	public bool isWriting { get; private set; }
-	public bool isReading { get { return !isWriting; } }
 	public PhotonStream (bool write, List<object> values) { isWriting = write; if (values != null) data = values; }
 	public void SendNext (object value) { data.Add(value); }
 	public object ReceiveNext () { return index < data.Count ? data[index++] : null; }
