@@ -117,7 +117,7 @@ public class CoreGameTests {
 			foreach (Enemy e in placed) {
 				Assert.True (Vector3.Distance (e.transform.position, play.Player.transform.position) < 250f);
 				if (e.canFly) {
-					Assert.Contains (GameObject.Find ("Nests").GetComponentsInChildren<Nest> (), n => !n.IsFree && Vector2.Distance (new Vector2 (n.transform.position.x, n.transform.position.z), new Vector2 (e.transform.position.x, e.transform.position.z)) < 5f);
+					Assert.Contains (GameObject.Find ("Nests").GetComponentsInChildren<Nest> (), n => !n.IsFree && Vector3.Distance (new Vector3 (n.transform.position.x, 0, n.transform.position.z), new Vector3 (e.transform.position.x, 0, e.transform.position.z)) < 5f);
 				}
 			}
 			Enemy chaser = placed.First (e => !e.canFly);
