@@ -71,7 +71,7 @@ namespace Host {
 			placer.miniMapIcon = Icon ("map_blue");
 		}
 
-		/// An enemy body on root (a prefab or a scene object): model, line-cast end, health bar, collider, rigidbody.
+		/// An enemy body on root (a prefab or a scene object): model, line-cast end, health bar, collider, rigidbody, eat transform.
 		public static Enemy Enemy (GameObject root, Constants.EnemyType type, int health, int damage, int speed, int reward) {
 			root.layer = L ("Enemy");
 			Transform t = root.transform;
@@ -98,6 +98,7 @@ namespace Host {
 			e.deathClip = Clip ("deathClip");
 			e.attackBeginClip = Clip ("attackBeginClip");
 			Add<PhysicalIdleMovement> (root);
+			Add<EnemyEatTransform> (root);
 			return e;
 		}
 

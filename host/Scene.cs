@@ -8,7 +8,7 @@ namespace Host {
 	/// The game's one scene, built as the editor would load it. The player starts at the origin facing
 	/// north (+z). North: mushroom (0,0,12), wolf pack trigger (0,0,60), bear boss (0,0,155). East: water
 	/// (25,0,0), clan boss (160,0,0). West: family member (-20,0,0). South: portal (0,0,-4), food
-	/// (0,0,-14), bonfire (0,0,-30), rock (0,0,-45). The second portal is at (120,0,-120).
+	/// (0,0,-14), bonfire (0,0,-30), rock (0,0,-45) and a fragment. The second portal is at (120,0,-120).
 	/// </summary>
 	static class Scene {
 		public const string Name = "Birds";
@@ -47,7 +47,8 @@ namespace Host {
 
 			Transform spawns = Obj ("SpawnPoints", null).transform;
 			PlayerSpawnPoint[] spawnPoints = new PlayerSpawnPoint[4];
-			for (int i = 0; i < 4; i++) spawnPoints[i] = Add<PlayerSpawnPoint> (Obj ("SpawnPoint " + i, spawns, new Vector3 (i == 1 ? 8 : i == 2 ? -8 : 0, 0, i == 3 ? -8 : 0)));
+			// Online players appear 2 above their point and nothing here makes them fall: the points sit 2 below the ground.
+			for (int i = 0; i < 4; i++) spawnPoints[i] = Add<PlayerSpawnPoint> (Obj ("SpawnPoint " + i, spawns, new Vector3 (i == 1 ? 8 : i == 2 ? -8 : 0, -2, i == 3 ? -8 : 0)));
 
 			Transform nests = Obj ("Nests", null).transform;
 			foreach (Vector3 p in new[] { new Vector3 (30, 0, 80), new Vector3 (-30, 0, 80), new Vector3 (40, 0, -70), new Vector3 (-40, 0, -70) }) {
@@ -102,6 +103,7 @@ namespace Host {
 			rockSound.clip = Clip ("rockHitClip");
 			rockSound.playOnAwake = false;
 			Add<PlaySoundOnHit> (rock);
+			Add<BreakableFragment> (Obj ("RockFragment", null, 2, 0, -46)).gameObject.AddComponent<MeshRenderer> ();
 
 			GameObject wizard = Obj ("BonusWizard", null, 8, 0, 8);
 			Box (wizard, 1.5f, 2, 1.5f, true);
