@@ -39,7 +39,8 @@ public class KTSlider : MonoBehaviour {
 				return;
 			}
 			if (currentValue <= 0f) {
-				GameController.SharedController ().SliderEmpty ();
+				// Told once the caller is done: NetworkCharacter.DoDamage records the attacker, whom the death scores, after the damage.
+				GameController.SharedController ().Invoke ("SliderEmpty", 0f);
 			} else if (belowLimit && !isLow) {
 				isLow = true;
 				GameController.SharedController ().SliderLessThan20 (lowValueText);

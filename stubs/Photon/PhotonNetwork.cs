@@ -209,13 +209,18 @@ public static class PhotonNetwork {
 
 	internal static void Pump () {
 		PhotonLink current = link;
-		while (current != null && current == link && current.inbox.TryDequeue(out JsonObject msg)) Handle(msg);
+		// What arrives meanwhile waits for the next frame, and an instantiation ends the frame's share, so the copy's Start runs before its calls.
+		int queued = current != null ? current.inbox.Count : 0;
+		while (queued-- > 0 && current == link && current.inbox.TryDequeue(out JsonObject msg)) {
+			Handle(msg);
+			if ((string)msg["op"] == "inst") break;
+		}
 		if (state != State.InRoom) return;
 		sendTimer += Time.unscaledDeltaTime;
 		if (sendTimer < sendInterval) return;
 		sendTimer = 0;
 		foreach (PhotonView view in PhotonView.views.Values.ToList()) {
-			if (view == null || !view.isMine || !view.gameObject.activeInHierarchy) continue;
+			if (view == null || !view.started || !view.isMine || !view.gameObject.activeInHierarchy) continue;
 			PhotonStream stream = new PhotonStream(true, null);
 			Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = player } }, false, null);
 			if (stream.data.Count > 0) {
