@@ -151,8 +151,7 @@ public class OnlineTests {
 			Assert.Equal (0, Controller.GetCurrency ());
 
 			online.Play.PlaceAt (new Vector3 (0, 0, -30));
-			online.Play.Do ("wait 1");
-			Assert.Equal ("Score: 200", online.Play.Game.uiController.scoreText.text);
+			online.Until (() => online.Play.Game.uiController.scoreText.text == "Score: 200");
 			Assert.Equal (PhotonNetwork.player.ID, bonfire.ownerId);
 			host = online.Expect ("bonFireStartClip");
 			Assert.DoesNotContain ("CurrencyText", host);
