@@ -18,7 +18,7 @@ namespace Host {
 	/// typed command turned into the touch the player would make. Execute returns what changed on screen.
 	/// </summary>
 	public class GameHost {
-		public const string Usage = "commands: offline | online | move X Y | stop | attack | jump | invincible | lightning | fireball | frostball | eat | drink | stopdrink | help | fly | land | port | menu | resume | map | restart | home | upgrades | buy PRODUCT | restore | volume MUSIC SFX | chat | say TEXT | closechat | leave | close | share TEXT | pause | unpause | wait SECONDS | quit";
+		const string Usage = "commands: offline | online | move X Y | stop | attack | jump | invincible | lightning | fireball | frostball | eat | drink | stopdrink | help | fly | land | port | menu | resume | map | restart | home | upgrades | buy PRODUCT | restore | volume MUSIC SFX | chat | say TEXT | closechat | leave | close | share TEXT | pause | unpause | wait SECONDS | quit";
 
 		public bool Quit;
 		Dictionary<string, string> shown = new Dictionary<string, string> ();
@@ -58,7 +58,7 @@ namespace Host {
 				switch (words[0].ToLowerInvariant ()) {
 				case "offline": ui.PlayOfflinePressed (); break;
 				case "online": ui.PlayOnlinePressed (); break;
-				case "move": Drag (arg); break;
+				case "move": Drag (gc.joystick, arg); break;
 				case "stop": gc.joystick.OnEndDrag (null); dragging = false; break;
 				case "attack": player.Attack (); break;
 				case "jump": player.Jump (); break;
@@ -90,8 +90,8 @@ namespace Host {
 				case "chat": ui.ChatPressed (); break;
 				case "say": Say (ui.chatPanel, arg); break;
 				case "closechat": ui.chatPanel.CloseButtonPressed (); break;
-				case "leave": gc.GetComponent<PhotonMatchMaker> ().matchMakerPopup.OnLeavePressed (); break;
-				case "close": gc.GetComponent<PhotonMatchMaker> ().matchMakerPopup.OnClosePressed (); break;
+				case "leave": Popup (gc).OnLeavePressed (); break;
+				case "close": Popup (gc).OnClosePressed (); break;
 				case "share": Share (arg); break;
 				case "pause": EngineLoop.SendApplicationPause (true); break;
 				case "unpause": EngineLoop.SendApplicationPause (false); break;
@@ -109,10 +109,11 @@ namespace Host {
 
 		static float Num (string s) { return float.Parse (s, CultureInfo.InvariantCulture); }
 
+		static MatchMakerPopup Popup (GameController gc) { return gc.GetComponent<PhotonMatchMaker> ().matchMakerPopup; }
+
 		/// The joystick dragged to its centre plus (X, Y) radii.
-		void Drag (string arg) {
+		void Drag (UIJoystick joystick, string arg) {
 			string[] xy = arg.Split (' ', StringSplitOptions.RemoveEmptyEntries);
-			UIJoystick joystick = GameController.SharedController ().joystick;
 			Vector2 centre = new Vector2 (joystick.transform.position.x, joystick.transform.position.y);
 			PointerEventData e = new PointerEventData (null) { position = centre + new Vector2 (Num (xy[0]), Num (xy[1])) * joystick.radius };
 			if (!dragging) joystick.OnBeginDrag (e);
@@ -145,8 +146,10 @@ namespace Host {
 				playing = now;
 				// Messages blink on and off: each text shown meanwhile is noted, not only the last frame's.
 				GameController gc = GameController.SharedController ();
-				if (gc) foreach (Text t in new[] { gc.uiController.messageText, gc.uiController.helpText })
-					if (t.gameObject.activeInHierarchy && !flashes.Contains ("text " + t.name + ": " + Quote (t.text))) flashes.Add ("text " + t.name + ": " + Quote (t.text));
+				if (gc) foreach (Text t in new[] { gc.uiController.messageText, gc.uiController.helpText }) {
+					string flash = "text " + t.name + ": " + Quote (t.text);
+					if (t.gameObject.activeInHierarchy && !flashes.Contains (flash)) flashes.Add (flash);
+				}
 			}
 			Quit = EngineLoop.QuitRequested;
 		}
@@ -171,7 +174,7 @@ namespace Host {
 			GameController gc = GameController.SharedController ();
 			if (!gc) return s;
 			UIController ui = gc.uiController;
-			MatchMakerPopup popup = gc.GetComponent<PhotonMatchMaker> ().matchMakerPopup;
+			MatchMakerPopup popup = Popup (gc);
 			foreach (GameObject p in new[] { gc.menuUI, gc.gameUI, ui.gameOverItems, gc.fullMiniMap, ui.chatPanel.gameObject, popup.gameObject,
 				ui.eatButton, ui.chatButton, ui.chatPanel.counterParentObj, gc.removeAdsButtonRectTransform.gameObject, gc.cutSceneCamera.gameObject })
 				if (p.activeInHierarchy) s["panel " + p.name] = "shown";

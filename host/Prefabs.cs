@@ -22,15 +22,23 @@ namespace Host {
 			Add<ChatMessageRow> (row).mainText = main;
 
 			Player ();
-			Enemy (Resources.NewPrefab ("Enemies/Wolf"), Constants.EnemyType.kEnemyWolf, 80, 20, 450, 60);
+			Wolf ("Enemies/Wolf");
 			Enemy (Resources.NewPrefab ("Enemies/Bear"), Constants.EnemyType.kEnemyBear, 150, 30, 350, 120);
-			Enemy (Resources.NewPrefab ("Enemies/Eagle"), Constants.EnemyType.kEnemyEagle, 60, 16, 500, 80).canFly = true;
+			Eagle ("Enemies/Eagle");
 			Enemy (Resources.NewPrefab ("Enemies/Owl"), Constants.EnemyType.kEnemyEagle, 100, 20, 450, 100);
 			for (int i = 1; i <= 2; i++) {
 				Network (Enemy (Resources.NewPrefab ("GiantBosses/Giant_" + i), Constants.EnemyType.kEnemyGiant, 400, 40, 300, 500));
 			}
-			Network (Enemy (Resources.NewPrefab ("NormalEnemies/Wolf"), Constants.EnemyType.kEnemyWolf, 80, 20, 450, 60));
-			Network (Enemy (Resources.NewPrefab ("NormalEnemies/Eagle"), Constants.EnemyType.kEnemyEagle, 60, 16, 500, 80)).canFly = true;
+			Network (Wolf ("NormalEnemies/Wolf"));
+			Network (Eagle ("NormalEnemies/Eagle"));
+
+			// The wolf and the eagle are built the same offline and online.
+			Enemy Wolf (string path) { return Enemy (Resources.NewPrefab (path), Constants.EnemyType.kEnemyWolf, 80, 20, 450, 60); }
+			Enemy Eagle (string path) {
+				Enemy e = Enemy (Resources.NewPrefab (path), Constants.EnemyType.kEnemyEagle, 60, 16, 500, 80);
+				e.canFly = true;
+				return e;
+			}
 		}
 
 		/// The player's creature: body, attack reach, head, home marker, model, name and health bar.
@@ -76,14 +84,14 @@ namespace Host {
 			root.layer = L ("Enemy");
 			Transform t = root.transform;
 			GameObject model = Obj ("Model", t);
-			Obj ("LineCastEnd", t, 0, 1, 1.5f);
+			Transform lineCastEnd = Obj ("LineCastEnd", t, 0, 1, 1.5f).transform;
 			EnergyBarToolkit.EnergyBar bar = Bar (t, 3);
 			Model (model, "Idle", "Run", "Attack", "Dead");
 			Box (root, 1.5f, 2, 2.5f);
 			root.AddComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeRotation;
 			Enemy e = Add<Enemy> (root);
 			e.model = model;
-			e.lineCastEnd = t.Find ("LineCastEnd");
+			e.lineCastEnd = lineCastEnd;
 			e.energyBar = bar;
 			e.type = type;
 			e.maxHealth = health;

@@ -17,7 +17,8 @@ namespace Host {
 			GameObject terrain = Obj ("Terrain - Birds", null, 0, 0, 0, "Terrain", "Terrain");
 			terrain.AddComponent<Terrain> ();
 			Box (terrain, 2000, 10, 2000).center = new Vector3 (0, -5, 0);
-			Obj ("Directional Light", null, 0, 50, 0).AddComponent<Light> ().shadows = LightShadows.Soft;
+			Light light = Obj ("Directional Light", null, 0, 50, 0).AddComponent<Light> ();
+			light.shadows = LightShadows.Soft;
 			Camera cutScene = Obj ("CutSceneCamera", null, 0, 10, 0, null, null, false).AddComponent<Camera> ();
 
 			// The main camera, with the family scene's path and the look-at that follows it.
@@ -40,10 +41,11 @@ namespace Host {
 			Box (rig, 50, 40, 50, true).center = Vector3.zero;
 
 			GameObject preview = Obj ("MenuPlayer", null, 0, 0, 3);
-			Model (Obj ("Model", preview.transform), "Idle");
+			GameObject previewModel = Obj ("Model", preview.transform);
+			Model (previewModel, "Idle");
 			preview.AddComponent<Rigidbody> ();
 			KTPlayer menuPlayer = Add<KTPlayer> (preview);
-			menuPlayer.model = preview.transform.Find ("Model").gameObject;
+			menuPlayer.model = previewModel;
 
 			Transform spawns = Obj ("SpawnPoints", null).transform;
 			PlayerSpawnPoint[] spawnPoints = new PlayerSpawnPoint[4];
@@ -86,11 +88,12 @@ namespace Host {
 			}
 
 			GameObject bonfire = Obj ("Bonfire", null, 0, 0, -30);
-			Box (Obj ("Fire", bonfire.transform, 0, 0, 0, "Fire", null, false), 2, 2, 2, true);
+			GameObject fireObj = Obj ("Fire", bonfire.transform, 0, 0, 0, "Fire", null, false);
+			Box (fireObj, 2, 2, 2, true);
 			Box (bonfire, 4, 2, 4, true);
 			Bonfire fire = Add<Bonfire> (bonfire);
 			fire.bonFireNumber = 1;
-			fire.fireObj = bonfire.transform.Find ("Fire").gameObject;
+			fire.fireObj = fireObj;
 			fire.bonFireStartClip = Clip ("bonFireStartClip");
 			fire.bonFireLoopClip = Clip ("bonFireLoopClip");
 			fire.miniMapGraphicPrefab = Prefabs.MapIcon;
@@ -267,7 +270,7 @@ namespace Host {
 			gc.nearerSpawnPoints = spawnPoints;
 			gc.cutSceneCamera = cutScene;
 			gc.joystick = joystick;
-			gc.shadowsLight = Object.FindObjectOfType<Light> ();
+			gc.shadowsLight = light;
 			gc.miniMap = miniMap;
 			gc.fullMiniMap = fullMap;
 			gc.menuUITransform = menu;

@@ -27,7 +27,6 @@ public static class Controller {
 	const string kSFXKey = "SFXValue";
 	const string kBackgroundMusicKey = "BackgroundMusicIndex";
 	const string kCallSoundKey = "CallSoundIndex";
-	const string kClansKilledKey = "EnemyClansKilled";
 	const string kMagicItemsKey = "MagicItemsCollected";
 	#endregion Variables
 
@@ -168,10 +167,7 @@ public static class Controller {
 	/// Records the clan's defeat; true once every clan is down.
 	/// </summary>
 	public static bool KillEnemyClan (int clanNumber) {
-		if (!IsEnemyClanKilled (clanNumber)) {
-			KTPlayerPrefs.SetInt ("EnemyClanKilled" + clanNumber, 1);
-			KTPlayerPrefs.SetInt (kClansKilledKey, KTPlayerPrefs.GetInt (kClansKilledKey) + 1);
-		}
+		KTPlayerPrefs.SetInt ("EnemyClanKilled" + clanNumber, 1);
 		return AreAllEnemyClansDefeated ();
 	}
 
@@ -193,8 +189,16 @@ public static class Controller {
 		return true;
 	}
 
+	/// <summary>
+	/// Clans are numbered from 1 to enemyClanCount.
+	/// </summary>
 	public static bool AreAllEnemyClansDefeated () {
-		return KTPlayerPrefs.GetInt (kClansKilledKey) >= enemyClanCount;
+		for (int clanNumber = 1; clanNumber <= enemyClanCount; clanNumber++) {
+			if (!IsEnemyClanKilled (clanNumber)) {
+				return false;
+			}
+		}
+		return true;
 	}
 
 	/// <summary>
@@ -219,14 +223,13 @@ public static class Controller {
 	static float GetFloat (string key, float defaultValue) {
 		float value;
 		string text = KTPlayerPrefs.GetString (key);
-		if (string.IsNullOrEmpty (text) || !float.TryParse (text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
+		if (!float.TryParse (text, NumberStyles.Float, CultureInfo.InvariantCulture, out value)) {
 			return defaultValue;
 		}
 		return value;
 	}
 
 	static void SetFloat (string key, float value) {
-		value = Math.Clamp (value, 0f, 1f);
 		KTPlayerPrefs.SetString (key, value.ToString (CultureInfo.InvariantCulture));
 	}
 	#endregion Saving

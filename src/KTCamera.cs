@@ -23,12 +23,6 @@ public class KTCamera : MonoBehaviour {
 		GameController.SharedController ().onInitPlayer += OnInitPlayer;
 	}
 
-	void OnDestroy () {
-		if (GameController.SharedController ()) {
-			GameController.SharedController ().onInitPlayer -= OnInitPlayer;
-		}
-	}
-
 	void OnInitPlayer () {
 		GameController.SharedController ().onInitPlayer -= OnInitPlayer;
 		target = GameController.SharedController ().player.transform;
@@ -61,10 +55,7 @@ public class KTCamera : MonoBehaviour {
 	/// Back to the normal place behind the player; snap places it now rather than next frame.
 	/// </summary>
 	public void SetNormalValues (bool snap) {
-		if (target == null && GameController.SharedController () && GameController.SharedController ().player) {
-			target = GameController.SharedController ().player.transform;
-		}
-		if (snap && target != null) {
+		if (snap) {
 			PlaceCamera (0);
 		}
 	}

@@ -43,7 +43,6 @@ public class KTPlayer : MonoBehaviour {
 	public Material currentTatoo;
 
 	private Constants.PlayerState state = Constants.PlayerState.kPlayerIdle;
-	private bool isHighFlying;
 	private bool isFeetBurning;
 	private bool isAtWater;
 	private bool isDrinking;
@@ -66,10 +65,8 @@ public class KTPlayer : MonoBehaviour {
 
 	#region Update Handling
 	void Update () {
-		if (model != null) {
-			Vector3 modelPos = model.transform.localPosition;
-			model.transform.localPosition = Vector3.Lerp (modelPos, new Vector3 (modelPos.x, targetModelYPos, modelPos.z), Time.deltaTime * 2);
-		}
+		Vector3 modelPos = model.transform.localPosition;
+		model.transform.localPosition = Vector3.Lerp (modelPos, new Vector3 (modelPos.x, targetModelYPos, modelPos.z), Time.deltaTime * 2);
 
 		// Faces the attacker while standing; running turns are left to the joystick.
 		if (lookAtEnemy != null && isControllable && state == Constants.PlayerState.kPlayerIdle) {
@@ -120,20 +117,14 @@ public class KTPlayer : MonoBehaviour {
 	}
 
 	public void StartHighFly () {
-		if (IsAlive && !isHighFlying) {
-			isHighFlying = true;
-			if (onStartHighFly != null) {
-				onStartHighFly ();
-			}
+		if (IsAlive && onStartHighFly != null) {
+			onStartHighFly ();
 		}
 	}
 
 	public void EndHighFly () {
-		if (IsAlive && isHighFlying) {
-			isHighFlying = false;
-			if (onEndHighFly != null) {
-				onEndHighFly ();
-			}
+		if (IsAlive && onEndHighFly != null) {
+			onEndHighFly ();
 		}
 	}
 
@@ -200,12 +191,7 @@ public class KTPlayer : MonoBehaviour {
 
 	#region Eating
 	IEnumerator FinishEating (Food food) {
-		float duration = 1f;
-		Animator animator = ModelAnimator;
-		if (animator != null) {
-			duration = animator.GetCurrentAnimatorStateInfo (0).length;
-		}
-		yield return new WaitForSeconds (duration);
+		yield return new WaitForSeconds (ModelAnimator.GetCurrentAnimatorStateInfo (0).length);
 
 		// Dying meanwhile dropped the food (see Die).
 		if (foodBeingEaten != food || food == null) {
@@ -305,10 +291,7 @@ public class KTPlayer : MonoBehaviour {
 	/// Hurt animation only (remote copies show hits this way).
 	/// </summary>
 	public void TakeDamage () {
-		Animator animator = ModelAnimator;
-		if (animator != null && animator.ContainsParam ("Hurt")) {
-			animator.SetTrigger ("Hurt");
-		}
+		ModelAnimator.SetTrigger ("Hurt");
 	}
 	#endregion Health
 
@@ -324,13 +307,8 @@ public class KTPlayer : MonoBehaviour {
 	}
 
 	public void Howl (bool isCalling) {
-		Animator animator = ModelAnimator;
-		if (IsAlive && animator != null) {
-			if (isCalling && animator.ContainsParam ("Howl")) {
-				animator.SetTrigger ("Howl");
-			} else if (!isCalling) {
-				animator.SetTrigger ("Idle");
-			}
+		if (IsAlive) {
+			ModelAnimator.SetTrigger (isCalling ? "Howl" : "Idle");
 		}
 	}
 
@@ -340,9 +318,6 @@ public class KTPlayer : MonoBehaviour {
 	}
 
 	public void CheckForNearbyEnemies () {
-		if (lookAtEnemy != null && !lookAtEnemy.IsProvoked ()) {
-			lookAtEnemy = null;
-		}
 		CheckForEnablingCallButton ();
 	}
 
@@ -363,10 +338,7 @@ public class KTPlayer : MonoBehaviour {
 		if (IsAlive) {
 			BecomeIdle (false);
 			isControllable = false;
-			Animator animator = ModelAnimator;
-			if (animator != null && animator.ContainsParam ("JumpAndPlay")) {
-				animator.SetTrigger ("JumpAndPlay");
-			}
+			ModelAnimator.SetTrigger ("JumpAndPlay");
 		}
 	}
 
@@ -383,28 +355,16 @@ public class KTPlayer : MonoBehaviour {
 		if (!IsAlive) {
 			return;
 		}
-		PlayerActions playerActions = GetComponent<PlayerActions> ();
-		if (playerActions != null) {
-			playerActions.Move (Vector2.zero);
-		}
-		Rigidbody body = GetComponent<Rigidbody> ();
-		if (body != null) {
-			body.velocity = new Vector3 (0, body.velocity.y, 0);
-		}
-		State = Constants.PlayerState.kPlayerIdle;
-		Animator animator = ModelAnimator;
-		if (playIdleAnimation && animator != null) {
-			animator.SetTrigger ("Idle");
+		GetComponent<PlayerActions> ().Move (Vector2.zero);
+		if (playIdleAnimation) {
+			ModelAnimator.SetTrigger ("Idle");
 		}
 	}
 
 	public void UpdateMaterial (int index) {
-		if (materials != null && index >= 0 && index < materials.Length) {
+		if (index >= 0 && index < materials.Length) {
 			currentMaterial = materials [index];
-			Renderer modelRenderer = ModelRenderer;
-			if (modelRenderer != null) {
-				modelRenderer.material = currentMaterial;
-			}
+			ModelRenderer.material = currentMaterial;
 		}
 	}
 
@@ -412,10 +372,10 @@ public class KTPlayer : MonoBehaviour {
 	/// The tattoo is the model renderer's second material, when it has one.
 	/// </summary>
 	public void UpdateTatoo (int index) {
-		if (tatooMaterials != null && index >= 0 && index < tatooMaterials.Length) {
+		if (index >= 0 && index < tatooMaterials.Length) {
 			currentTatoo = tatooMaterials [index];
 			Renderer modelRenderer = ModelRenderer;
-			if (modelRenderer != null && modelRenderer.materials.Length > 1) {
+			if (modelRenderer.materials.Length > 1) {
 				Material[] modelMaterials = modelRenderer.materials;
 				modelMaterials [1] = currentTatoo;
 				modelRenderer.materials = modelMaterials;
@@ -553,31 +513,27 @@ public class KTPlayer : MonoBehaviour {
 	/// </summary>
 	public bool IsInvincible { get; set; }
 
-	bool IsAlive {
+	public bool IsAlive {
 		get {
 			return state != Constants.PlayerState.kPlayerDead;
 		}
 	}
 
-	Animator ModelAnimator {
+	public Animator ModelAnimator {
 		get {
-			if (model != null && model.GetComponent<Animator> ()) {
-				return model.GetComponent<Animator> ();
-			}
-			return GetComponentInChildren<Animator> ();
+			return model.GetComponent<Animator> ();
 		}
 	}
 
 	Renderer ModelRenderer {
 		get {
-			return model != null ? model.GetComponentInChildren<Renderer> () : null;
+			return model.GetComponentInChildren<Renderer> ();
 		}
 	}
 
 	Transform MouthTransform {
 		get {
-			Transform head = transform.Find ("TargetHead");
-			return head != null ? head : transform;
+			return transform.Find ("TargetHead");
 		}
 	}
 	#endregion Get/Set

@@ -19,7 +19,7 @@ public class KTSlider : MonoBehaviour {
 			return maxValue;
 		}
 		set {
-			maxValue = Mathf.Max (0f, value);
+			maxValue = value;
 			currentValue = Mathf.Clamp (currentValue, 0f, maxValue);
 		}
 	}
@@ -35,7 +35,7 @@ public class KTSlider : MonoBehaviour {
 			if (!belowLimit) {
 				isLow = false;
 			}
-			if (currentValue >= oldValue || GameController.SharedController () == null) {
+			if (currentValue >= oldValue) {
 				return;
 			}
 			if (currentValue <= 0f) {

@@ -72,8 +72,4 @@ public class PhysicalIdleMovement : MonoBehaviour {
 		velocity.y = myRigidbody.velocity.y;
 		myRigidbody.velocity = velocity;
 	}
-
-	void OnDestroy () {
-		CancelInvoke ();
-	}
 }

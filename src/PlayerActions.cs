@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,8 +29,6 @@ public class PlayerActions : MonoBehaviour {
 	private Rigidbody myRigidbody;
 	private Vector2 moveInput;
 	private float normalModelYPos;
-	private Collider[] thunderHits, fireBallHits, frostBallHits;
-	private int thunderDamage, fireBallDamage, frostBallDamage;
 	#endregion Variables
 
 	void Awake () {
@@ -38,10 +37,6 @@ public class PlayerActions : MonoBehaviour {
 		if (player.model != null) {
 			normalModelYPos = player.model.transform.localPosition.y;
 		}
-	}
-
-	void OnDestroy () {
-		CancelInvoke ();
 	}
 
 	#region Movement
@@ -55,19 +50,15 @@ public class PlayerActions : MonoBehaviour {
 			return;
 		}
 		moveInput = moveVector;
-		Animator animator = ModelAnimator;
-		if (animator != null) {
-			animator.SetFloat ("SpeedX", moveInput.x);
-			animator.SetFloat ("SpeedY", moveInput.y);
-		}
+		Animator animator = player.ModelAnimator;
+		animator.SetFloat ("SpeedX", moveInput.x);
+		animator.SetFloat ("SpeedY", moveInput.y);
 		if (IsDead) {
 			return;
 		}
 		if (isStop) {
 			StopBody ();
-			if (player.State != Constants.PlayerState.kPlayerIdle) {
-				player.State = Constants.PlayerState.kPlayerIdle;
-			}
+			player.State = Constants.PlayerState.kPlayerIdle;
 		} else {
 			player.State = Constants.PlayerState.kPlayerRunning;
 		}
@@ -77,16 +68,11 @@ public class PlayerActions : MonoBehaviour {
 		if (player.State != Constants.PlayerState.kPlayerRunning) {
 			return;
 		}
-		float deltaTime = Time.deltaTime;
 		Vector3 euler = transform.eulerAngles;
-		transform.eulerAngles = new Vector3 (euler.x, euler.y + moveInput.x * turnSpeed * deltaTime, euler.z);
+		transform.eulerAngles = new Vector3 (euler.x, euler.y + moveInput.x * turnSpeed * Time.deltaTime, euler.z);
 		Vector3 velocity = FlatForward * moveInput.y * runSpeed;
-		if (myRigidbody != null && !myRigidbody.isKinematic) {
-			velocity.y = myRigidbody.velocity.y;
-			myRigidbody.velocity = velocity;
-		} else {
-			transform.position += velocity * deltaTime;
-		}
+		velocity.y = myRigidbody.velocity.y;
+		myRigidbody.velocity = velocity;
 	}
 
 	public void CameraRotationComplete () {
@@ -97,12 +83,10 @@ public class PlayerActions : MonoBehaviour {
 		moveInput = Vector2.zero;
 		StopBody ();
 		player.State = Constants.PlayerState.kPlayerDead;
-		Animator animator = ModelAnimator;
-		if (animator != null) {
-			animator.SetFloat ("SpeedX", 0);
-			animator.SetFloat ("SpeedY", 0);
-			animator.SetTrigger ("Dead");
-		}
+		Animator animator = player.ModelAnimator;
+		animator.SetFloat ("SpeedX", 0);
+		animator.SetFloat ("SpeedY", 0);
+		animator.SetTrigger ("Dead");
 	}
 
 	public void Jump () {
@@ -112,9 +96,7 @@ public class PlayerActions : MonoBehaviour {
 	public void Port (Vector3 targetPos) {
 		transform.position = targetPos;
 		StopBody ();
-		if (Sound != null) {
-			Sound.PlayPortalSound ();
-		}
+		Sound.PlayPortalSound ();
 	}
 
 	public void StartHighFly (bool isNetworked) {
@@ -142,9 +124,7 @@ public class PlayerActions : MonoBehaviour {
 		player.IsInvincible = true;
 		CancelInvoke ("EndInvincible");
 		Invoke ("EndInvincible", seconds);
-		if (Sound != null) {
-			Sound.PlayInvincibilitySound ();
-		}
+		Sound.PlayInvincibilitySound ();
 	}
 
 	void EndInvincible () {
@@ -152,65 +132,44 @@ public class PlayerActions : MonoBehaviour {
 	}
 
 	public void MagicLightening (int damage) {
-		thunderHits = FindHits (transform.position, lighteningRadius);
-		thunderDamage = damage;
-		Invoke ("ApplyThunderEffect", magicDelay);
+		StartCoroutine (ApplyMagic (FindHits (transform.position, lighteningRadius), damage, () => onApplyThunderEffect));
 	}
 
 	public void MagicFireBall (int damage) {
-		fireBallHits = FindHits (transform.position + FlatForward * magicBallRange * 0.5f, magicBallRange * 0.5f);
-		fireBallDamage = damage;
-		Invoke ("ApplyFireBallEffect", magicDelay);
+		StartCoroutine (ApplyMagic (FindBallHits (), damage, () => onApplyFireBallEffect));
 	}
 
 	public void MagicFrostBall (int damage) {
-		frostBallHits = FindHits (transform.position + FlatForward * magicBallRange * 0.5f, magicBallRange * 0.5f);
-		frostBallDamage = damage;
-		Invoke ("ApplyFrostBallEffect", magicDelay);
+		StartCoroutine (ApplyMagic (FindBallHits (), damage, () => onApplyFrostBallEffect));
 	}
 
-	// The controllers assign the callbacks right after the casts, so these run after a delay.
-	void ApplyThunderEffect () {
-		if (onApplyThunderEffect != null) {
-			onApplyThunderEffect (StillThere (thunderHits), thunderDamage);
+	/// <summary>
+	/// The controllers assign the callback right after the cast, so it is read once the delay has
+	/// passed; what was destroyed meanwhile is left out.
+	/// </summary>
+	IEnumerator ApplyMagic (Collider[] hits, int damage, Func<Action<Collider[], int>> effect) {
+		yield return new WaitForSeconds (magicDelay);
+		Action<Collider[], int> applyEffect = effect ();
+		if (applyEffect != null) {
+			applyEffect (Array.FindAll (hits, hit => hit != null), damage);
 		}
 	}
 
-	void ApplyFireBallEffect () {
-		if (onApplyFireBallEffect != null) {
-			onApplyFireBallEffect (StillThere (fireBallHits), fireBallDamage);
-		}
-	}
-
-	void ApplyFrostBallEffect () {
-		if (onApplyFrostBallEffect != null) {
-			onApplyFrostBallEffect (StillThere (frostBallHits), frostBallDamage);
-		}
+	Collider[] FindBallHits () {
+		return FindHits (transform.position + FlatForward * magicBallRange * 0.5f, magicBallRange * 0.5f);
 	}
 
 	Collider[] FindHits (Vector3 centre, float radius) {
 		List<Collider> hits = new List<Collider> ();
 		List<GameObject> hitObjects = new List<GameObject> ();
 		foreach (Collider hit in Physics.OverlapSphere (centre, radius)) {
-			if (hit == null || IsOwn (hit.transform) || hitObjects.Contains (hit.gameObject)) {
+			if (IsOwn (hit.transform) || hitObjects.Contains (hit.gameObject)) {
 				continue;
 			}
 			hits.Add (hit);
 			hitObjects.Add (hit.gameObject);
 		}
 		return hits.ToArray ();
-	}
-
-	Collider[] StillThere (Collider[] hits) {
-		List<Collider> remaining = new List<Collider> ();
-		if (hits != null) {
-			foreach (Collider hit in hits) {
-				if (hit != null) {
-					remaining.Add (hit);
-				}
-			}
-		}
-		return remaining.ToArray ();
 	}
 
 	bool IsOwn (Transform other) {
@@ -230,21 +189,15 @@ public class PlayerActions : MonoBehaviour {
 	public void StartDrink (bool canPlayEatSound) {
 		if (canPlayEatSound) {
 			SetTrigger ("Eat");
-			if (Sound != null) {
-				Sound.PlayEatSound ();
-			}
+			Sound.PlayEatSound ();
 		} else {
 			SetTrigger ("Drink");
-			if (Sound != null) {
-				Sound.PlayDrinkSound ();
-			}
+			Sound.PlayDrinkSound ();
 		}
 	}
 
 	public void EndDrink () {
-		if (Sound != null) {
-			Sound.StopDrinkSound ();
-		}
+		Sound.StopDrinkSound ();
 		if (!IsDead) {
 			SetTrigger ("Idle");
 		}
@@ -265,21 +218,16 @@ public class PlayerActions : MonoBehaviour {
 
 	#region Helpers
 	void StopBody () {
-		if (myRigidbody != null) {
-			myRigidbody.velocity = new Vector3 (0, myRigidbody.velocity.y, 0);
-		}
+		myRigidbody.velocity = new Vector3 (0, myRigidbody.velocity.y, 0);
 	}
 
 	void SetTrigger (string trigger) {
-		Animator animator = ModelAnimator;
-		if (animator != null) {
-			animator.SetTrigger (trigger);
-		}
+		player.ModelAnimator.SetTrigger (trigger);
 	}
 
 	bool IsDead {
 		get {
-			return player.State == Constants.PlayerState.kPlayerDead;
+			return !player.IsAlive;
 		}
 	}
 
@@ -291,18 +239,9 @@ public class PlayerActions : MonoBehaviour {
 		}
 	}
 
-	Animator ModelAnimator {
-		get {
-			if (player.model != null && player.model.GetComponent<Animator> ()) {
-				return player.model.GetComponent<Animator> ();
-			}
-			return GetComponentInChildren<Animator> ();
-		}
-	}
-
 	SoundManager Sound {
 		get {
-			return GameController.SharedController () ? GameController.SharedController ().soundManager : null;
+			return GameController.SharedController ().soundManager;
 		}
 	}
 	#endregion Helpers

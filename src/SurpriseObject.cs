@@ -8,8 +8,7 @@ public class SurpriseObject : MonoBehaviour {
 	public int points = 50;
 
 	void OnTriggerEnter (Collider other) {
-		KTPlayer player = GameController.SharedController ().player;
-		if (other.CompareTag ("Player") && player && other.transform.root == player.transform) {
+		if (other.CompareTag ("Player") && other.transform.root == GameController.SharedController ().player.transform) {
 			GameController.SharedController ().soundManager.PlayTouchQuestionMarkSound ();
 			Controller.UpdateCurrency (points);
 			GameController.SharedController ().UpdateData (points);

@@ -27,7 +27,7 @@ public class SurpriseObjectController : MonoBehaviour {
 		for (int i = 0; i < count; i++) {
 			indexes.Add (i);
 		}
-		int[] picked = new int[Mathf.Clamp (howMany, 0, count)];
+		int[] picked = new int[howMany];
 		for (int i = 0; i < picked.Length; i++) {
 			int pick = Random.Range (0, indexes.Count);
 			picked [i] = indexes [pick];

@@ -40,9 +40,6 @@ public class UIController : MonoBehaviour {
 
 	#region Menu Buttons
 	public void PlayOfflinePressed () {
-		if (GameController.SharedController ().isGameStarted) {
-			return;
-		}
 		Controller.gameModeType = GameModeType.kOffline;
 		EnableGameUI ();
 		DisableMenuUI ();
@@ -51,19 +48,14 @@ public class UIController : MonoBehaviour {
 	}
 
 	public void PlayOnlinePressed () {
-		if (GameController.SharedController ().isGameStarted) {
-			return;
-		}
 		Controller.gameModeType = GameModeType.kOnlineMultiplayer;
 		PhotonMatchMaker.SharedInstance ().JoinLobby ();
 	}
 
 	public void ResumePressed () {
-		if (GameController.SharedController ().isGameStarted) {
-			EnableGameUI ();
-			DisableMenuUI ();
-			GameController.SharedController ().PauseGame (false);
-		}
+		EnableGameUI ();
+		DisableMenuUI ();
+		GameController.SharedController ().PauseGame (false);
 	}
 
 	public void MapToggleChanged (bool isOn) {
@@ -104,7 +96,6 @@ public class UIController : MonoBehaviour {
 	}
 
 	public void ShowGameOverItems () {
-		DisableGameUI ();
 		gameOverItems.SetActive (true);
 	}
 

@@ -35,9 +35,6 @@ public class UIJoystick : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDr
 	}
 
 	Vector2 GetValue (PointerEventData eventData) {
-		if (eventData == null || radius <= 0) {
-			return Vector2.zero;
-		}
 		Vector2 offset = (eventData.position - new Vector2 (transform.position.x, transform.position.y)) / radius;
 		if (offset.magnitude > 1f) {
 			offset = offset.normalized;

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -19,7 +18,8 @@ public class ChatTests {
 			ChatUIPanel panel = online.Play.Game.uiController.chatPanel;
 			online.Play.Do ("chat");
 			Assert.False (panel.sendButton.interactable);
-			online.Play.Do ("say hello shit", "wait 0.2");
+			online.Play.Do ("say hello shit");
+			online.Until (() => Rows (panel).Length == 1);
 			string mine = Assert.Single (Rows (panel));
 			Assert.Matches (@"^ user\d+: <color=#c0c0c0ff>hello \*\*\*\*</color>$", mine);
 			Assert.Contains ("UnreadCount: \"1\"", online.Expect ("UnreadCount"));
@@ -47,24 +47,14 @@ public class ChatTests {
 	}
 
 	[Fact]
-	public void AMessageSplitsIntoSenderAndTextAtTheFirstTilde () {
-		using (Play play = new Play ()) {
-			ChatUIPanel panel = play.Game.uiController.chatPanel;
-			play.Do ("chat");
-			panel.RegisterForMessages ();
-			ChatController.SharedController ().OnGetMessages ("room1", new[] { "x" }, new object[] { "Ann~a ~ b~c" });
-			Assert.Equal (new[] { " Ann: <color=#c0c0c0ff>a ~ b~c</color>" }, Rows (panel));
-		}
-	}
-
-	[Fact]
-	public void UnreadLinesAreCountedOnlyWhileThePanelIsClosed () {
+	public void LinesSplitIntoSenderAndTextAtTheFirstTildeAndCountAsUnreadOnlyWhileThePanelIsClosed () {
 		using (Play play = new Play ()) {
 			ChatUIPanel panel = play.Game.uiController.chatPanel;
 			play.Do ("offline");
 			panel.RegisterForMessages ();
 			ChatController chat = ChatController.SharedController ();
-			chat.OnGetMessages ("room1", new[] { "x", "x" }, new object[] { "Ann~a", "Ann~b" });
+			chat.OnGetMessages ("room1", new[] { "x", "x" }, new object[] { "Ann~a ~ b~c", "Ann~b" });
+			Assert.Equal (" Ann: <color=#c0c0c0ff>a ~ b~c</color>", Rows (panel)[0]);
 			play.Do ("wait 0.6");
 			chat.OnGetMessages ("room1", new[] { "x" }, new object[] { "Bob~c" });
 			play.Do ("wait 0.6");

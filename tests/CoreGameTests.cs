@@ -1,5 +1,5 @@
+using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -14,13 +14,6 @@ public class CoreGameTests {
 		return play.Game.enemyGenerator.enemyPool.GetComponentsInChildren<Enemy> ().Where (e => e.gameObject.activeSelf).ToArray ();
 	}
 
-	/// An enemy of the wolf pack, woken and standing just in front of the player.
-	static Enemy WolfInFront (Play play) {
-		Enemy wolf = GameObject.Find ("Wolf 1").GetComponent<Enemy> ();
-		wolf.transform.position = play.Player.transform.position + play.Player.transform.forward * 2f;
-		return wolf;
-	}
-
 	[Fact]
 	public void OfflineStartsThePlayerIntroPoolAmbushAndMusic () {
 		using (Play play = new Play ()) {
@@ -29,7 +22,7 @@ public class CoreGameTests {
 			Assert.Equal ("Player(Clone)", player.name);
 			Assert.Null (player.GetComponent<PhotonView> ());
 			Assert.False (player.IsCameraRotationComplete);
-			Assert.Equal (Controller.GetStrength (), play.Game.uiController.healthSlider.CurrentValue);
+			Assert.Equal (Controller.GetStrength (), play.Health);
 			Assert.Contains ("Build your Magic and Skills in the Offline Map", screen);
 			Assert.Contains ("BackgroundClip (loop)", screen);
 			Assert.Equal (7, play.Game.enemyGenerator.enemyPool.childCount);
@@ -75,10 +68,9 @@ public class CoreGameTests {
 
 	[Fact]
 	public void AttackHurtsColoursAndKillsAnEnemyThatBecomesFood () {
-		using (Play play = new Play ()) {
-			play.Do ("offline", "wait 3");
+		using (Play play = Play.Started ()) {
 			Controller.UpdateCurrency (950);
-			Enemy wolf = WolfInFront (play);
+			Enemy wolf = play.InFront ("Wolf 1", 2);
 			play.Player.ApplyDamage (30, false, false);
 			play.Do ("attack", "attack");
 			Assert.Equal (40, wolf.health);
@@ -89,19 +81,13 @@ public class CoreGameTests {
 			Assert.Equal (Constants.EnemyState.kEnemyDead, wolf.State);
 			Assert.Contains ("text GameUI/CurrencyText: \"" + wolf.rewardValue + "\"", screen);
 			Assert.Contains ("Level Up", screen);
-			Assert.Equal (play.Game.uiController.healthSlider.MaxValue, play.Game.uiController.healthSlider.CurrentValue);
+			Assert.Equal (play.Game.uiController.healthSlider.MaxValue, play.Health);
 			Assert.NotNull (wolf.GetComponent<Food> ());
 			Assert.Equal ("EatEnemy", wolf.tag);
 			play.Do ("attack");
 			Assert.Equal (0, wolf.health);
-		}
-	}
 
-	[Fact]
-	public void EnemyBarTurnsRedAtTenPercent () {
-		using (Play play = new Play ()) {
-			play.Do ("offline", "wait 3");
-			Enemy boss = GameObject.Find ("Bear Boss").GetComponent<Enemy> ();
+			Enemy boss = play.Find<Enemy> ("Bear Boss");
 			boss.ApplyDamage (boss.maxHealth - boss.maxHealth / 10, -1);
 			Assert.Equal (Color.red, boss.energyBar.GetComponent<EnergyBarToolkit.FilledRendererUGUI> ().spriteBarColor);
 			Assert.NotEqual (Constants.EnemyState.kEnemyDead, boss.State);
@@ -125,10 +111,10 @@ public class CoreGameTests {
 			chaser.transform.position = play.Player.transform.position + new Vector3 (0, 0, 6);
 			play.Do ("wait 0.5");
 			Assert.True (chaser.IsProvoked ());
-			float health = play.Game.uiController.healthSlider.CurrentValue;
+			float health = play.Health;
 			play.Do ("wait 4");
 			Assert.Equal (Constants.EnemyState.kEnemyAttacking, chaser.State);
-			Assert.True (play.Game.uiController.healthSlider.CurrentValue <= health - chaser.damageValue / 2);
+			Assert.True (play.Health <= health - chaser.damageValue / 2);
 			chaser.transform.position = play.Player.transform.position + new Vector3 (0, 0, 100);
 			play.Do ("wait 0.5");
 			Assert.Equal (Constants.EnemyState.kEnemyIdle, chaser.State);
@@ -142,8 +128,7 @@ public class CoreGameTests {
 
 	[Fact]
 	public void PlayerDiesAtZeroHealthWithGameOverAndRestartReloads () {
-		using (Play play = new Play ()) {
-			play.Do ("offline", "wait 3");
+		using (Play play = Play.Started ()) {
 			play.Player.ApplyDamage (1000, false, true);
 			string screen = play.Do ("wait 3");
 			Assert.Equal (Constants.PlayerState.kPlayerDead, play.Player.State);
@@ -180,7 +165,7 @@ public class CoreGameTests {
 
 	[Fact]
 	public void SavedDataSurvivesARestartOfTheProgram () {
-		string data = Path.Combine (Path.GetTempPath (), "game-test-restart-" + System.Guid.NewGuid ().ToString ("N"));
+		string data = Play.NewData ();
 		string first = RunHost (data, "offline\nvolume 0.5 0.25\nquit\n");
 		Assert.Contains ("Build your Magic", first);
 		using (Play play = new Play (data)) {
@@ -196,24 +181,20 @@ public class CoreGameTests {
 		}
 	}
 
+	/// The game program run to its end on that saved data and input; returns what it printed.
 	static string RunHost (string data, string input) {
-		ProcessStartInfo info = new ProcessStartInfo ("dotnet", Path.Combine (System.AppContext.BaseDirectory, "Host.dll")) {
-			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
-		};
-		info.Environment["GAME_DATA"] = data;
-		using (Process host = Process.Start (info)) {
+		List<string> lines = new List<string> ();
+		using (Process host = Online.Run ("Host.dll", "", lines, new Dictionary<string, string> { ["GAME_DATA"] = data })) {
 			host.StandardInput.Write (input);
 			host.StandardInput.Close ();
-			string output = host.StandardOutput.ReadToEnd ();
 			host.WaitForExit ();
-			return output;
 		}
+		lock (lines) return string.Join ("\n", lines);
 	}
 
 	[Fact]
 	public void HealthSliderWarnsOncePerFallBelowTwentyPercentAndEmptiesIntoDeath () {
-		using (Play play = new Play ()) {
-			play.Do ("offline", "wait 3");
+		using (Play play = Play.Started ()) {
 			KTSlider health = play.Game.uiController.healthSlider;
 			health.CurrentValue = 25;
 			Assert.DoesNotContain ("Low Energy", play.Do ("wait 0.1"));

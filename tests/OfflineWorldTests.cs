@@ -8,13 +8,6 @@ using Xunit;
 public class OfflineWorldTests {
 	const string Store = "com.quatalin.owl.multiplayer.";
 
-	/// Offline, past the camera intro.
-	static Play Started (string data = null) {
-		Play play = new Play (data);
-		play.Do ("offline", "wait 3");
-		return play;
-	}
-
 	/// Casts lightning until the enemy is dead; returns what the screen showed meanwhile.
 	static string Kill (Play play, Enemy enemy) {
 		string screen = play.Do ("invincible");
@@ -25,29 +18,23 @@ public class OfflineWorldTests {
 		return screen;
 	}
 
-	static Enemy Wolf (Play play, int n, float ahead) {
-		Enemy wolf = play.Find<Enemy> ("Wolf " + n);
-		wolf.transform.position = play.Player.transform.position + play.Player.transform.forward * ahead;
-		return wolf;
-	}
-
 	[Fact]
 	public void MagicInvincibleLastsByStaminaAndSpellsHitAroundOrAhead () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			play.Do ("invincible", "wait 8.5");
 			Assert.True (play.Player.IsInvincible);
 			play.Do ("wait 0.7");
 			Assert.False (play.Player.IsInvincible);
 
 			int damage = play.Player.damageValue;
-			Enemy ahead = Wolf (play, 1, 6), behind = Wolf (play, 2, -6);
+			Enemy ahead = play.InFront ("Wolf 1", 6), behind = play.InFront ("Wolf 2", -6);
 			play.Do ("fireball", "wait 1");
 			Assert.Equal ((80 - damage, 80), (ahead.health, behind.health));
-			Wolf (play, 1, 6);
-			Wolf (play, 2, -6);
+			play.InFront ("Wolf 1", 6);
+			play.InFront ("Wolf 2", -6);
 			play.Do ("frostball", "wait 1");
 			Assert.Equal ((80 - 2 * damage, 80), (ahead.health, behind.health));
-			Wolf (play, 2, -6);
+			play.InFront ("Wolf 2", -6);
 			play.Do ("lightning", "wait 1");
 			Assert.Equal (80 - play.Player.damageValue * Controller.GetStaminaPoints () / 4, behind.health);
 			Assert.Equal (Constants.EnemyState.kEnemyDead, ahead.State);
@@ -56,7 +43,7 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void WalkingIntoAnEnemyTriggerSetsItsGroupChasingAndEnablesTheCallButton () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			string screen = play.Do ("move 0 1", "wait 4.6", "stop", "wait 0.5");
 			Assert.Contains ("The Wolf Pack is after you!", screen);
 			Assert.Contains ("button CallButton: enabled", screen);
@@ -83,6 +70,8 @@ public class OfflineWorldTests {
 			Assert.True (play.Player.transform.InverseTransformPoint (owl.transform.position).z < 0);
 			Assert.Equal (0f, owl.transform.position.y);
 			play.Do ("wait 14.7");
+			Enemy prefab = Resources.Load<Enemy> ("Enemies/Owl");
+			Assert.Equal (((int)(prefab.maxHealth * 0.3f), (int)(prefab.damageValue * 0.3f)), (owl.health, owl.damageValue));
 			Assert.NotEqual (Constants.EnemyState.kEnemyRunAway, owl.State);
 			play.Do ("wait 0.5");
 			Assert.Equal (Constants.EnemyState.kEnemyRunAway, owl.State);
@@ -94,22 +83,9 @@ public class OfflineWorldTests {
 	}
 
 	[Fact]
-	public void AmbushEnemyHasThirtyPercentOfItsHealthAndDamage () {
-		using (Play play = new Play ()) {
-			play.Game.amubshController.ambushStartingTimeRange = 0.1f;
-			play.Game.amubshController.ambushEndingTimeRange = 0.1f;
-			play.Do ("offline", "wait 7");
-			Enemy prefab = Resources.Load<Enemy> ("Enemies/Owl");
-			Enemy owl = Object.FindObjectsOfType<Enemy> ().First (e => e.isAmbushEnemy);
-			Assert.Equal ((int)(prefab.maxHealth * 0.3f), owl.health);
-			Assert.Equal ((int)(prefab.damageValue * 0.3f), owl.damageValue);
-		}
-	}
-
-	[Fact]
 	public void BossWarnsOnceAndItsKillShowsTheTaskRecordsItAndHidesItsGroupNextStart () {
 		string data;
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			data = play.Data;
 			Enemy boss = play.Find<Enemy> ("Bear Boss");
 			play.Player.transform.position = new Vector3 (0, 0, 134);
@@ -123,7 +99,7 @@ public class OfflineWorldTests {
 			Assert.Contains ("Boss Defeated", screen);
 			Assert.True (Controller.IsBossKilled (boss.GetComponent<EnemyBoss> ().bossType));
 		}
-		using (Play play = Started (data)) {
+		using (Play play = Play.Started (data)) {
 			Assert.Null (GameObject.Find ("BossGroup"));
 			Assert.NotNull (GameObject.Find ("WolfPack"));
 		}
@@ -131,16 +107,16 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void ClanBossKillsReportEachClanAndWhenAllAreDown () {
-		using (Play play = Started ()) {
-			play.PlaceAt (new Vector3 (150, 0, 0));
+		using (Play play = Play.Started ()) {
+			play.PlaceAt (150, 0);
 			string screen = Kill (play, play.Find<Enemy> ("Clan Boss"));
 			Assert.Contains ("Clan Boss Defeated!", screen);
 			Assert.True (Controller.IsEnemyClanKilled (1));
 			Assert.False (Controller.AreAllEnemyClansDefeated ());
 		}
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			for (int clan = 2; clan <= Controller.enemyClanCount; clan++) Controller.KillEnemyClan (clan);
-			play.PlaceAt (new Vector3 (150, 0, 0));
+			play.PlaceAt (150, 0);
 			string screen = Kill (play, play.Find<Enemy> ("Clan Boss"));
 			Assert.Contains ("All Clans have been Defeated!!", screen);
 			Assert.DoesNotContain ("Clan Boss Defeated!", screen);
@@ -150,9 +126,9 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void HelpAnswersByChasersAndFamilyWithCallSoundAndHowl () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Assert.DoesNotContain ("HelpText", play.Do ("help"));
-			play.PlaceAt (new Vector3 (0, 0, 55));
+			play.PlaceAt (0, 55);
 			string screen = play.Do ("help");
 			Assert.Contains ("text HelpText: \"Help is on the Way\"", screen);
 			Assert.Contains ("sound: callClips", screen);
@@ -164,7 +140,7 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void FlyRaisesAndLandsAndPortMovesFromPortalToPortal () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Transform model = play.Player.model.transform;
 			play.Do ("fly", "wait 3");
 			Assert.True (model.localPosition.y > 9f);
@@ -176,7 +152,7 @@ public class OfflineWorldTests {
 			Assert.Contains ("sound: portalClip", screen);
 			play.Do ("port");
 			Assert.Equal (new Vector3 (0, 0, -4), play.Player.transform.position);
-			play.PlaceAt (new Vector3 (30, 0, 30));
+			play.PlaceAt (30, 30);
 			Assert.DoesNotContain ("portalClip", play.Do ("port"));
 			Assert.Equal (new Vector3 (30, 0, 30), play.Player.transform.position);
 		}
@@ -199,7 +175,7 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void ApprovedPurchasesGrantRemoveAdsAndThePointPacks () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			play.Player.ApplyDamage (1000, false, false);
 			play.Do ("wait 3");
 			KTInApp.SharedController ().Approve (Store + "removeads");
@@ -213,23 +189,21 @@ public class OfflineWorldTests {
 
 	[Fact]
 	public void InvincibilityBlocksDamageUntilItEnds () {
-		using (Play play = Started ()) {
-			KTSlider health = play.Game.uiController.healthSlider;
-			play.PlaceAt (new Vector3 (0, 0, 55));
-			play.Do ("wait 3");
-			float hurt = health.CurrentValue;
+		using (Play play = Play.Started ()) {
+			play.PlaceAt (0, 55, 3.1f);
+			float hurt = play.Health;
 			Assert.True (hurt < 100f);
 			play.Do ("invincible", "wait 8");
-			Assert.Equal (hurt, health.CurrentValue);
+			Assert.Equal (hurt, play.Health);
 		}
 	}
 
 	[Fact]
 	public void VolumeSetsMusicAndEffectsSourcesIncludingEnemiesAndIsSaved () {
 		string data;
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			data = play.Data;
-			play.PlaceAt (new Vector3 (0, 0, -30));
+			play.PlaceAt (0, -30);
 			Enemy wolf = play.Find<Enemy> ("Wolf 1");
 			play.Do ("wait 1", "menu", "volume 0.2 0.6", "resume");
 			AudioSource[] sources = Object.FindObjectsOfType<AudioSource> ();

@@ -27,15 +27,16 @@ public class Online : IDisposable {
 		string port = ((IPEndPoint)probe.LocalEndpoint).Port.ToString ();
 		probe.Stop ();
 		server = Run ("PhotonServer.dll", port, serverLines, null);
-		Wait (() => serverLines.Any (l => l.Contains ("listening")), 10, "server start");
-		hostData = hostData ?? Path.Combine (Path.GetTempPath (), "game-test-" + Guid.NewGuid ().ToString ("N"));
+		Wait (() => { lock (serverLines) return serverLines.Any (l => l.Contains ("listening")); }, 10, "server start");
+		hostData = hostData ?? Play.NewData ();
 		host = Run ("Host.dll", "", hostLines, new Dictionary<string, string> { ["GAME_DATA"] = hostData, ["PHOTON_PORT"] = port, ["ROOM_SIZE"] = roomSize.ToString () });
 		Environment.SetEnvironmentVariable ("PHOTON_PORT", port);
 		Environment.SetEnvironmentVariable ("ROOM_SIZE", roomSize.ToString ());
 		Play = new Play ();
 	}
 
-	static Process Run (string dll, string args, List<string> lines, Dictionary<string, string> env) {
+	/// Starts dotnet on a program beside the tests, with extra environment; each printed line is added to lines.
+	public static Process Run (string dll, string args, List<string> lines, Dictionary<string, string> env) {
 		ProcessStartInfo info = new ProcessStartInfo ("dotnet", Path.Combine (AppContext.BaseDirectory, dll) + " " + args) {
 			RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
 		};
@@ -79,7 +80,7 @@ public class Online : IDisposable {
 	/// Runs the test's game frame by frame until done, noting each popup text.
 	public void Until (Func<bool> done, double seconds = 10) {
 		Stopwatch watch = Stopwatch.StartNew ();
-		MatchMakerPopup popup = Play.Game.GetComponent<PhotonMatchMaker> ().matchMakerPopup;
+		MatchMakerPopup popup = Popup;
 		while (true) {
 			if (popup.IsVisible () && Statuses.LastOrDefault () != popup.statusText.text) Statuses.Add (popup.statusText.text);
 			if (done ()) return;
@@ -112,6 +113,9 @@ public class Online : IDisposable {
 		Play.Do ("wait 0.1");
 		return said;
 	}
+
+	/// The test's match-maker popup.
+	public MatchMakerPopup Popup { get { return Play.Game.GetComponent<PhotonMatchMaker> ().matchMakerPopup; } }
 
 	/// The other players' copies in the test's game.
 	public KTPlayer[] Others { get { return UnityEngine.Object.FindObjectsOfType<KTPlayer> ().Where (p => p != Play.Player && p.GetComponent<PhotonView> ()).ToArray (); } }

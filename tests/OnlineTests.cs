@@ -28,7 +28,7 @@ public class OnlineTests {
 	public void ABiggerRoomCountsDownAndStartsWithWhoeverIsThereWhileCloseAndLeaveLeave () {
 		using (Online online = new Online (3)) {
 			online.Expect ("Joined Game. Waiting for 2 more Players!", online.Send ("online"));
-			MatchMakerPopup popup = online.Play.Game.GetComponent<PhotonMatchMaker> ().matchMakerPopup;
+			MatchMakerPopup popup = online.Popup;
 			foreach (string button in new[] { "leave", "close", "" }) {
 				online.Play.Do ("online");
 				online.Until (() => PhotonNetwork.room != null && popup.timerText.gameObject.activeSelf);
@@ -50,20 +50,25 @@ public class OnlineTests {
 		}
 	}
 
-	static string Saved (string name, int strength, int look) {
+	/// Saves a name, strength and look (skin and tattoo) in the running game's data.
+	static void Saved (string name, int strength, int look) {
 		KTPlayerPrefs.SetString ("UserName", name);
 		KTPlayerPrefs.SetInt ("Strength", strength);
 		KTPlayerPrefs.SetInt ("StrengthSaved", 1);
 		KTPlayerPrefs.SetInt ("TextureIndex0", look);
 		KTPlayerPrefs.SetInt ("TatooIndex0", look);
-		return Application.persistentDataPath;
+	}
+
+	/// A pair whose host game starts from saved data with that name, strength and look.
+	static Online HostSaved (string name, int strength, int look) {
+		string data = Play.NewData ();
+		using (new Play (data)) Saved (name, strength, look);
+		return new Online (hostData: data);
 	}
 
 	[Fact]
 	public void EachPlayerAppearsWithItsLookAndTheMasterSpawnsEnemiesAtFreePlaces () {
-		string data;
-		using (new Play ()) data = Saved ("Bea", 150, 1);
-		using (Online online = new Online (hostData: data)) {
+		using (Online online = HostSaved ("Bea", 150, 1)) {
 			Saved ("Ann", 120, 0);
 			string host = online.Join (true) + online.Send ("wait 0.1");
 			KTPlayer me = online.Play.Player, other = online.Others.Single ();
@@ -87,7 +92,7 @@ public class OnlineTests {
 			Assert.True (places.Length > 0 && expected.Length == enemies.Length);
 			foreach (var (at, name) in expected) Assert.Single (enemies, e => e.name == name && Vector3.Distance (e.transform.position, at) < 10);
 			Assert.All (online.Play.Game.GetComponent<NetworkFoodConfigurer> ().foodItemsParent.Cast<Transform> (), f => Assert.NotNull (f.GetComponent<NetworkFood> ()));
-			Assert.NotNull (GameObject.Find ("BonusWizard").GetComponent<bl_MiniMapItem> ());
+			Assert.NotNull (online.Play.Find<bl_MiniMapItem> ("BonusWizard"));
 		}
 	}
 
@@ -104,7 +109,7 @@ public class OnlineTests {
 			PhotonNetwork.Destroy (wolf.gameObject);
 
 			online.Play.Player.transform.rotation = Quaternion.Euler (0, 90, 0);
-			online.Play.PlaceAt (new Vector3 (4, 0, 0));
+			online.Play.PlaceAt (4, 0);
 			online.Play.Do ("attack", "invincible");
 			string host = online.Expect ("bar HealthSlider:");
 			Assert.Contains ("invincibilityClip", host + online.Send ("wait 0.1"));
@@ -119,12 +124,10 @@ public class OnlineTests {
 
 	[Fact]
 	public void TheKilledPlayerLosesTheOtherWinsAndBothGoBackToTheMenuWithTheirScores () {
-		string data;
-		using (new Play ()) data = Saved ("", 5, 0);
-		using (Online online = new Online (hostData: data)) {
+		using (Online online = HostSaved ("", 5, 0)) {
 			online.Join ();
 			online.Play.Player.transform.rotation = Quaternion.Euler (0, 90, 0);
-			online.Play.PlaceAt (new Vector3 (6, 0, 0));
+			online.Play.PlaceAt (6, 0);
 			online.Play.Do ("attack");
 			Assert.Contains ("You Died! You lost the Game!", online.Expect ("You Died!"));
 			online.Until (() => online.Play.Game.uiController.scoreText.text == "Score: 7");
@@ -150,13 +153,13 @@ public class OnlineTests {
 			online.Until (() => wizard == null);
 			Assert.Equal (0, Controller.GetCurrency ());
 
-			online.Play.PlaceAt (new Vector3 (0, 0, -30));
+			online.Play.PlaceAt (0, -30);
 			online.Until (() => online.Play.Game.uiController.scoreText.text == "Score: 200");
 			Assert.Equal (PhotonNetwork.player.ID, bonfire.ownerId);
 			host = online.Expect ("bonFireStartClip");
 			Assert.DoesNotContain ("CurrencyText", host);
 
-			online.Play.PlaceAt (new Vector3 (0, 0, -14));
+			online.Play.PlaceAt (0, -14);
 			online.Play.Do ("eat");
 			online.Until (() => food == null);
 		}
@@ -197,7 +200,7 @@ public class OnlineTests {
 	public void AViewTakenOverFromTheOtherIsMovedOnlyByItsNewOwner () {
 		using (Online online = new Online ()) {
 			online.Join (true, true);
-			NetworkEnemy giant = GameObject.Find ("Giant_1(Clone)").GetComponent<NetworkEnemy> ();
+			NetworkEnemy giant = online.Play.Find<NetworkEnemy> ("Giant_1(Clone)");
 			Vector3 away = new Vector3 (0, 0, -80);
 			giant.transform.position = away;
 			online.Both (1);
@@ -213,9 +216,7 @@ public class OnlineTests {
 
 	[Fact]
 	public void TheStreamCarriesPositionTurnSpeedsHealthAndHeightInOrder () {
-		string data;
-		using (new Play ()) data = Saved ("", 150, 0);
-		using (Online online = new Online (hostData: data)) {
+		using (Online online = HostSaved ("", 150, 0)) {
 			online.Join ();
 			KTPlayer other = online.Others.Single ();
 			string host = online.Send ("move 0.6 0.8", "wait 0.5", "fly", "wait 2");

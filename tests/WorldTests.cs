@@ -12,28 +12,13 @@ using Xunit;
 /// </summary>
 public class WorldTests {
 
-	/// Offline, past the camera intro.
-	static Play Started (string data = null) {
-		Play play = new Play (data);
-		play.Do ("offline", "wait 3");
-		return play;
-	}
-
-	/// Puts the player there and returns what the screen showed in the next moment.
-	static string StepTo (Play play, float x, float z, float seconds = 0.1f) {
-		play.Player.transform.position = new Vector3 (x, 0, z);
-		return play.Do ("wait " + seconds.ToString (System.Globalization.CultureInfo.InvariantCulture));
-	}
-
 	static bool Playing (string clip) {
 		return Object.FindObjectsOfType<AudioSource> ().Any (s => s.isPlaying && s.clip.name == clip);
 	}
 
-	static float Health (Play play) { return play.Game.uiController.healthSlider.CurrentValue; }
-
 	[Fact]
 	public void WalkingIntoTheMushroomAndEatingItGivesAThousandAndRemovesIt () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Assert.Contains ("panel EatButton: shown", play.Do ("move 0 1", "wait 1", "stop"));
 			string screen = play.Do ("eat");
 			Assert.Contains ("sound: mushroomClip", screen);
@@ -47,31 +32,30 @@ public class WorldTests {
 
 	[Fact]
 	public void EatButtonShowsWhileFoodOrMushroomIsInReachAndHidesOnLeaving () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			GameObject eat = play.Game.uiController.eatButton;
 			Assert.Contains ("panel EatButton: shown", play.Do ("move 0 1", "wait 1"));
 			Assert.Contains ("panel EatButton: hidden", play.Do ("wait 0.5", "stop"));
 			Assert.NotNull (GameObject.Find ("Mushroom"));
-			StepTo (play, 0, -14);
+			play.PlaceAt (0, -14);
 			Assert.True (eat.activeSelf);
-			StepTo (play, 0, -8);
+			play.PlaceAt (0, -8);
 			Assert.False (eat.activeSelf);
 		}
 	}
 
 	[Fact]
 	public void EatingFoodOrADeadEnemyHealsAndTheBodyIsRemovedAsEaten () {
-		using (Play play = Started ()) {
-			StepTo (play, 0, -14);
+		using (Play play = Play.Started ()) {
+			play.PlaceAt (0, -14);
 			play.Player.ApplyDamage (40, false, false);
 			Assert.Contains ("sound: eatClip", play.Do ("eat"));
 			play.Do ("wait 1.5");
-			Assert.Equal (85f, Health (play));
+			Assert.Equal (85f, play.Health);
 			Assert.False (play.Game.uiController.eatButton.activeSelf);
 
-			Enemy wolf = play.Find<Enemy> ("Wolf 1");
-			StepTo (play, -40, 10);
-			wolf.transform.position = play.Player.transform.position + play.Player.transform.forward * 2f;
+			play.PlaceAt (-40, 10);
+			Enemy wolf = play.InFront ("Wolf 1", 2);
 			play.Do ("attack", "attack", "attack", "attack", "wait 1");
 			Assert.Equal (Constants.EnemyState.kEnemyDead, wolf.State);
 			Assert.True (play.Game.uiController.eatButton.activeSelf);
@@ -79,7 +63,7 @@ public class WorldTests {
 			Assert.Contains ("sound: eatClip", play.Do ("eat"));
 			Assert.False (wolf.GetComponent<EnemyEatTransform> ().CanBeEaten ());
 			play.Do ("wait 1.5");
-			Assert.Equal (75f, Health (play));
+			Assert.Equal (75f, play.Health);
 			Assert.Equal (Constants.EnemyState.kEnemyEaten, wolf.State);
 			Assert.False (wolf.gameObject.activeSelf);
 		}
@@ -87,27 +71,27 @@ public class WorldTests {
 
 	[Fact]
 	public void DyingWhileEatingDropsTheFood () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Food food = play.Find<Food> ("Food 1");
-			StepTo (play, 0, -14);
+			play.PlaceAt (0, -14);
 			play.Do ("eat");
 			Assert.False (food.GetComponent<Collider> ().enabled);
 			play.Player.ApplyDamage (1000, false, false);
 			play.Do ("wait 1.5");
 			Assert.True (food.GetComponent<Collider> ().enabled);
-			Assert.Equal (0f, Health (play));
+			Assert.Equal (0f, play.Health);
 		}
 	}
 
 	[Fact]
 	public void DrinkingAtWaterLoopsTheSoundAndRefillsWaterUntilStopped () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Slider water = play.Game.uiController.waterSlider;
 			water.value = 10;
 			play.Do ("drink", "wait 1");
 			Assert.False (Playing ("drinkClip"));
 			Assert.Equal (10f, water.value);
-			StepTo (play, 25, 0);
+			play.PlaceAt (25, 0);
 			Assert.Contains ("sound: drinkClip (loop)", play.Do ("drink", "wait 2"));
 			Assert.Equal (100f, water.value);
 			Assert.True (Playing ("drinkClip"));
@@ -118,7 +102,7 @@ public class WorldTests {
 
 	[Fact]
 	public void TouchingTheBonfirePaysPlaysStartThenLoopShowsTheCutSceneAndSavesTheUnlock () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Bonfire bonfire = play.Find<Bonfire> ("Bonfire");
 			string screen = play.Do ("move 0 -1", "wait 2.45", "stop");
 			Assert.Contains ("You got 200 free points!", screen);
@@ -135,38 +119,38 @@ public class WorldTests {
 
 	[Fact]
 	public void StandingInTheFireBurnsTheFeetEveryTwoSecondsUntilLeaving () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			GameObject smoke = play.Player.transform.Find ("FeetSmoke").gameObject;
-			StepTo (play, 0, -30);
+			play.PlaceAt (0, -30);
 			play.Do ("wait 0.5");
 			Assert.True (smoke.activeSelf);
-			Assert.Equal (100f, Health (play));
+			Assert.Equal (100f, play.Health);
 			play.Do ("wait 1.6");
-			Assert.Equal (95f, Health (play));
+			Assert.Equal (95f, play.Health);
 			play.Do ("wait 2");
-			Assert.Equal (90f, Health (play));
-			StepTo (play, 0, -20);
+			Assert.Equal (90f, play.Health);
+			play.PlaceAt (0, -20);
 			Assert.False (smoke.activeSelf);
 			play.Do ("wait 5");
-			Assert.Equal (90f, Health (play));
+			Assert.Equal (90f, play.Health);
 		}
 	}
 
 	[Fact]
 	public void UnlockedBonfireIsLitAndPaysNothingAgainEvenAfterARestart () {
 		string data;
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			data = play.Data;
-			StepTo (play, 0, -30, 3);
-			StepTo (play, 0, -15);
-			Assert.DoesNotContain ("bonFireStartClip", StepTo (play, 0, -30, 3));
+			play.PlaceAt (0, -30, 3);
+			play.PlaceAt (0, -15);
+			Assert.DoesNotContain ("bonFireStartClip", play.PlaceAt (0, -30, 3));
 			Assert.Equal (200, Controller.GetCurrency ());
 		}
-		using (Play play = Started (data)) {
+		using (Play play = Play.Started (data)) {
 			Bonfire bonfire = play.Find<Bonfire> ("Bonfire");
 			Assert.True (bonfire.fireObj.activeSelf);
 			Assert.Null (bonfire.GetComponent<bl_MiniMapItem> ());
-			string screen = StepTo (play, 0, -30, 3);
+			string screen = play.PlaceAt (0, -30, 3);
 			Assert.DoesNotContain ("free points", screen);
 			Assert.DoesNotContain ("bonFireStartClip", screen);
 			Assert.DoesNotContain ("CutSceneCamera", screen);
@@ -176,7 +160,7 @@ public class WorldTests {
 
 	[Fact]
 	public void TouchingTheFamilyMemberPlaysTheSceneThenItIsFamilyAndLeavesOutOfView () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Parent family = play.Find<Parent> ("FamilyMember");
 			Transform cam = Camera.main.transform, head = play.Player.transform.Find ("TargetHead");
 			string screen = play.Do ("move -1 0", "wait 0.7", "stop", "move 0 1", "wait 1.5");
@@ -192,20 +176,20 @@ public class WorldTests {
 			Assert.True (play.Player.isControllable);
 			Assert.True (cam.GetComponent<KTCamera> ().enabled);
 			Assert.Equal (LayerMask.NameToLayer ("Family"), family.gameObject.layer);
-			StepTo (play, 0, 20);
+			play.PlaceAt (0, 20);
 			Assert.True (family);
-			StepTo (play, 250, 0);
+			play.PlaceAt (250, 0);
 			Assert.False (family);
 		}
 	}
 
 	[Fact]
 	public void HalfTheQuestionMarksShowAndTouchingOneGivesPointsWithItsSound () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			SurpriseObject[] shown = GameObject.Find ("QuestionMarks").GetComponentsInChildren<SurpriseObject> ();
 			Assert.Equal (4, shown.Length);
 			Vector3 at = shown[0].transform.position;
-			string screen = StepTo (play, at.x, at.z);
+			string screen = play.PlaceAt (at.x, at.z);
 			Assert.Contains ("sound: touchQuestionMarkClip", screen);
 			Assert.Contains ("text GameUI/CurrencyText: \"50\"", screen);
 			Assert.False (shown[0].gameObject.activeSelf);
@@ -231,8 +215,8 @@ public class WorldTests {
 
 	[Fact]
 	public void MapIconsArePlacedAndSizedByTheMapCamera () {
-		using (Play play = Started ()) {
-			StepTo (play, 50, 100);
+		using (Play play = Play.Started ()) {
+			play.PlaceAt (50, 100);
 			play.Do ("map");
 			FullScreenMap map = play.Game.fullMiniMap.GetComponent<FullScreenMap> ();
 			RectTransform fire = map.iconsParent.GetComponentsInChildren<Image> ().First (i => i.sprite.name == "map_fire").GetComponent<RectTransform> ();
@@ -244,21 +228,21 @@ public class WorldTests {
 
 	[Fact]
 	public void OutOfViewEnemiesPauseAndResumeDeadOnesLeaveTheCountAndFragmentsGo () {
-		using (Play play = Started ()) {
+		using (Play play = Play.Started ()) {
 			Enemy idle = play.Find<Enemy> ("Bear Boss"), dead = play.Find<Enemy> ("Wolf 2");
 			Assert.NotNull (GameObject.Find ("RockFragment"));
 			FieldInfo total = typeof(EnemyGenerator).GetField ("totalEnemies", BindingFlags.NonPublic | BindingFlags.Instance);
 			dead.transform.position = Vector3.zero;
 			dead.ApplyDamage (dead.maxHealth, -1);
 			int count = (int)total.GetValue (play.Game.enemyGenerator);
-			StepTo (play, 0, 250);
+			play.PlaceAt (0, 250);
 			Assert.Equal (count - 1, (int)total.GetValue (play.Game.enemyGenerator));
 			Assert.True (idle.energyBar.gameObject.activeSelf);
 			Assert.Null (GameObject.Find ("RockFragment"));
-			StepTo (play, 0, -130);
+			play.PlaceAt (0, -130);
 			Assert.False (idle.energyBar.gameObject.activeSelf);
 			Assert.Equal (RigidbodyConstraints.FreezeAll, idle.GetComponent<Rigidbody> ().constraints);
-			StepTo (play, 0, 0);
+			play.PlaceAt (0, 0);
 			Assert.True (idle.energyBar.gameObject.activeSelf);
 			Assert.Equal (Constants.EnemyState.kEnemyIdle, idle.State);
 		}
@@ -266,9 +250,9 @@ public class WorldTests {
 
 	[Fact]
 	public void BumpingThePropPlaysItsSound () {
-		using (Play play = Started ()) {
-			Assert.DoesNotContain ("rockHitClip", StepTo (play, 0, -40));
-			Assert.Contains ("sound: rockHitClip", StepTo (play, 0, -45));
+		using (Play play = Play.Started ()) {
+			Assert.DoesNotContain ("rockHitClip", play.PlaceAt (0, -40));
+			Assert.Contains ("sound: rockHitClip", play.PlaceAt (0, -45));
 		}
 	}
 

@@ -53,9 +53,8 @@ namespace UnityEngine.SceneManagement {
 			if (pending == null) return;
 			string name = pending;
 			pending = null;
-			foreach (GameObject go in EngineLoop.objects.ToArray()) if (!go.destroyed && go.tr.par == null && !go.keep && !go.asset) EngineLoop.Kill(go);
-			EngineLoop.objects.RemoveAll(g => g.destroyed);
-			EngineLoop.behaviours.RemoveAll(b => b.destroyed);
+			foreach (GameObject go in EngineLoop.objects) if (go.tr.par == null && !go.keep && !go.asset) EngineLoop.Destroy(go, 0f);
+			EngineLoop.FlushDestroys();
 			active = name;
 			EngineLoop.Build(builders[name]);
 		}

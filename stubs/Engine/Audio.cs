@@ -4,11 +4,10 @@ namespace UnityEngine {
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public class AudioClip : Object {
-		public int samples, channels = 1, frequency = 44100;
-		public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
+		public float length { get; private set; }
 		/// A blank placeholder clip; length = lengthSamples / frequency.
 		public static AudioClip Create (string name, int lengthSamples, int channels, int frequency, bool stream) {
-			return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+			return new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
 		}
 	}
 

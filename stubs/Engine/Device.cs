@@ -24,23 +24,23 @@ namespace UnityEngine {
 		}
 	}
 
-	/// Kept as JSON in PlayerPrefs.json under Application.persistentDataPath, so values survive a restart.
+	/// Kept as JSON in PlayerPrefs.json under Application.persistentDataPath, written by Save (and on Quit), so values survive a restart.
 	public static class PlayerPrefs {
 		static Dictionary<string, string> values;
 		static string loadedFrom;
-		static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 		static Dictionary<string, string> Values {
 			get {
-				if (values == null || loadedFrom != File_) {
-					loadedFrom = File_;
+				if (values == null || loadedFrom != FilePath) {
+					loadedFrom = FilePath;
 					values = File.Exists(loadedFrom) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(loadedFrom)) : new Dictionary<string, string>();
 				}
 				return values;
 			}
 		}
-		public static void SetString (string key, string value) { Values[key] = value; Save(); }
+		public static void SetString (string key, string value) { Values[key] = value; }
 		public static string GetString (string key, string defaultValue = "") { return Values.TryGetValue(key, out string v) ? v : defaultValue; }
-		public static void DeleteAll () { Values.Clear(); Save(); }
+		public static void DeleteAll () { Values.Clear(); }
 		public static void Save () {
 			if (values == null) return;
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(loadedFrom)));
@@ -56,9 +56,8 @@ namespace UnityEngine {
 		public static int sleepTimeout = SleepTimeout.SystemSetting;
 	}
 
-	public enum KeyCode {
-		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32
-	}
+	/// The one key the host feeds.
+	public enum KeyCode { Escape = 27 }
 
 	public static class Input {
 		static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 
 namespace UnityEngine {
@@ -16,7 +15,7 @@ namespace UnityEngine {
 		public static float fixedDeltaTime = 0.02f;
 		public static float deltaTime { get { return inFixed ? fixedDeltaTime : EngineLoop.FrameTime * timeScale; } }
 		public static float unscaledDeltaTime { get { return EngineLoop.FrameTime; } }
-		public static float time { get { return (float)(inFixed ? fixedNow : now); } }
+		public static float time { get { return (float)EngineLoop.Now; } }
 	}
 
 	public class YieldInstruction { }
@@ -41,7 +40,10 @@ namespace UnityEngine {
 
 		internal class Pending { internal MonoBehaviour owner; internal string method; internal double due; internal float rate; }
 		internal static readonly List<GameObject> objects = new List<GameObject>();
-		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		/// Every component added to an object (not the transforms), in the order added: messages,
+		/// physics and rendering go through it.
+		internal static readonly List<Component> components = new List<Component>();
+		internal static MonoBehaviour[] Behaviours () { return components.OfType<MonoBehaviour>().ToArray(); }
 		internal static readonly List<Pending> invokes = new List<Pending>();
 		internal static readonly List<Coroutine> routines = new List<Coroutine>();
 		static readonly List<(Object obj, double due)> timedDestroys = new List<(Object, double)>();
@@ -55,7 +57,7 @@ namespace UnityEngine {
 			Time.unscaled += FrameTime;
 			Time.now += FrameTime * Time.timeScale;
 			Input.NextFrame();
-			foreach (MonoBehaviour b in behaviours.ToArray()) {
+			foreach (MonoBehaviour b in Behaviours()) {
 				if (b.started || !b.enabledCalled || b.destroyed || b.dying) continue;
 				b.started = true;
 				if (Call(b, "Start") is IEnumerator e) StartRoutine(b, e, "Start");
@@ -78,67 +80,50 @@ namespace UnityEngine {
 			SceneManagement.SceneManager.LoadPending();
 		}
 
-		/// Runs frames for that much game time (frames run even while timeScale is 0).
-		public static void Run (float seconds) {
-			int n = (int)Math.Round(seconds / FrameTime);
-			for (int i = 0; i < n && !QuitRequested; i++) Step();
-		}
-
 		/// Sends OnApplicationPause(paused) to every active behaviour.
 		public static void SendApplicationPause (bool paused) { SendAll("OnApplicationPause", paused); }
 		internal static void SendAll (string message, object arg) {
-			foreach (MonoBehaviour b in behaviours.ToArray()) if (b.enabledCalled && !b.destroyed) Call(b, message, arg);
+			foreach (MonoBehaviour b in Behaviours()) if (b.enabledCalled && !b.destroyed) Call(b, message, arg);
 		}
 
 		/// Destroys every object and clears scenes, prefabs, input and time (tests running several games).
 		public static void ResetWorld () {
 			foreach (GameObject go in objects.ToArray()) if (go.tr.par == null) Kill(go);
-			foreach (GameObject go in objects) { go.destroyed = true; foreach (Component c in go.comps) c.destroyed = true; }
-			objects.Clear(); behaviours.Clear(); invokes.Clear(); routines.Clear(); timedDestroys.Clear(); destroys.Clear();
+			objects.Clear(); components.Clear(); invokes.Clear(); routines.Clear(); timedDestroys.Clear(); destroys.Clear();
 			suspend = 0;
 			Time.now = Time.unscaled = Time.fixedNow = 0; Time.frames = 0; Time.timeScale = 1f; Time.fixedDeltaTime = 0.02f; Time.inFixed = false;
 			QuitRequested = false;
-			Input.Clear(); Physics.Clear(); Renderer.Clear(); Camera.Clear(); Resources.Clear(); SceneManagement.SceneManager.Clear(); PlayerPrefs.Forget();
+			Input.Clear(); Physics.Clear(); Resources.Clear(); SceneManagement.SceneManager.Clear(); PlayerPrefs.Forget();
 		}
 
 		static void Send (string message) {
-			foreach (MonoBehaviour b in behaviours.ToArray()) if (b.started && b.enabledCalled && !b.destroyed) Call(b, message);
+			foreach (MonoBehaviour b in Behaviours()) if (b.started && b.enabledCalled && !b.destroyed) Call(b, message);
 		}
 
 		#region Messages
-		class Msg { internal Func<object, object, object> call; internal Type arg; }
-		static readonly Dictionary<(Type, string), Msg> cache = new Dictionary<(Type, string), Msg>();
+		static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
 
-		static Msg Find (Type type, string name) {
-			if (cache.TryGetValue((type, name), out Msg m)) return m;
-			MethodInfo mi = null;
+		/// The method a message calls: the nearest by that name with at most one parameter, fewest first.
+		static MethodInfo Find (Type type, string name) {
+			if (cache.TryGetValue((type, name), out MethodInfo mi)) return mi;
 			for (Type t = type; t != null && mi == null; t = t.BaseType)
 				mi = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
 					.Where(x => x.Name == name && x.GetParameters().Length <= 1 && !x.IsGenericMethod).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
-			if (mi != null) {
-				ParameterExpression o = Expression.Parameter(typeof(object)), a = Expression.Parameter(typeof(object));
-				ParameterInfo[] ps = mi.GetParameters();
-				Expression call = Expression.Call(Expression.Convert(o, mi.DeclaringType), mi, ps.Select(p => (Expression)Expression.Convert(a, p.ParameterType)));
-				Expression body = mi.ReturnType == typeof(void) ? Expression.Block(call, Expression.Constant(null)) : Expression.Convert(call, typeof(object));
-				m = new Msg { call = Expression.Lambda<Func<object, object, object>>(body, o, a).Compile(), arg = ps.Length == 1 ? ps[0].ParameterType : null };
-			}
-			cache[(type, name)] = m;
-			return m;
+			return cache[(type, name)] = mi;
 		}
 
 		/// Calls a message (private or public method found by name); an exception is logged, as the engine does.
+		/// A missing value-type argument arrives as its default.
 		internal static object Call (Component target, string name, object arg = null) {
-			Msg m = Find(target.GetType(), name);
-			if (m == null) return null;
-			if (m.arg != null && arg == null && m.arg.IsValueType) arg = Activator.CreateInstance(m.arg);
-			try { return m.call(target, arg); }
+			MethodInfo mi = Find(target.GetType(), name);
+			if (mi == null) return null;
+			try { return mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, mi.GetParameters().Length == 0 ? null : new[] { arg }, null); }
 			catch (Exception e) { Debug.LogException(e); return null; }
 		}
 
 		/// Sends a message to every behaviour of an active object, enabled or not (physics and visibility).
 		internal static void SendTo (GameObject go, string name, object arg) {
-			if (Object.IsNull(go) || !go.live) return;
-			foreach (Component c in go.comps.ToArray()) if (c is MonoBehaviour b && !b.destroyed) Call(b, name, arg);
+			if (!Object.IsNull(go) && go.live) go.SendMessage(name, arg);
 		}
 		#endregion
 
@@ -153,7 +138,7 @@ namespace UnityEngine {
 			if (suspend > 0 || !(c is Behaviour b) || b.destroyed) return;
 			GameObject go = b.go;
 			if (go.live && !b.awoken) { b.awoken = true; b.EngineAwake(); }
-			bool want = go.live && b.enabled && b.awoken && !b.destroyed;
+			bool want = go.live && b.enabled;
 			if (want && !b.enabledCalled) { b.enabledCalled = true; b.EngineEnable(); }
 			else if (!want && b.enabledCalled) { b.enabledCalled = false; b.EngineDisable(); }
 			if (!go.live && b is MonoBehaviour m) StopRoutines(r => r.owner == m);
@@ -173,35 +158,29 @@ namespace UnityEngine {
 			if (obj is GameObject g) foreach (Component c in g.GetComponentsInChildren<Component>(true)) c.dying = true;
 			destroys.Add(obj);
 		}
-		static void FlushDestroys () {
+		/// Destroys what is queued, and what that destroys in turn.
+		internal static void FlushDestroys () {
 			while (destroys.Count > 0) {
 				Object[] list = destroys.ToArray();
 				destroys.Clear();
 				foreach (Object o in list) Kill(o);
 			}
 			objects.RemoveAll(g => g.destroyed);
-			behaviours.RemoveAll(b => b.destroyed);
+			components.RemoveAll(c => c.destroyed);
 		}
-		/// Destroys at once: OnDisable, then OnDestroy for what was awake.
-		internal static void Kill (Object o) {
-			if (o.destroyed) return;
-			if (o is Transform) return;
-			if (o is GameObject g) {
-				List<Component> all = g.GetComponentsInChildren<Component>(true).ToList();
-				foreach (Component c in all) if (c is Behaviour b && b.enabledCalled && !b.destroyed) { b.enabledCalled = false; b.EngineDisable(); }
-				foreach (Component c in all) if (c is Behaviour b && b.awoken && !b.destroyed) b.EngineDestroy();
+		/// Destroys at once (an object with its children, or one component): OnDisable for all, then OnDestroy for what was awake.
+		static void Kill (Object o) {
+			if (o.destroyed || o is Transform) return;
+			GameObject g = o as GameObject;
+			Component[] all = g != null ? g.GetComponentsInChildren<Component>(true) : o is Component one ? new[] { one } : null;
+			if (all == null) { o.destroyed = true; return; }
+			foreach (Behaviour b in all.OfType<Behaviour>()) if (b.enabledCalled) { b.enabledCalled = false; b.EngineDisable(); }
+			foreach (Behaviour b in all.OfType<Behaviour>()) if (b.awoken) b.EngineDestroy();
+			if (g != null) {
 				if (g.tr.par != null) g.tr.par.kids.Remove(g.tr);
 				foreach (Transform t in g.GetComponentsInChildren<Transform>(true)) { t.go.destroyed = true; foreach (Component c in t.go.comps) c.destroyed = true; }
-				foreach (Component c in all) if (c is MonoBehaviour m) Forget(m);
-			} else if (o is Component c) {
-				if (c is Behaviour b) {
-					if (b.enabledCalled) { b.enabledCalled = false; b.EngineDisable(); }
-					if (b.awoken) b.EngineDestroy();
-				}
-				c.destroyed = true;
-				c.go.comps.Remove(c);
-				if (c is MonoBehaviour m) Forget(m);
-			} else o.destroyed = true;
+			} else all[0].go.comps.Remove(all[0]);
+			foreach (Component c in all) { c.destroyed = true; if (c is MonoBehaviour m) Forget(m); }
 		}
 		static void Forget (MonoBehaviour m) { invokes.RemoveAll(p => p.owner == (object)m); StopRoutines(r => r.owner == m); }
 		#endregion

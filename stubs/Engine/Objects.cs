@@ -19,7 +19,7 @@ namespace UnityEngine {
 		public static bool operator != (Object a, Object b) { return !(a == b); }
 		public static implicit operator bool (Object o) { return !IsNull(o); }
 		public override bool Equals (object o) { return o == null ? IsNull(this) : ReferenceEquals(this, o); }
-		public override int GetHashCode () { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
+		public override int GetHashCode () { return base.GetHashCode(); }
 		public override string ToString () { return name + " (" + GetType().FullName + ")"; }
 
 		public static void Destroy (Object obj, float t = 0f) { EngineLoop.Destroy(obj, t); }
@@ -27,17 +27,12 @@ namespace UnityEngine {
 			GameObject go = target is Component c ? c.gameObject : target as GameObject;
 			if (!IsNull(go)) go.transform.root.gameObject.keep = true;
 		}
-		public static T Instantiate<T> (T original) where T : Object { return (T)Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity); }
-		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Clone(original, null, true, position, rotation); }
-		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, true, position, rotation); }
-		public static T Instantiate<T> (T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity); }
-		public static Object Instantiate (Object original) { return Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity); }
-		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation) { return Cloner.Clone(original, null, true, position, rotation); }
+		public static T Instantiate<T> (T original) where T : Object { return (T)Cloner.Clone(original, null); }
+		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Clone(original, (position, rotation)); }
 
 		public static T FindObjectOfType<T> () where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType (Type type) { return Found(type).FirstOrDefault(); }
 		public static T[] FindObjectsOfType<T> () where T : Object { return Found(typeof(T)).Cast<T>().ToArray(); }
-		public static Object[] FindObjectsOfType (Type type) { return Found(type).ToArray(); }
 		static IEnumerable<Object> Found (Type type) {
 			foreach (GameObject go in EngineLoop.objects.ToArray()) {
 				if (!go.live) continue;
@@ -54,14 +49,12 @@ namespace UnityEngine {
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject () : this("New Game Object") { }
-		public GameObject (string name, params Type[] components) {
+		public GameObject (string name) {
 			this.name = name;
 			tr = new Transform();
 			tr.go = this;
 			comps.Add(tr);
 			EngineLoop.objects.Add(this);
-			foreach (Type t in components) AddComponent(t);
 		}
 		public Transform transform { get { return tr; } }
 		public GameObject gameObject { get { return this; } }
@@ -104,24 +97,12 @@ namespace UnityEngine {
 			EngineLoop.Refresh(this);
 			return c;
 		}
-		internal void Attach (Component c) { c.go = this; comps.Add(c); c.Attached(); }
+		internal void Attach (Component c) { c.go = this; comps.Add(c); EngineLoop.components.Add(c); }
 
 		public void SendMessage (string methodName, object value = null) {
 			foreach (Component c in comps.ToArray()) if (c is MonoBehaviour m && !m.destroyed) EngineLoop.Call(m, methodName, value);
 		}
-		public static GameObject Find (string name) {
-			if (name.Contains('/')) {
-				string[] parts = name.Trim('/').Split(new[] { '/' }, 2);
-				foreach (GameObject r in EngineLoop.objects) {
-					if (!r.live || r.tr.par != null || r.name != parts[0]) continue;
-					Transform t = parts.Length > 1 ? r.tr.Find(parts[1]) : r.tr;
-					if (t != null && t.go.live) return t.go;
-				}
-				return null;
-			}
-			foreach (GameObject go in EngineLoop.objects) if (go.live && go.name == name) return go;
-			return null;
-		}
+		public static GameObject Find (string name) { return EngineLoop.objects.FirstOrDefault(go => go.live && go.name == name); }
 	}
 
 	public class Component : Object {
@@ -130,18 +111,14 @@ namespace UnityEngine {
 		public Transform transform { get { return go == null ? null : go.tr; } }
 		public override string name { get { return go.name; } set { go.name = value; } }
 		public string tag { get { return go.tag; } set { go.tag = value; } }
-		public bool CompareTag (string t) { return go.tag == t; }
+		public bool CompareTag (string t) { return go.CompareTag(t); }
 		public T GetComponent<T> () { return go.GetComponent<T>(); }
-		public Component GetComponent (Type type) { return go.GetComponent(type); }
 		public T[] GetComponents<T> () { return go.GetComponents<T>(); }
 		public T GetComponentInChildren<T> (bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
 		public T[] GetComponentsInChildren<T> (bool includeInactive = false) { return go.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T> () { return go.GetComponentInParent<T>(); }
-		public void SendMessage (string methodName, object value = null) { go.SendMessage(methodName, value); }
-		/// Called once the component sits on its object (added or cloned).
-		internal virtual void Attached () { }
-		/// Resets what a clone must not share with its original.
-		internal virtual void Cloned () { destroyed = false; dying = false; }
+		/// Resets what a clone must not share with its original (the Object and Component fields are not copied).
+		internal virtual void Cloned () { }
 	}
 
 	public class Behaviour : Component {
@@ -160,17 +137,16 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Behaviour {
 		public static void print (object message) { Debug.Log(message); }
-		internal override void Attached () { EngineLoop.behaviours.Add(this); }
 		internal override void EngineAwake () { EngineLoop.Call(this, "Awake"); }
 		internal override void EngineEnable () { EngineLoop.Call(this, "OnEnable"); }
 		internal override void EngineDisable () { EngineLoop.Call(this, "OnDisable"); }
 		internal override void EngineDestroy () { EngineLoop.Call(this, "OnDestroy"); }
 
-		public void Invoke (string methodName, float time) { EngineLoop.invokes.Add(new EngineLoop.Pending { owner = this, method = methodName, due = EngineLoop.Now + time, rate = -1f }); }
-		public void InvokeRepeating (string methodName, float time, float repeatRate) { EngineLoop.invokes.Add(new EngineLoop.Pending { owner = this, method = methodName, due = EngineLoop.Now + time, rate = repeatRate }); }
+		public void Invoke (string methodName, float time) { Schedule(methodName, time, -1f); }
+		public void InvokeRepeating (string methodName, float time, float repeatRate) { Schedule(methodName, time, repeatRate); }
+		void Schedule (string methodName, float time, float rate) { EngineLoop.invokes.Add(new EngineLoop.Pending { owner = this, method = methodName, due = EngineLoop.Now + time, rate = rate }); }
 		public void CancelInvoke () { EngineLoop.invokes.RemoveAll(p => p.owner == (object)this); }
 		public void CancelInvoke (string methodName) { EngineLoop.invokes.RemoveAll(p => p.owner == (object)this && p.method == methodName); }
-		public bool IsInvoking () { return EngineLoop.invokes.Any(p => p.owner == (object)this); }
 		public bool IsInvoking (string methodName) { return EngineLoop.invokes.Any(p => p.owner == (object)this && p.method == methodName); }
 
 		public Coroutine StartCoroutine (IEnumerator routine) { return EngineLoop.StartRoutine(this, routine, null); }
@@ -187,10 +163,10 @@ namespace UnityEngine {
 		const System.Reflection.BindingFlags Fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
 			System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
 
-		internal static Object Clone (Object original, Transform parent, bool place, Vector3 position, Quaternion rotation) {
+		/// Without a place, the clone keeps the original's world position and rotation.
+		internal static Object Clone (Object original, (Vector3 position, Quaternion rotation)? place) {
 			if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject src = original is Component oc ? oc.gameObject : original as GameObject;
-			if (src == null) return original;
+			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			List<(Component, Component)> pairs = new List<(Component, Component)>();
 			EngineLoop.suspend++;
@@ -198,11 +174,8 @@ namespace UnityEngine {
 			try {
 				root = Copy(src.tr, null, map, pairs);
 				root.name = src.name + "(Clone)";
-				Transform rt = root.tr;
-				if (place) { rt.localPosition = position; rt.localRotation = rotation; }
-				else if (parent != null) { rt.localPosition = src.tr.localPosition; rt.localRotation = src.tr.localRotation; }
-				else { rt.localPosition = src.tr.position; rt.localRotation = src.tr.rotation; }
-				if (parent != null) rt.SetParent(parent, place);
+				root.tr.localPosition = place?.position ?? src.tr.position;
+				root.tr.localRotation = place?.rotation ?? src.tr.rotation;
 				foreach ((Component from, Component to) in pairs) CopyFields(from, to, map);
 				foreach ((Component from, Component to) in pairs) to.Cloned();
 			} finally { EngineLoop.suspend--; }
@@ -213,7 +186,7 @@ namespace UnityEngine {
 		static GameObject Copy (Transform t, Transform parent, Dictionary<Object, Object> map, List<(Component, Component)> pairs) {
 			GameObject o = t.go, c = new GameObject(o.name);
 			c.self = o.self; c.tag = o.tag; c.layer = o.layer;
-			if (t is RectTransform r) { c.tr.MakeRect(); ((RectTransform)c.tr).anchoredPosition = r.anchoredPosition; ((RectTransform)c.tr).sizeDelta = r.sizeDelta; }
+			if (t is RectTransform r) { c.tr.MakeRect(); ((RectTransform)c.tr).sizeDelta = r.sizeDelta; }
 			if (parent != null) { c.tr.par = parent; parent.kids.Add(c.tr); }
 			c.tr.localPosition = t.localPosition; c.tr.localRotation = t.localRotation; c.tr.localScale = t.localScale;
 			map[o] = c; map[t] = c.tr;
@@ -224,7 +197,7 @@ namespace UnityEngine {
 				map[oc] = cc;
 				pairs.Add((oc, cc));
 			}
-			foreach (Transform k in t.kids.ToArray()) Copy(k, c.tr, map, pairs);
+			foreach (Transform k in t.kids) Copy(k, c.tr, map, pairs);
 			return c;
 		}
 

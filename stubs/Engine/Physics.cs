@@ -5,11 +5,9 @@ using System.Linq;
 
 namespace UnityEngine {
 
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
-	[Flags] public enum RigidbodyConstraints {
-		None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-	}
+	/// Only impulses are applied (the files use no other mode).
+	public enum ForceMode { Impulse = 1 }
+	[Flags] public enum RigidbodyConstraints { FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezeAll = 126 }
 
 	public struct LayerMask {
 		static string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
@@ -21,25 +19,29 @@ namespace UnityEngine {
 		public static int NameToLayer (string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName); }
 	}
 
-	public class Collider : Component {
+	public abstract class Collider : Component {
 		public bool enabled = true;
 		public bool isTrigger;
-		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		internal Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+		/// The transform of the body the collider belongs to: its rigidbody's, else its own.
+		internal Transform Body { get { Rigidbody r = attachedRigidbody; return r != null ? r.transform : transform; } }
 		/// The world box round the collider.
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-		internal Bounds Box (Vector3 center, Vector3 half) {
-			Transform t = transform;
-			Bounds b = new Bounds(t.TransformPoint(center), Vector3.zero);
-			for (int i = 0; i < 8; i++) b.Encapsulate(t.TransformPoint(center + new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z)));
-			return b;
-		}
-		internal override void Attached () { Physics.colliders.Add(this); }
+		public abstract Bounds bounds { get; }
 		internal bool Usable { get { return enabled && !destroyed && go.live; } }
 	}
 	public class BoxCollider : Collider {
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
-		public override Bounds bounds { get { return Box(center, size * 0.5f); } }
+		/// The world box round the eight transformed corners.
+		public override Bounds bounds {
+			get {
+				Transform t = transform;
+				Vector3 half = size * 0.5f;
+				Bounds b = new Bounds(t.TransformPoint(center), Vector3.zero);
+				for (int i = 0; i < 8; i++) b.Encapsulate(t.TransformPoint(center + new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z)));
+				return b;
+			}
+		}
 	}
 	public class SphereCollider : Collider {
 		public Vector3 center;
@@ -52,14 +54,10 @@ namespace UnityEngine {
 	public class Rigidbody : Component {
 		public Vector3 velocity;
 		public bool isKinematic;
-		public float drag, mass = 1f;
+		public float drag;
 		public RigidbodyConstraints constraints;
-		public void AddForce (Vector3 force, ForceMode mode = ForceMode.Force) {
-			if (isKinematic) return;
-			float dt = Time.fixedDeltaTime;
-			velocity += mode == ForceMode.Impulse ? force / mass : mode == ForceMode.VelocityChange ? force : mode == ForceMode.Acceleration ? force * dt : force * dt / mass;
-		}
-		internal override void Attached () { Physics.bodies.Add(this); }
+		/// An impulse on a body of unit mass.
+		public void AddForce (Vector3 force, ForceMode mode) { if (!isKinematic) velocity += force; }
 		/// One fixed step: moves by the velocity, honouring frozen position axes; no gravity.
 		internal void Move (float dt) {
 			if (isKinematic) return;
@@ -75,30 +73,24 @@ namespace UnityEngine {
 		public Vector3 point, normal;
 		public float distance;
 		public Collider collider;
-		public Transform transform { get { if (collider == null) return null; Rigidbody r = collider.attachedRigidbody; return r != null ? r.transform : collider.transform; } }
-		public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
+		public Transform transform { get { return collider == null ? null : collider.Body; } }
 	}
 
 	public class Collision {
 		public Collider collider;
-		public Rigidbody rigidbody;
 		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return rigidbody != null ? rigidbody.transform : collider.transform; } }
+		public Transform transform { get { return collider.Body; } }
 	}
 
 	public static class Physics {
-		internal static readonly List<Collider> colliders = new List<Collider>();
-		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 		static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-		internal static void Clear () { colliders.Clear(); bodies.Clear(); touching.Clear(); }
+		internal static void Clear () { touching.Clear(); }
 
 		/// One fixed step: rigidbodies move, then overlapping pairs get their messages.
 		internal static void Step (float dt) {
-			bodies.RemoveAll(b => b.destroyed);
-			colliders.RemoveAll(c => c.destroyed);
-			foreach (Rigidbody b in bodies.ToArray()) if (!b.destroyed && b.go.live) b.Move(dt);
-			Collider[] all = colliders.Where(c => c.Usable).ToArray();
+			foreach (Rigidbody b in EngineLoop.components.OfType<Rigidbody>()) if (b.go.live) b.Move(dt);
+			Collider[] all = EngineLoop.components.OfType<Collider>().Where(c => c.Usable).ToArray();
 			Bounds[] boxes = all.Select(c => c.bounds).ToArray();
 			Rigidbody[] rbs = all.Select(c => c.attachedRigidbody).ToArray();
 			HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
@@ -114,7 +106,7 @@ namespace UnityEngine {
 			(Collider, Collider)[] ended = touching.Where(p => !now.Contains(p) && p.Item1.Usable && p.Item2.Usable).ToArray();
 			touching = now;
 			foreach (var p in began) Pair(p.Item1, p.Item2, "Enter");
-			foreach (var p in stayed) if (p.Item1.isTrigger || p.Item2.isTrigger) Pair(p.Item1, p.Item2, "Stay");
+			foreach (var p in stayed) Pair(p.Item1, p.Item2, "Stay");
 			foreach (var p in ended) Pair(p.Item1, p.Item2, "Exit");
 		}
 		static void Pair (Collider a, Collider b, string phase) {
@@ -125,15 +117,15 @@ namespace UnityEngine {
 		}
 		static void Tell (Collider self, Collider other, bool trigger, string phase) {
 			if (self.destroyed || other.destroyed) return;
-			object arg = trigger ? (object)other : new Collision { collider = other, rigidbody = other.attachedRigidbody };
+			object arg = trigger ? (object)other : new Collision { collider = other };
 			string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
 			EngineLoop.SendTo(self.go, message, arg);
-			Rigidbody r = self.attachedRigidbody;
-			if (r != null && r.go != self.go) EngineLoop.SendTo(r.go, message, arg);
+			GameObject body = self.Body.go;
+			if (body != self.go) EngineLoop.SendTo(body, message, arg);
 		}
 
 		static IEnumerable<Collider> Query (int layerMask) {
-			return colliders.ToArray().Where(c => c.Usable && (layerMask & (1 << c.go.layer)) != 0);
+			return EngineLoop.components.OfType<Collider>().Where(c => c.Usable && (layerMask & (1 << c.go.layer)) != 0);
 		}
 
 		/// Ray against a box (slab test); false when the ray starts inside, as the engine does.
@@ -169,7 +161,6 @@ namespace UnityEngine {
 			return any;
 		}
 		public static bool Raycast (Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = -1) { return Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask); }
-		public static bool Raycast (Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) { return Raycast(origin, direction, out RaycastHit h, maxDistance, layerMask); }
 
 		/// Every collider the swept sphere touches; those it starts in have distance 0 and point zero, as the engine does.
 		public static RaycastHit[] SphereCastAll (Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = -1) {

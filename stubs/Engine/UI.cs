@@ -48,7 +48,7 @@ namespace UnityEngine.UI {
 		/// Clamped to minValue..maxValue.
 		public float value {
 			get { return val; }
-			set { float v = Mathf.Clamp(value, min, max); val = v; }
+			set { val = Mathf.Clamp(value, min, max); }
 		}
 	}
 	public class InputField : Selectable {
@@ -61,20 +61,14 @@ namespace UnityEngine.UI {
 
 namespace UnityEngine.EventSystems {
 
-	public class EventSystem : Behaviour {
-		public static EventSystem current;
-	}
-	public class BaseEventData {
-		public BaseEventData (EventSystem eventSystem) { }
-	}
-	public class PointerEventData : BaseEventData {
+	public class EventSystem : Behaviour { }
+	public class PointerEventData {
 		public Vector2 position;
-		public PointerEventData (EventSystem eventSystem) : base(eventSystem) { }
+		public PointerEventData (EventSystem eventSystem) { }
 	}
-	public interface IEventSystemHandler { }
-	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag (PointerEventData eventData); }
-	public interface IDragHandler : IEventSystemHandler { void OnDrag (PointerEventData eventData); }
-	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag (PointerEventData eventData); }
+	public interface IBeginDragHandler { void OnBeginDrag (PointerEventData eventData); }
+	public interface IDragHandler { void OnDrag (PointerEventData eventData); }
+	public interface IEndDragHandler { void OnEndDrag (PointerEventData eventData); }
 }
 
 namespace UnityEngine.SocialPlatforms {

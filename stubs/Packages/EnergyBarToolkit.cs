@@ -10,7 +10,6 @@ namespace EnergyBarToolkit {
 		public void SetValueMax (int max) { valueMax = max; SetValueCurrent (valueCurrent); }
 		public void SetValueMin (int min) { valueMin = min; SetValueCurrent (valueCurrent); }
 		public void SetValueCurrent (int current) { valueCurrent = Mathf.Clamp (current, valueMin, valueMax); }
-		public float ValueF { get { return valueMax == valueMin ? 0f : (valueCurrent - valueMin) / (float)(valueMax - valueMin); } }
 	}
 
 	public class FilledRendererUGUI : MonoBehaviour {

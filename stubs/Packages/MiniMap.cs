@@ -2,7 +2,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum ItemEffect { None, Pulsing, Fade }
+public enum ItemEffect { None }
 
 public class bl_MiniMap : MonoBehaviour {
 	public GameObject m_Target;

@@ -1,5 +1,4 @@
 // Stand-in for Photon Chat (ExitGames.Client.Photon.Chat): channels and messages over the relay, own connection.
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -42,28 +41,21 @@ namespace ExitGames.Client.Photon.Chat {
 			return true;
 		}
 
-		// Handles what arrived; messages in a row for one channel come as one batch.
+		// Handles what arrived; each message comes to the listener as it arrived.
 		public void Service () {
 			if (link == null) {
 				// The server was not reachable: try again once the game's own connection is up.
 				if (userId != null && PhotonNetwork.connectedAndReady && System.Environment.TickCount - lastTry > 2000) Connect(null, null, new AuthenticationValues(userId));
 				return;
 			}
-			string channel = null;
-			List<string> senders = new List<string>();
-			List<object> messages = new List<object>();
 			while (link != null && link.inbox.TryDequeue(out JsonObject msg)) {
-				string op = (string)msg["op"];
-				if (op != "msg" || (string)msg["ch"] != channel) Flush(ref channel, senders, messages);
-				switch (op) {
+				switch ((string)msg["op"]) {
 					case "chatok":
 						SetState(ChatState.ConnectedToFrontEnd);
 						listener.OnConnected();
 						break;
 					case "msg":
-						channel = (string)msg["ch"];
-						senders.Add((string)msg["from"]);
-						messages.Add(PhotonLink.Decode(msg["msg"]));
+						listener.OnGetMessages((string)msg["ch"], new[] { (string)msg["from"] }, new[] { PhotonLink.Decode(msg["msg"]) });
 						break;
 					case "subok":
 						string[] subs = Channels(msg);
@@ -79,14 +71,6 @@ namespace ExitGames.Client.Photon.Chat {
 						break;
 				}
 			}
-			Flush(ref channel, senders, messages);
-		}
-
-		void Flush (ref string channel, List<string> senders, List<object> messages) {
-			if (channel != null && senders.Count > 0) listener.OnGetMessages(channel, senders.ToArray(), messages.ToArray());
-			channel = null;
-			senders.Clear();
-			messages.Clear();
 		}
 
 		static string[] Channels (JsonObject msg) {
@@ -98,24 +82,26 @@ namespace ExitGames.Client.Photon.Chat {
 			listener.OnChatStateChange(s);
 		}
 
-		bool Send (string op, string key, JsonNode value) {
+		bool Send (JsonObject msg) {
 			if (State != ChatState.ConnectedToFrontEnd) return false;
-			link.Send(new JsonObject { ["op"] = op, [key] = value });
+			link.Send(msg);
 			return true;
+		}
+
+		static JsonArray Names (string[] channels) {
+			return new JsonArray(channels.Select(c => (JsonNode)c).ToArray());
 		}
 
 		public bool Subscribe (string[] channels) {
-			return Send("sub", "ch", new JsonArray(channels.Select(c => (JsonNode)c).ToArray()));
+			return Send(new JsonObject { ["op"] = "sub", ["ch"] = Names(channels) });
 		}
 
 		public bool Unsubscribe (string[] channels) {
-			return Send("unsub", "ch", new JsonArray(channels.Select(c => (JsonNode)c).ToArray()));
+			return Send(new JsonObject { ["op"] = "unsub", ["ch"] = Names(channels) });
 		}
 
 		public bool PublishMessage (string channelName, object message) {
-			if (State != ChatState.ConnectedToFrontEnd) return false;
-			link.Send(new JsonObject { ["op"] = "pub", ["ch"] = channelName, ["msg"] = PhotonLink.Encode(message) });
-			return true;
+			return Send(new JsonObject { ["op"] = "pub", ["ch"] = channelName, ["msg"] = PhotonLink.Encode(message) });
 		}
 
 		public void Disconnect () {

@@ -13,9 +13,8 @@ internal class PhotonLink {
 	TcpClient tcp;
 	StreamWriter writer;
 	volatile bool closed;
-	bool downSent;
 
-	// Connects on a background thread, sends the greeting, then queues every line that arrives; "_up"/"_down" mark the ends.
+	// Connects on a background thread, sends the greeting, then queues every line that arrives; "_down" marks the end.
 	public PhotonLink (string host, int port, JsonObject hello) {
 		Thread t = new Thread(() => Run(host, port, hello)) { IsBackground = true, Name = "PhotonLink" };
 		t.Start();
@@ -29,19 +28,12 @@ internal class PhotonLink {
 			NetworkStream stream = tcp.GetStream();
 			writer = new StreamWriter(stream) { AutoFlush = true };
 			StreamReader reader = new StreamReader(stream);
-			if (closed) { Close(); return; }
-			inbox.Enqueue(new JsonObject { ["op"] = "_up" });
 			Send(hello);
 			string line;
 			while (!closed && (line = reader.ReadLine()) != null) {
 				if (JsonNode.Parse(line) is JsonObject o) inbox.Enqueue(o);
 			}
 		} catch (Exception) { }
-		Down();
-	}
-
-	void Down () {
-		lock (inbox) { if (downSent) return; downSent = true; }
 		inbox.Enqueue(new JsonObject { ["op"] = "_down" });
 		Close();
 	}
@@ -49,7 +41,8 @@ internal class PhotonLink {
 	public void Send (JsonObject msg) {
 		StreamWriter w = writer;
 		if (w == null || closed) return;
-		try { lock (w) w.WriteLine(msg.ToJsonString()); } catch (Exception) { Down(); }
+		// A failed write closes the connection; the reader then marks the end.
+		try { lock (w) w.WriteLine(msg.ToJsonString()); } catch (Exception) { Close(); }
 	}
 
 	public void Close () {
@@ -57,19 +50,18 @@ internal class PhotonLink {
 		try { tcp?.Close(); } catch (Exception) { }
 	}
 
-	// Values travel as [tag, value...]: i int, f float, b bool, s string, v Vector3, q Quaternion, a object[].
+	// Values travel as [tag, value...]: i int, f float, b bool, s string, v Vector3, q Quaternion, a object[]; other types are refused.
 	public static JsonNode Encode (object o) {
 		switch (o) {
 			case null: return null;
 			case int i: return new JsonArray("i", i);
-			case byte or short or long: return new JsonArray("i", Convert.ToInt32(o));
 			case float f: return new JsonArray("f", f);
-			case double d: return new JsonArray("f", (float)d);
 			case bool b: return new JsonArray("b", b);
+			case string s: return new JsonArray("s", s);
 			case Vector3 v: return new JsonArray("v", v.x, v.y, v.z);
 			case Quaternion q: return new JsonArray("q", q.x, q.y, q.z, q.w);
 			case object[] a: return new JsonArray("a", EncodeAll(a));
-			default: return new JsonArray("s", o.ToString());
+			default: throw new NotSupportedException("Photon stand-in: cannot send a " + o.GetType().Name);
 		}
 	}
 

@@ -1,6 +1,5 @@
 // Stand-in for Photon PUN's PhotonNetwork: connection, matchmaking, RPCs and network instantiation over the relay.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -39,22 +38,20 @@ public static class PhotonNetwork {
 			handler = go.AddComponent<PhotonHandler>();
 		}
 		state = State.Connecting;
-		link = new PhotonLink(PhotonServerSettings.ServerAddress, PhotonServerSettings.ServerPort, Op("hello", "nick", player.NickName));
+		link = new PhotonLink(PhotonServerSettings.ServerAddress, PhotonServerSettings.ServerPort, new JsonObject { ["op"] = "hello", ["nick"] = player.NickName });
 		return true;
 	}
 
 	public static bool JoinLobby () {
-		return Send(State.Master, Op("lobby"), State.Master);
+		return Send(State.Master, new JsonObject { ["op"] = "lobby" });
 	}
 
 	public static bool JoinRandomRoom () {
-		return Send(State.Master, Op("random"), State.Busy);
+		return Send(State.Master, new JsonObject { ["op"] = "random" }, State.Busy);
 	}
 
 	public static bool CreateRoom (string roomName, RoomOptions roomOptions, TypedLobby typedLobby) {
-		JsonObject msg = Op("create", "max", roomOptions != null ? (int)roomOptions.MaxPlayers : 0);
-		msg["name"] = roomName;
-		return Send(State.Master, msg, State.Busy);
+		return Send(State.Master, new JsonObject { ["op"] = "create", ["name"] = roomName, ["max"] = roomOptions != null ? roomOptions.MaxPlayers : 0 }, State.Busy);
 	}
 
 	public static bool LeaveRoom () {
@@ -65,7 +62,7 @@ public static class PhotonNetwork {
 			if (v.creatorId >= 0) Object.Destroy(v.gameObject);
 			else v.ownerId = 0;
 		}
-		return Send(State.InRoom, Op("leave"), State.Leaving);
+		return Send(State.InRoom, new JsonObject { ["op"] = "leave" }, State.Leaving);
 	}
 
 	public static GameObject Instantiate (string prefabName, Vector3 position, Quaternion rotation, byte group, object[] data) {
@@ -79,7 +76,7 @@ public static class PhotonNetwork {
 	public static void Destroy (GameObject targetGo) {
 		if (targetGo == null) return;
 		PhotonView view = targetGo.GetComponent<PhotonView>();
-		if (view != null && room != null) Send(State.InRoom, Op("des", "v", view.viewID), State.InRoom);
+		if (view != null) Send(State.InRoom, new JsonObject { ["op"] = "des", ["v"] = view.viewID });
 		Object.Destroy(targetGo);
 	}
 
@@ -87,59 +84,40 @@ public static class PhotonNetwork {
 
 	#region Internals used by the other Photon types
 
-	static JsonObject Op (string op, string key = null, JsonNode value = null) {
-		JsonObject msg = new JsonObject { ["op"] = op };
-		if (key != null) msg[key] = value;
-		return msg;
-	}
-
-	static bool Send (State need, JsonObject msg, State next) {
-		if (state != need || link == null) return false;
-		state = next;
+	// Sends when the client is in that state, then moves it to the next one (by default it stays).
+	static bool Send (State need, JsonObject msg, State? next = null) {
+		if (state != need) return false;
+		state = next ?? need;
 		link.Send(msg);
 		return true;
 	}
 
 	internal static void SendNick (string nick) {
-		Send(State.InRoom, Op("nick", "v", nick), State.InRoom);
+		Send(State.InRoom, new JsonObject { ["op"] = "nick", ["nick"] = nick });
 	}
 
 	internal static void SendOpen (bool open) {
-		Send(State.InRoom, Op("open", "v", open), State.InRoom);
+		Send(State.InRoom, new JsonObject { ["op"] = "open", ["open"] = open });
 	}
 
+	// Like PUN: the others are sent the call first, then All runs it here.
 	internal static void SendRPC (PhotonView view, string method, PhotonTargets target, object[] args) {
-		if (room == null) return;
+		if (!Send(State.InRoom, new JsonObject { ["op"] = "rpc", ["v"] = view.viewID, ["m"] = method, ["d"] = PhotonLink.EncodeAll(args), ["all"] = target == PhotonTargets.AllViaServer })) return;
 		if (target == PhotonTargets.All) ExecuteRPC(view, method, args, player);
-		JsonObject msg = Op("rpc", "v", view.viewID);
-		msg["m"] = method;
-		msg["d"] = PhotonLink.EncodeAll(args);
-		msg["all"] = target == PhotonTargets.AllViaServer;
-		link.Send(msg);
 	}
 
+	// The relay stamps the sender's actor ID, which becomes the owner everywhere.
 	internal static void SendOwnership (PhotonView view) {
-		if (room == null) return;
-		JsonObject msg = Op("own", "v", view.viewID);
-		msg["o"] = player.ID;
-		msg["all"] = true;
-		link.Send(msg);
-	}
-
-	internal static bool IsPresent (int actorId) {
-		return room != null && room.players.Any(p => p.ID == actorId);
+		Send(State.InRoom, new JsonObject { ["op"] = "own", ["v"] = view.viewID, ["all"] = true });
 	}
 
 	static GameObject Spawn (string prefabName, Vector3 position, Quaternion rotation, object[] data, int creator) {
 		GameObject go = Create(prefabName, position, rotation, data, null, creator);
 		if (go == null) return null;
-		JsonObject msg = Op("inst", "p", prefabName);
-		msg["pos"] = PhotonLink.Encode(position);
-		msg["rot"] = PhotonLink.Encode(rotation);
-		msg["d"] = PhotonLink.Encode(data);
-		msg["ids"] = new JsonArray(go.GetComponentsInChildren<PhotonView>(true).Select(v => (JsonNode)v.viewID).ToArray());
-		msg["c"] = creator;
-		link.Send(msg);
+		Send(State.InRoom, new JsonObject {
+			["op"] = "inst", ["p"] = prefabName, ["pos"] = PhotonLink.Encode(position), ["rot"] = PhotonLink.Encode(rotation), ["d"] = PhotonLink.Encode(data),
+			["ids"] = new JsonArray(go.GetComponentsInChildren<PhotonView>(true).Select(v => (JsonNode)v.viewID).ToArray()), ["c"] = creator
+		});
 		return go;
 	}
 
@@ -161,12 +139,14 @@ public static class PhotonNetwork {
 		return go;
 	}
 
-	static PhotonPlayer FindPlayer (int actorId) {
-		return currentRoom != null ? currentRoom.players.FirstOrDefault(p => p.ID == actorId) : null;
+	// The player of that actor ID in the room, or null.
+	internal static PhotonPlayer FindPlayer (int actorId) {
+		return room != null ? room.players.Find(p => p.ID == actorId) : null;
 	}
 
 	// Calls every method of that name on the components (private too), with or without a trailing PhotonMessageInfo.
-	static void Call (GameObject go, string name, object[] args, bool needRpcAttribute, PhotonMessageInfo info) {
+	static void Call (GameObject go, string name, object[] args, bool needRpcAttribute, PhotonPlayer sender) {
+		PhotonMessageInfo info = new PhotonMessageInfo { sender = sender };
 		args = args ?? new object[0];
 		foreach (UnityEngine.MonoBehaviour mb in go.GetComponents<UnityEngine.MonoBehaviour>()) {
 			if (mb == null) continue;
@@ -187,20 +167,17 @@ public static class PhotonNetwork {
 	}
 
 	static void ExecuteRPC (PhotonView view, string method, object[] args, PhotonPlayer sender) {
-		if (view != null) Call(view.gameObject, method, args, true, new PhotonMessageInfo { sender = sender });
+		if (view != null) Call(view.gameObject, method, args, true, sender);
 	}
 
-	// Sends a PUN callback to every active MonoBehaviour that has it.
-	static void Raise (string name, params object[] args) {
-		foreach (UnityEngine.MonoBehaviour mb in Object.FindObjectsOfType<UnityEngine.MonoBehaviour>()) {
-			MethodInfo m = mb.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args.Select(a => a.GetType()).ToArray(), null);
-			if (m == null) continue;
-			try {
-				m.Invoke(mb, args);
-			} catch (Exception e) {
-				Debug.Log("Photon: " + name + " failed: " + (e.InnerException ?? e));
-			}
-		}
+	// Has the view's components write or read the stream.
+	static void Serialize (PhotonView view, PhotonStream stream, PhotonPlayer sender) {
+		Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream }, false, sender);
+	}
+
+	// Sends a PUN callback, as an engine message, to every behaviour on an active object that has it.
+	static void Raise (string name, object arg = null) {
+		foreach (GameObject go in EngineLoop.objects.ToArray()) EngineLoop.SendTo(go, name, arg);
 	}
 
 	#endregion
@@ -208,10 +185,10 @@ public static class PhotonNetwork {
 	#region Main-thread pump (PhotonHandler.Update)
 
 	internal static void Pump () {
-		PhotonLink current = link;
-		// What arrives meanwhile waits for the next frame, and an instantiation ends the frame's share, so the copy's Start runs before its calls.
-		int queued = current != null ? current.inbox.Count : 0;
-		while (queued-- > 0 && current == link && current.inbox.TryDequeue(out JsonObject msg)) {
+		// What arrives meanwhile (an echo of what this frame sent) waits for the next frame, and an instantiation
+		// ends the frame's share, so the copy's Start runs before its calls and stream.
+		int share = link != null ? link.inbox.Count : 0;
+		while (share-- > 0 && link != null && link.inbox.TryDequeue(out JsonObject msg)) {
 			Handle(msg);
 			if ((string)msg["op"] == "inst") break;
 		}
@@ -219,31 +196,32 @@ public static class PhotonNetwork {
 		sendTimer += Time.unscaledDeltaTime;
 		if (sendTimer < sendInterval) return;
 		sendTimer = 0;
+		// A view writes once its components have started (their Start sets up what they write).
 		foreach (PhotonView view in PhotonView.views.Values.ToList()) {
 			if (view == null || !view.started || !view.isMine || !view.gameObject.activeInHierarchy) continue;
 			PhotonStream stream = new PhotonStream(true, null);
-			Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = player } }, false, null);
-			if (stream.data.Count > 0) {
-				JsonObject msg = Op("ser", "v", view.viewID);
-				msg["d"] = PhotonLink.EncodeAll(stream.data);
-				link.Send(msg);
-			}
+			Serialize(view, stream, player);
+			if (stream.data.Count > 0) Send(State.InRoom, new JsonObject { ["op"] = "ser", ["v"] = view.viewID, ["d"] = PhotonLink.EncodeAll(stream.data) });
 		}
 	}
 
 	internal static void Shutdown () {
 		link?.Close();
 		link = null;
-		state = State.Off;
-		currentRoom = null;
+		OutOfRoom(State.Off);
+	}
+
+	static void OutOfRoom (State next) {
+		state = next;
 		lobby = false;
+		currentRoom = null;
 		player.ID = -1;
 	}
 
 	static void Handle (JsonObject msg) {
 		string op = (string)msg["op"];
 		int a = msg["a"] != null ? (int)msg["a"] : 0;
-		PhotonView view = msg["v"] != null && op != "open" && op != "nick" ? PhotonView.Find((int)msg["v"]) : null;
+		PhotonView view = msg["v"] != null ? PhotonView.Find((int)msg["v"]) : null;
 		switch (op) {
 			case "_down":
 				Debug.Log(state == State.Connecting ? "Photon: no server at " + PhotonServerSettings.ServerAddress + ":" + PhotonServerSettings.ServerPort : "Photon: disconnected");
@@ -259,7 +237,7 @@ public static class PhotonNetwork {
 				break;
 			case "randomfail":
 				state = State.Master;
-				Raise("OnPhotonRandomJoinFailed", (object)new object[] { (short)32760, "No match found" });
+				Raise("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
 				break;
 			case "joined":
 				currentRoom = new Room { Name = (string)msg["room"], MaxPlayers = (int)msg["max"], isOpen = (bool)msg["open"] };
@@ -274,10 +252,7 @@ public static class PhotonNetwork {
 				Raise("OnJoinedRoom");
 				break;
 			case "left":
-				state = State.Master;
-				lobby = false;
-				currentRoom = null;
-				player.ID = -1;
+				OutOfRoom(State.Master);
 				Raise("OnLeftRoom");
 				Raise("OnConnectedToMaster");
 				break;
@@ -299,10 +274,10 @@ public static class PhotonNetwork {
 				Raise("OnPhotonPlayerDisconnected", sender);
 				break;
 			case "open":
-				currentRoom.isOpen = (bool)msg["v"];
+				currentRoom.isOpen = (bool)msg["open"];
 				break;
 			case "nick":
-				if (sender != null) sender.nick = (string)msg["v"];
+				if (sender != null) sender.nick = (string)msg["nick"];
 				break;
 			case "inst":
 				Create((string)msg["p"], (Vector3)PhotonLink.Decode(msg["pos"]), (Quaternion)PhotonLink.Decode(msg["rot"]), (object[])PhotonLink.Decode(msg["d"]), msg["ids"].AsArray().Select(n => (int)n).ToArray(), (int)msg["c"]);
@@ -311,16 +286,13 @@ public static class PhotonNetwork {
 				if (view != null) Object.Destroy(view.gameObject);
 				break;
 			case "own":
-				if (view != null) view.ownerId = (int)msg["o"];
+				if (view != null) view.ownerId = a;
 				break;
 			case "rpc":
 				ExecuteRPC(view, (string)msg["m"], PhotonLink.DecodeAll(msg["d"]), sender);
 				break;
 			case "ser":
-				if (view != null && !view.isMine) {
-					PhotonStream stream = new PhotonStream(false, PhotonLink.DecodeAll(msg["d"]).ToList());
-					Call(view.gameObject, "OnPhotonSerializeView", new object[] { stream, new PhotonMessageInfo { sender = sender } }, false, null);
-				}
+				if (view != null && !view.isMine) Serialize(view, new PhotonStream(false, PhotonLink.DecodeAll(msg["d"]).ToList()), sender);
 				break;
 		}
 	}

@@ -14,7 +14,7 @@ public class PhotonView : UnityEngine.MonoBehaviour {
 	public int viewID {
 		get { return id; }
 		set {
-			if (id != 0 && views.TryGetValue(id, out PhotonView old) && old == this) views.Remove(id);
+			Unlist();
 			id = value;
 			if (id != 0) views[id] = this;
 		}
@@ -24,7 +24,7 @@ public class PhotonView : UnityEngine.MonoBehaviour {
 	public bool isMine {
 		get {
 			if (PhotonNetwork.room == null) return false;
-			return ownerId == PhotonNetwork.player.ID || (PhotonNetwork.isMasterClient && !PhotonNetwork.IsPresent(ownerId));
+			return ownerId == PhotonNetwork.player.ID || (PhotonNetwork.isMasterClient && PhotonNetwork.FindPlayer(ownerId) == null);
 		}
 	}
 
@@ -41,6 +41,10 @@ public class PhotonView : UnityEngine.MonoBehaviour {
 	}
 
 	void OnDestroy () {
-		if (id != 0 && views.TryGetValue(id, out PhotonView v) && v == this) views.Remove(id);
+		Unlist();
+	}
+
+	void Unlist () {
+		if (views.TryGetValue(id, out PhotonView listed) && listed == this) views.Remove(id);
 	}
 }

@@ -39,7 +39,7 @@ static class Program {
 		int port = args.Length > 0 ? int.Parse(args[0]) : 5055;
 		TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 		listener.Start();
-		Console.WriteLine("PhotonServer relay listening on 127.0.0.1:" + port);
+		Console.WriteLine("PhotonServer relay listening on " + listener.LocalEndpoint);
 		while (true) {
 			TcpClient tcp = listener.AcceptTcpClient();
 			new Thread(() => Serve(tcp)) { IsBackground = true }.Start();
@@ -65,26 +65,20 @@ static class Program {
 		tcp.Close();
 	}
 
-	static JsonObject Op (string op, string key = null, JsonNode value = null) {
-		JsonObject msg = new JsonObject { ["op"] = op };
-		if (key != null) msg[key] = value;
-		return msg;
-	}
-
 	static void Handle (Client c, JsonObject msg) {
 		string op = (string)msg["op"];
 		switch (op) {
 			case "hello":
 				c.nick = (string)msg["nick"] ?? "";
-				c.Send(Op("master"));
+				c.Send(new JsonObject { ["op"] = "master" });
 				return;
 			case "lobby":
-				c.Send(Op("lobby"));
+				c.Send(new JsonObject { ["op"] = "lobby" });
 				return;
 			case "random":
 				Room free = rooms.FirstOrDefault(r => r.open && (r.max == 0 || r.members.Count < r.max));
 				if (free != null) Join(c, free);
-				else c.Send(Op("randomfail"));
+				else c.Send(new JsonObject { ["op"] = "randomfail" });
 				return;
 			case "create":
 				Room room = new Room { name = (string)msg["name"] ?? "room" + (++roomCount), max = (int)msg["max"] };
@@ -98,7 +92,7 @@ static class Program {
 			case "chat":
 				c.chatUser = (string)msg["user"];
 				chatters.Add(c);
-				c.Send(Op("chatok"));
+				c.Send(new JsonObject { ["op"] = "chatok" });
 				return;
 			case "sub":
 			case "unsub":
@@ -106,20 +100,18 @@ static class Program {
 					if (op == "sub") c.channels.Add((string)ch);
 					else c.channels.Remove((string)ch);
 				}
-				c.Send(Op(op + "ok", "ch", msg["ch"].DeepClone()));
+				c.Send(new JsonObject { ["op"] = op + "ok", ["ch"] = msg["ch"].DeepClone() });
 				return;
 			case "pub":
 				string channel = (string)msg["ch"];
-				JsonObject chatMsg = Op("msg", "ch", channel);
-				chatMsg["from"] = c.chatUser;
-				chatMsg["msg"] = msg["msg"]?.DeepClone();
+				JsonObject chatMsg = new JsonObject { ["op"] = "msg", ["ch"] = channel, ["from"] = c.chatUser, ["msg"] = msg["msg"]?.DeepClone() };
 				foreach (Client other in chatters.Where(o => o.channels.Contains(channel))) other.Send(chatMsg);
 				return;
 		}
 		if (c.room == null) return;
 		// Everything else in a room is relayed with the sender's actor ID: to the others, or to all when asked.
-		if (op == "open") c.room.open = (bool)msg["v"];
-		if (op == "nick") c.nick = (string)msg["v"];
+		if (op == "open") c.room.open = (bool)msg["open"];
+		if (op == "nick") c.nick = (string)msg["nick"];
 		bool toAll = msg["all"] != null && (bool)msg["all"];
 		msg.Remove("all");
 		msg["a"] = c.actor;
@@ -133,14 +125,8 @@ static class Program {
 		c.actor = room.nextActor++;
 		room.members.Add(c);
 		JsonArray players = new JsonArray(room.members.Select(m => (JsonNode)new JsonArray(m.actor, m.nick)).ToArray());
-		JsonObject joined = Op("joined", "room", room.name);
-		joined["max"] = room.max;
-		joined["open"] = room.open;
-		joined["me"] = c.actor;
-		joined["players"] = players;
-		c.Send(joined);
-		JsonObject enter = Op("enter", "a", c.actor);
-		enter["nick"] = c.nick;
+		c.Send(new JsonObject { ["op"] = "joined", ["room"] = room.name, ["max"] = room.max, ["open"] = room.open, ["me"] = c.actor, ["players"] = players });
+		JsonObject enter = new JsonObject { ["op"] = "enter", ["a"] = c.actor, ["nick"] = c.nick };
 		foreach (Client other in room.members.Where(m => m != c)) other.Send(enter);
 		Console.WriteLine("actor " + c.actor + " joined " + room.name + " (" + room.members.Count + "/" + room.max + ")");
 	}
@@ -151,10 +137,10 @@ static class Program {
 		if (room != null) {
 			room.members.Remove(c);
 			c.room = null;
-			foreach (Client other in room.members) other.Send(Op("gone", "a", c.actor));
+			foreach (Client other in room.members) other.Send(new JsonObject { ["op"] = "gone", ["a"] = c.actor });
 			if (room.members.Count == 0) rooms.Remove(room);
 			Console.WriteLine("actor " + c.actor + " left " + room.name);
 		}
-		if (answer) c.Send(Op("left"));
+		if (answer) c.Send(new JsonObject { ["op"] = "left" });
 	}
 }
