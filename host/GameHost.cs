@@ -42,6 +42,8 @@ namespace Host {
 			Prefabs.Make ();
 			SceneManager.AddScene (Scene.Name, () => Scene.Make (roomSize));
 			SceneManager.AddScene ("MenuScene", () => Scene.Make (roomSize));
+			// The tracker keeps itself across scene loads, so it is added once a run.
+			new GameObject ("FBTracker").AddComponent<FBTracker> ();
 			SceneManager.LoadScene (Scene.Name);
 			Frames (60);
 		}
@@ -133,8 +135,8 @@ namespace Host {
 		static void Share (string text) {
 			ShareController share = ShareController.SharedController ();
 			share.SharingCompleteCallback = done => Console.WriteLine ("SharingCompleteCallback(" + done + ")");
-			Texture2D image = new Texture2D (64, 64);
-			share.ShowView (text, image.EncodeToPNG (), image.width, image.height);
+			// No renderer draws a screenshot: a blank placeholder image of 64 by 64 pixels (RGBA).
+			share.ShowView (text, new byte[64 * 64 * 4], 64, 64);
 		}
 
 		/// Runs frames, noting every sound that starts meanwhile; ends early once the game quits.

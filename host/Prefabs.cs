@@ -60,7 +60,6 @@ namespace Host {
 			homeItem.GraphicPrefab = MapIcon;
 			homeItem.Icon = Icon ("map_home");
 			Model (model, "SpeedX", "SpeedY", "Idle", "Jump", "Attack", "Eat", "Drink", "Dead", "Hurt", "Howl", "JumpAndPlay");
-			Add<PlayerModel> (model);
 			Box (root, 1, 2, 2);
 			root.AddComponent<Rigidbody> ().constraints = RigidbodyConstraints.FreezeRotation;
 			KTPlayer player = Add<KTPlayer> (root);

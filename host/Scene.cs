@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +8,7 @@ namespace Host {
 	/// <summary>
 	/// The game's one scene, built as the editor would load it. The player starts at the origin facing
 	/// north (+z). North: mushroom (0,0,12), wolf pack trigger (0,0,60), bear boss (0,0,155). East: water
-	/// (25,0,0), clan boss (160,0,0). West: family member (-20,0,0). South: portal (0,0,-4), food
+	/// (25,0,0), first clan boss (160,0,0). West: family member (-20,0,0), second clan boss (-160,0,0). South: portal (0,0,-4), food
 	/// (0,0,-14), bonfire (0,0,-30), rock (0,0,-45) and a fragment. The second portal is at (120,0,-120).
 	/// </summary>
 	static class Scene {
@@ -144,13 +145,18 @@ namespace Host {
 			bossInfo.myCompleteGroup = bossGroup;
 			bossInfo.task = Add<Task> (Obj ("BossTask", bossGroup.transform));
 			bossInfo.task.taskText = "Find the Enemy Clan in the East";
-			GameObject clanGroup = Group ("ClanGroup", 140, 0, Constants.EnemyTriggerType.kEnemyTriggerTypeBigEnemy, "The Enemy Clan is after you!");
-			Enemy clanBoss = GroupEnemy (clanGroup, "Clan Boss", 20, 0, Constants.EnemyType.kEnemyWolf, 200, 30);
-			clanGroup.GetComponent<EnemyCreatorPlace> ().bigEnemy = clanBoss;
-			EnemyClanBoss clanInfo = Add<EnemyClanBoss> (clanBoss.gameObject);
-			clanInfo.myCompleteGroup = clanGroup;
-			clanInfo.enemyClanNumber = 1;
-			GameObject[] offlineItems = { pack, bossGroup, clanGroup };
+			// One clan group for each clan that Controller counts: the first east, the second west.
+			List<GameObject> offlineItems = new List<GameObject> { pack, bossGroup };
+			for (int clan = 1; clan <= Controller.enemyClanCount; clan++) {
+				float side = clan == 1 ? 1 : -1;
+				GameObject clanGroup = Group ("ClanGroup " + clan, 140 * side, 0, Constants.EnemyTriggerType.kEnemyTriggerTypeBigEnemy, "The Enemy Clan is after you!");
+				Enemy clanBoss = GroupEnemy (clanGroup, "Clan Boss " + clan, 20 * side, 0, Constants.EnemyType.kEnemyWolf, 200, 30);
+				clanGroup.GetComponent<EnemyCreatorPlace> ().bigEnemy = clanBoss;
+				EnemyClanBoss clanInfo = Add<EnemyClanBoss> (clanBoss.gameObject);
+				clanInfo.myCompleteGroup = clanGroup;
+				clanInfo.enemyClanNumber = clan;
+				offlineItems.Add (clanGroup);
+			}
 			foreach (GameObject g in offlineItems) g.SetActive (false);
 
 			// The controllers.
@@ -183,9 +189,6 @@ namespace Host {
 			UIController ui = Add<UIController> (canvas.gameObject);
 			Transform menu = Rect ("MenuUI", canvas);
 			ui.menuCurrencyText = Txt ("MenuCurrencyText", menu);
-			Btn ("PlayOfflineButton", menu);
-			Btn ("PlayOnlineButton", menu);
-			Btn ("ResumeButton", menu);
 			ui.musicSlider = Sld ("MusicSlider", menu, 1, 1);
 			ui.sfxSlider = Sld ("SFXSlider", menu, 1, 1);
 			Toggle mapToggle = Rect ("MapToggle", menu).gameObject.AddComponent<Toggle> ();
@@ -200,7 +203,6 @@ namespace Host {
 			ui.waterSlider = Sld ("WaterSlider", game, 100, 100);
 			ui.staminaSlider = Sld ("StaminaSlider", game, 100, 100);
 			UIJoystick joystick = Add<UIJoystick> (Rect ("Joystick", game, 150, 150).gameObject);
-			foreach (string b in new[] { "AttackButton", "JumpButton", "MagicButton", "FlyButton", "PortButton", "MenuButton" }) Btn (b, game);
 			ui.callButton = Btn ("CallButton", game);
 			ui.callButton.interactable = false;
 			ui.eatButton = Btn ("EatButton", game, false).gameObject;
@@ -234,7 +236,6 @@ namespace Host {
 			RectTransform viewport = Rect ("Viewport", chat.transform);
 			viewport.sizeDelta = new Vector2 (400, 300);
 			chat.contentRect = Rect ("Content", viewport);
-			Btn ("CloseButton", chat.transform);
 
 			MatchMakerPopup popup = Add<MatchMakerPopup> (Rect ("MatchMakerPopup", canvas, 0, 0, false).gameObject);
 			matchMaker.matchMakerPopup = popup;
@@ -290,9 +291,8 @@ namespace Host {
 			gc.magicItemsParent = Obj ("MagicItems", null);
 			gc.surpriseObjectController = surprises;
 			gc.giantBossesParent = Obj ("GiantBosses", null, 0, 0, 0, null, null, false);
-			gc.otherOfflineItems = offlineItems;
+			gc.otherOfflineItems = offlineItems.ToArray ();
 
-			Add<FBTracker> (Obj ("FBTracker", null));
 			Add<ShareController> (Obj ("ShareController", null));
 			Add<ChatController> (Obj ("ChatController", null));
 		}

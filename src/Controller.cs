@@ -13,8 +13,8 @@ public static class Controller {
 	public static bool shouldSwitchToUpgrades;
 
 	// Totals the "all defeated / collected" checks compare against.
-	public static int enemyClanCount = 3;
-	public static int magicItemCount = 10;
+	public const int enemyClanCount = 2;
+	public const int magicItemCount = 10;
 
 	const string kCurrencyKey = "Currency";
 	const string kExperienceKey = "Experience";

@@ -8,8 +8,6 @@ public class FamilyMember : MonoBehaviour {
 	public int health = 100;
 	public int damagePerHit = 5;
 
-	bool isRegistered;
-
 	public bool CanBeAttacked () {
 		return health > 0;
 	}
@@ -27,20 +25,11 @@ public class FamilyMember : MonoBehaviour {
 	/// Called when enemies are sent after this mate: it dies if GameController reports the mate killed.
 	/// </summary>
 	public void RegisterDelegate () {
-		if (!isRegistered) {
-			isRegistered = true;
-			GameController.SharedController ().MateKilled += Killed;
-		}
+		GameController.SharedController ().MateKilled += Killed;
 	}
 
 	void Killed () {
 		health = 0;
 		gameObject.SetActive (false);
-	}
-
-	void OnDestroy () {
-		if (isRegistered && GameController.SharedController ()) {
-			GameController.SharedController ().MateKilled -= Killed;
-		}
 	}
 }

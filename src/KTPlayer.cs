@@ -37,10 +37,6 @@ public class KTPlayer : MonoBehaviour {
 	// Placeholder skins picked by UpdateMaterial / UpdateTatoo.
 	public Material[] materials;
 	public Material[] tatooMaterials;
-	[HideInInspector]
-	public Material currentMaterial;
-	[HideInInspector]
-	public Material currentTatoo;
 
 	private Constants.PlayerState state = Constants.PlayerState.kPlayerIdle;
 	private bool isFeetBurning;
@@ -57,9 +53,7 @@ public class KTPlayer : MonoBehaviour {
 
 	#region Init Methods
 	void Awake () {
-		if (model != null) {
-			targetModelYPos = model.transform.localPosition.y;
-		}
+		targetModelYPos = model.transform.localPosition.y;
 	}
 	#endregion Init Methods
 
@@ -300,7 +294,8 @@ public class KTPlayer : MonoBehaviour {
 		if (GameController.SharedController ().enemyGenerator.GetProvokedEnemies ().Length == 0) {
 			return Constants.HelpState.kHelpNoEnemy;
 		}
-		if (FindObjectsOfType<FamilyMember> ().Length == 0) {
+		// Only members that have joined count: Parent moves them to the Family layer.
+		if (!Array.Exists (FindObjectsOfType<FamilyMember> (), member => member.gameObject.layer == LayerMask.NameToLayer ("Family"))) {
 			return Constants.HelpState.kHelpNoFamily;
 		}
 		return Constants.HelpState.kHelpOn;
@@ -362,24 +357,18 @@ public class KTPlayer : MonoBehaviour {
 	}
 
 	public void UpdateMaterial (int index) {
-		if (index >= 0 && index < materials.Length) {
-			currentMaterial = materials [index];
-			ModelRenderer.material = currentMaterial;
-		}
+		ModelRenderer.material = materials [index];
 	}
 
 	/// <summary>
 	/// The tattoo is the model renderer's second material, when it has one.
 	/// </summary>
 	public void UpdateTatoo (int index) {
-		if (index >= 0 && index < tatooMaterials.Length) {
-			currentTatoo = tatooMaterials [index];
-			Renderer modelRenderer = ModelRenderer;
-			if (modelRenderer.materials.Length > 1) {
-				Material[] modelMaterials = modelRenderer.materials;
-				modelMaterials [1] = currentTatoo;
-				modelRenderer.materials = modelMaterials;
-			}
+		Renderer modelRenderer = ModelRenderer;
+		if (modelRenderer.materials.Length > 1) {
+			Material[] modelMaterials = modelRenderer.materials;
+			modelMaterials [1] = tatooMaterials [index];
+			modelRenderer.materials = modelMaterials;
 		}
 	}
 

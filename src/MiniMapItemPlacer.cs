@@ -11,7 +11,7 @@ public class MiniMapItemPlacer : MonoBehaviour {
 	bl_MiniMapItem mapItem;
 
 	public void CreateMiniMapItem () {
-		if (mapItem == null && miniMapGraphicPrefab != null && miniMapIcon != null) {
+		if (miniMapGraphicPrefab != null && miniMapIcon != null) {
 			mapItem = gameObject.AddComponent<bl_MiniMapItem> ();
 			mapItem.GraphicPrefab = miniMapGraphicPrefab;
 			mapItem.Icon = miniMapIcon;

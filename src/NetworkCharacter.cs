@@ -371,7 +371,7 @@ public class NetworkCharacter : Photon.MonoBehaviour {
 					if (enemyScript.State != Constants.EnemyState.kEnemyDead) {
 						enemyScript.ApplyDamage(damage, photonView.viewID);
 					}
-				} else if (hitColliders[i].gameObject.GetComponent<NetworkCharacter>() && photonView.viewID != hitColliders[i].gameObject.GetComponent<NetworkCharacter>().photonView.viewID) {
+				} else if (photonView.isMine && hitColliders[i].gameObject.GetComponent<NetworkCharacter>() && photonView.viewID != hitColliders[i].gameObject.GetComponent<NetworkCharacter>().photonView.viewID) {
 					AttackPlayer(hitColliders[i].gameObject.GetComponent<NetworkCharacter>().photonView, damage);
 				}
 			}

@@ -19,10 +19,13 @@ public class PhysicalIdleMovement : MonoBehaviour {
 	private Enemy enemy;
 	#endregion Variables
 
-	public void InitMovement (float speed) {
-		this.speed = speed;
+	void Awake () {
 		myRigidbody = GetComponent<Rigidbody> ();
 		enemy = GetComponent<Enemy> ();
+	}
+
+	public void InitMovement (float speed) {
+		this.speed = speed;
 		startPos = transform.position;
 		canResume = true;
 		StartMoving ();
@@ -32,7 +35,7 @@ public class PhysicalIdleMovement : MonoBehaviour {
 		this.canResume = canResume;
 		isMoving = false;
 		CancelInvoke ("ChangeHeading");
-		if (myRigidbody != null && !myRigidbody.isKinematic) {
+		if (!myRigidbody.isKinematic) {
 			myRigidbody.velocity = new Vector3 (0, myRigidbody.velocity.y, 0);
 		}
 	}
@@ -61,7 +64,7 @@ public class PhysicalIdleMovement : MonoBehaviour {
 	}
 
 	void FixedUpdate () {
-		if (!isMoving || myRigidbody == null || myRigidbody.isKinematic || (enemy != null && !enemy.IsIdle ())) {
+		if (!isMoving || myRigidbody.isKinematic || !enemy.IsIdle ()) {
 			return;
 		}
 		if (heading.sqrMagnitude > 0) {

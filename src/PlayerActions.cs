@@ -34,9 +34,7 @@ public class PlayerActions : MonoBehaviour {
 	void Awake () {
 		player = GetComponent<KTPlayer> ();
 		myRigidbody = GetComponent<Rigidbody> ();
-		if (player.model != null) {
-			normalModelYPos = player.model.transform.localPosition.y;
-		}
+		normalModelYPos = player.model.transform.localPosition.y;
 	}
 
 	#region Movement

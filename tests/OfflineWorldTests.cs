@@ -21,10 +21,16 @@ public class OfflineWorldTests {
 	[Fact]
 	public void MagicInvincibleLastsByStaminaAndSpellsHitAroundOrAhead () {
 		using (Play play = Play.Started ()) {
+			play.PlaceAt (0, 55, 5);
+			float hurt = play.Health;
+			Assert.True (hurt < 100f);
 			play.Do ("invincible", "wait 8.5");
 			Assert.True (play.Player.IsInvincible);
+			Assert.Equal (hurt, play.Health);
 			play.Do ("wait 0.7");
 			Assert.False (play.Player.IsInvincible);
+			play.Do ("wait 3");
+			Assert.True (play.Health < hurt);
 
 			int damage = play.Player.damageValue;
 			Enemy ahead = play.InFront ("Wolf 1", 6), behind = play.InFront ("Wolf 2", -6);
@@ -109,15 +115,12 @@ public class OfflineWorldTests {
 	public void ClanBossKillsReportEachClanAndWhenAllAreDown () {
 		using (Play play = Play.Started ()) {
 			play.PlaceAt (150, 0);
-			string screen = Kill (play, play.Find<Enemy> ("Clan Boss"));
+			string screen = Kill (play, play.Find<Enemy> ("Clan Boss 1"));
 			Assert.Contains ("Clan Boss Defeated!", screen);
 			Assert.True (Controller.IsEnemyClanKilled (1));
 			Assert.False (Controller.AreAllEnemyClansDefeated ());
-		}
-		using (Play play = Play.Started ()) {
-			for (int clan = 2; clan <= Controller.enemyClanCount; clan++) Controller.KillEnemyClan (clan);
-			play.PlaceAt (150, 0);
-			string screen = Kill (play, play.Find<Enemy> ("Clan Boss"));
+			play.PlaceAt (-150, 0, 3);
+			screen = Kill (play, play.Find<Enemy> ("Clan Boss 2"));
 			Assert.Contains ("All Clans have been Defeated!!", screen);
 			Assert.DoesNotContain ("Clan Boss Defeated!", screen);
 			Assert.True (Controller.AreAllEnemyClansDefeated ());
@@ -130,11 +133,12 @@ public class OfflineWorldTests {
 			Assert.DoesNotContain ("HelpText", play.Do ("help"));
 			play.PlaceAt (0, 55);
 			string screen = play.Do ("help");
-			Assert.Contains ("text HelpText: \"Help is on the Way\"", screen);
+			Assert.Contains ("text HelpText: \"You don't have any Soliders yet\"", screen);
 			Assert.Contains ("sound: callClips", screen);
 			Assert.True (play.Player.model.GetComponent<Animator> ().GetCurrentAnimatorStateInfo (0).IsName ("Howl"));
-			GameObject.Find ("FamilyMember").SetActive (false);
-			Assert.Contains ("text HelpText: \"You don't have any Soliders yet\"", play.Do ("wait 3", "help"));
+			Assert.Contains ("Playtime", play.PlaceAt (-20, 0, 4.5f));
+			Assert.NotNull (GameObject.Find ("FamilyMember"));
+			Assert.Contains ("text HelpText: \"Help is on the Way\"", play.Do ("help"));
 		}
 	}
 
@@ -184,17 +188,6 @@ public class OfflineWorldTests {
 			KTInApp.SharedController ().Approve (Store + "adventurepoints30000");
 			KTInApp.SharedController ().Approve (Store + "adventurepoints99000");
 			Assert.Equal (129000, Controller.GetCurrency ());
-		}
-	}
-
-	[Fact]
-	public void InvincibilityBlocksDamageUntilItEnds () {
-		using (Play play = Play.Started ()) {
-			play.PlaceAt (0, 55, 3.1f);
-			float hurt = play.Health;
-			Assert.True (hurt < 100f);
-			play.Do ("invincible", "wait 8");
-			Assert.Equal (hurt, play.Health);
 		}
 	}
 

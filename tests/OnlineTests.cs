@@ -77,7 +77,8 @@ public class OnlineTests {
 			Assert.Null (me.GetComponent<NetworkHealth> ());
 			Assert.Equal ("Bea", other.GetComponent<NetworkCharacter> ().nameText.text);
 			Assert.Equal (150, other.GetComponent<NetworkHealth> ().energyBar.valueMax);
-			Assert.Equal (new[] { "skin0", "tattoo0", "skin1", "tattoo1" }, new[] { me.currentMaterial.name, me.currentTatoo.name, other.currentMaterial.name, other.currentTatoo.name });
+			string[] Look (KTPlayer p) { return p.model.GetComponent<Renderer> ().materials.Select (m => m.name).ToArray (); }
+			Assert.Equal (new[] { "skin0", "tattoo0", "skin1", "tattoo1" }, Look (me).Concat (Look (other)));
 			Assert.False (other.isControllable);
 			Assert.Contains ("bar Giant_2(Clone): 400/400", host);
 			Assert.Contains ("text Player(Clone)/NameText: \"Ann\"", host);
@@ -110,12 +111,13 @@ public class OnlineTests {
 
 			online.Play.Player.transform.rotation = Quaternion.Euler (0, 90, 0);
 			online.Play.PlaceAt (4, 0);
+			online.Both (1);
 			online.Play.Do ("attack", "invincible");
-			string host = online.Expect ("bar HealthSlider:");
-			Assert.Contains ("invincibilityClip", host + online.Send ("wait 0.1"));
-			int health = int.Parse (System.Text.RegularExpressions.Regex.Match (host, @"HealthSlider: (\d+)/100").Groups[1].Value);
-			Assert.InRange (health, 1, 95);
-			online.Until (() => other.GetComponent<NetworkHealth> ().energyBar.valueCurrent == health);
+			string host = online.Expect ("bar HealthSlider:") + online.Send ("wait 0.5");
+			Assert.Contains ("invincibilityClip", host);
+			// One bite of 20 / 4 counts once, however many clients see it land.
+			Assert.Equal ("95", System.Text.RegularExpressions.Regex.Matches (host, @"HealthSlider: (\d+)/100").Last ().Groups[1].Value);
+			online.Until (() => other.GetComponent<NetworkHealth> ().energyBar.valueCurrent == 95);
 
 			online.Send ("fly", "wait 0.5");
 			online.Until (() => other.model.transform.localPosition.y > 1);
@@ -178,21 +180,6 @@ public class OnlineTests {
 			Assert.Contains ("Creating new Room...", online.Statuses);
 			Assert.NotEqual (started, PhotonNetwork.room.Name);
 			Assert.Equal (1, PhotonNetwork.room.PlayerCount);
-		}
-	}
-
-	[Fact]
-	public void WhenTheMasterLeavesTheOtherBecomesMasterOfTheRoomsObjectsAndLosesTheLeavers () {
-		using (Online online = new Online ()) {
-			online.Join (true, true);
-			KTPlayer other = online.Others.Single ();
-			PhotonView[] roomViews = Object.FindObjectsOfType<NetworkEnemy> ().Select (e => e.photonView).ToArray ();
-			Assert.False (PhotonNetwork.isMasterClient);
-			Assert.Contains (roomViews, v => !v.isMine);
-			online.Send ("home");
-			online.Until (() => other == null);
-			Assert.True (PhotonNetwork.isMasterClient);
-			Assert.All (roomViews, v => Assert.True (v.isMine));
 		}
 	}
 

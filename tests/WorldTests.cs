@@ -260,7 +260,7 @@ public class WorldTests {
 	public void ShareOnAndroidWritesTheImageAndCallsBackAndElsewhereDoesNothing () {
 		using (Play play = new Play (platform: "Android")) {
 			play.Do ("share Look at my owl");
-			Assert.Equal (new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes (Path.Combine (play.Data, "sharingImage.png")).Take (4));
+			Assert.Equal (new byte[64 * 64 * 4], File.ReadAllBytes (Path.Combine (play.Data, "sharingImage.png")));
 			Assert.Contains ("SharingCompleteCallback(True)", play.Printed.ToString ());
 		}
 		using (Play play = new Play ()) {
@@ -279,6 +279,8 @@ public class WorldTests {
 			Assert.Equal (1, Activations ());
 			play.Do ("unpause");
 			Assert.Equal (2, Activations ());
+			play.Do ("restart", "home", "unpause");
+			Assert.Equal (3, Activations ());
 		}
 	}
 }

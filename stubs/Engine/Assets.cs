@@ -44,7 +44,7 @@ namespace UnityEngine.SceneManagement {
 		/// At the end of the frame, destroys every object not kept by DontDestroyOnLoad and builds the scene.
 		public static void LoadScene (string sceneName) {
 			if (!builders.ContainsKey(sceneName)) {
-				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
+				Debug.LogError("LoadScene: no scene is registered as '" + sceneName + "'; nothing changes.");
 				return;
 			}
 			pending = sceneName;

@@ -13,14 +13,14 @@ namespace UnityEngine {
 
 	public class AudioSource : Behaviour {
 		bool playing;
-		double started;
+		double playStart;
 		public AudioClip clip;
 		public float volume = 1f, maxDistance = 500f, spatialBlend;
 		public bool loop, mute, playOnAwake = true;
 		public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
 		/// True until the clip's length has passed (real time), unless looping.
-		public bool isPlaying { get { return playing && !Object.IsNull(clip) && (loop || Time.unscaled - started < clip.length); } }
-		public void Play () { if (!enabledCalled) return; playing = true; started = Time.unscaled; }
+		public bool isPlaying { get { return playing && !Object.IsNull(clip) && (loop || Time.unscaled - playStart < clip.length); } }
+		public void Play () { if (!enabledCalled) return; playing = true; playStart = Time.unscaled; }
 		public void Stop () { playing = false; }
 		internal override void EngineEnable () { if (playOnAwake && !Object.IsNull(clip)) Play(); }
 		internal override void EngineDisable () { playing = false; }

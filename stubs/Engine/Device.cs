@@ -6,10 +6,7 @@ using System.Text.Json;
 
 namespace UnityEngine {
 
-	public enum RuntimePlatform {
-		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-		LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17, BlackBerryPlayer = 22, WSAPlayerX86 = 19
-	}
+	public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer, BlackBerryPlayer }
 
 	public static class Application {
 		/// Set by the host from its environment.

@@ -192,14 +192,14 @@ namespace UnityEngine {
 				Pending p = invokes.Where(x => listed.Contains(x) && x.due <= Time.now && !x.owner.destroyed && x.owner.go.live).OrderBy(x => x.due).FirstOrDefault();
 				if (p == null) break;
 				if (p.rate > 0f) p.due += p.rate; else invokes.Remove(p);
-				if (Find(p.owner.GetType(), p.method) == null) { Debug.LogError("Trying to Invoke method: " + p.owner.GetType().Name + "." + p.method + " couldn't be called."); invokes.Remove(p); continue; }
+				if (Find(p.owner.GetType(), p.method) == null) { Debug.LogError("Invoke: " + p.owner.GetType().Name + " has no method named " + p.method + "."); invokes.Remove(p); continue; }
 				Call(p.owner, p.method);
 			}
 			invokes.RemoveAll(x => x.owner.destroyed);
 		}
 
 		internal static Coroutine StartRoutine (MonoBehaviour owner, IEnumerator e, string method) {
-			if (!owner.go.live) { Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!"); return null; }
+			if (!owner.go.live) { Debug.LogError("StartCoroutine: '" + owner.name + "' is not active, so nothing runs."); return null; }
 			Coroutine c = new Coroutine { owner = owner, method = method };
 			c.stack.Push(e);
 			routines.Add(c);

@@ -53,11 +53,11 @@ namespace UnityEngine {
 		public static Vector3 operator * (Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
 		public static Vector3 operator * (float d, Vector3 a) { return a * d; }
 		public static Vector3 operator / (Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-		public static bool operator == (Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944e-11f; }
+		/// Equal when less than a ten-thousandth of a unit apart.
+		public static bool operator == (Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 1e-8f; }
 		public static bool operator != (Vector3 a, Vector3 b) { return !(a == b); }
 		public override bool Equals (object o) { return o is Vector3 v && x == v.x && y == v.y && z == v.z; }
 		public override int GetHashCode () { return HashCode.Combine(x, y, z); }
-		public override string ToString () { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z); }
 	}
 
 	public struct Vector2 {
@@ -74,7 +74,6 @@ namespace UnityEngine {
 		public static Vector2 operator / (Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 		public static implicit operator Vector2 (Vector3 v) { return new Vector2(v.x, v.y); }
 		public static implicit operator Vector3 (Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-		public override string ToString () { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y); }
 	}
 
 	public struct Quaternion {
@@ -166,7 +165,6 @@ namespace UnityEngine {
 		public static bool operator != (Quaternion a, Quaternion b) { return !(a == b); }
 		public override bool Equals (object o) { return o is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w; }
 		public override int GetHashCode () { return HashCode.Combine(x, y, z, w); }
-		public override string ToString () { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
 
 	public static class Mathf {
@@ -187,13 +185,12 @@ namespace UnityEngine {
 		public Color (float r, float g, float b) : this(r, g, b, 1f) { }
 		public static Color red { get { return new Color(1f, 0f, 0f); } }
 		public static Color green { get { return new Color(0f, 1f, 0f); } }
-		public static Color yellow { get { return new Color(1f, 0.921568632f, 0.0156862754f); } }
+		public static Color yellow { get { return new Color(1f, 1f, 0f); } }
 		public static Color white { get { return new Color(1f, 1f, 1f); } }
 		public static bool operator == (Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
 		public static bool operator != (Color x, Color y) { return !(x == y); }
 		public override bool Equals (object o) { return o is Color c && c == this; }
 		public override int GetHashCode () { return HashCode.Combine(r, g, b, a); }
-		public override string ToString () { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
 
 	public struct Bounds {
@@ -206,7 +203,6 @@ namespace UnityEngine {
 		public bool Intersects (Bounds o) { Vector3 a = min, b = max, c = o.min, d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
 		public Vector3 ClosestPoint (Vector3 p) { return Vector3.Min(Vector3.Max(p, min), max); }
 		public void Encapsulate (Vector3 p) { Vector3 a = Vector3.Min(min, p), b = Vector3.Max(max, p); center = (a + b) * 0.5f; extents = (b - a) * 0.5f; }
-		public override string ToString () { return "Center: " + center + ", Extents: " + extents; }
 	}
 
 	public struct Ray {

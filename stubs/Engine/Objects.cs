@@ -165,7 +165,7 @@ namespace UnityEngine {
 
 		/// Without a place, the clone keeps the original's world position and rotation.
 		internal static Object Clone (Object original, (Vector3 position, Quaternion rotation)? place) {
-			if (Object.IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+			if (Object.IsNull(original)) throw new ArgumentException("Instantiate was handed null.");
 			GameObject src = original as GameObject ?? ((Component)original).gameObject;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			List<(Component, Component)> pairs = new List<(Component, Component)>();

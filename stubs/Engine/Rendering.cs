@@ -1,10 +1,6 @@
 // Stand-in for the Unity engine's seeing, plainly: renderers visible by camera range, cameras, lights, terrain, particles and art assets (no drawing).
 using System;
-using System.Buffers.Binary;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 
 namespace UnityEngine {
 
@@ -74,36 +70,4 @@ namespace UnityEngine {
 		public Material (string name) { this.name = name; }
 	}
 	public class Sprite : Object { }
-	public class Texture2D : Object {
-		public int width, height;
-		public Texture2D (int width, int height) { this.width = width; this.height = height; }
-		/// A real PNG (8-bit RGBA) of the blank (white) texture.
-		public byte[] EncodeToPNG () {
-			MemoryStream raw = new MemoryStream();
-			using (ZLibStream z = new ZLibStream(raw, CompressionLevel.Optimal, true)) {
-				byte[] row = Enumerable.Repeat((byte)255, 1 + width * 4).ToArray();
-				row[0] = 0;
-				for (int y = 0; y < height; y++) z.Write(row);
-			}
-			byte[] header = new byte[13];
-			BinaryPrimitives.WriteInt32BigEndian(header, width);
-			BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
-			header[8] = 8; header[9] = 6;
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			Chunk(png, "IHDR", header);
-			Chunk(png, "IDAT", raw.ToArray());
-			Chunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-		static void Chunk (Stream s, string type, byte[] data) {
-			byte[] td = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			uint crc = 0xffffffff;
-			foreach (byte b in td) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1; }
-			byte[] n = new byte[4];
-			BinaryPrimitives.WriteInt32BigEndian(n, data.Length); s.Write(n);
-			s.Write(td);
-			BinaryPrimitives.WriteUInt32BigEndian(n, ~crc); s.Write(n);
-		}
-	}
 }

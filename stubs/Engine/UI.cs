@@ -42,13 +42,12 @@ namespace UnityEngine.UI {
 		internal override void Cloned () { base.Cloned(); onValueChanged = new ToggleEvent(); }
 	}
 	public class Slider : Selectable {
-		float min, max = 1f, val;
-		public float minValue { get { return min; } set { min = value; this.value = val; } }
+		float max = 1f, val;
 		public float maxValue { get { return max; } set { max = value; this.value = val; } }
-		/// Clamped to minValue..maxValue.
+		/// Clamped to 0..maxValue.
 		public float value {
 			get { return val; }
-			set { val = Mathf.Clamp(value, min, max); }
+			set { val = Mathf.Clamp(value, 0f, max); }
 		}
 	}
 	public class InputField : Selectable {

@@ -18,16 +18,16 @@ public class bl_MiniMapItem : MonoBehaviour {
 	public float OffScreenSize = 10f;
 	public ItemEffect m_Effect = ItemEffect.None;
 	public Vector3 OffSet = Vector3.zero;
-	GameObject cacheItem;
+	GameObject shownIcon;
 
 	public Transform Target { get { return transform; } }
 
 	void Start () {
 		if (GraphicPrefab != null) {
-			cacheItem = Instantiate (GraphicPrefab);
-			cacheItem.name = "MapIcon " + name;
+			shownIcon = Instantiate (GraphicPrefab);
+			shownIcon.name = "MapIcon " + name;
 			bl_MiniMap map = FindObjectOfType<bl_MiniMap> ();
-			if (map != null) cacheItem.transform.SetParent (map.transform, false);
+			if (map != null) shownIcon.transform.SetParent (map.transform, false);
 		}
 	}
 
@@ -35,10 +35,10 @@ public class bl_MiniMapItem : MonoBehaviour {
 		DestroyItem (true);
 	}
 
-	public void DestroyItem (bool inmediate) {
-		if (cacheItem != null) {
-			Destroy (cacheItem);
-			cacheItem = null;
+	public void DestroyItem (bool immediately) {
+		if (shownIcon != null) {
+			Destroy (shownIcon);
+			shownIcon = null;
 		}
 	}
 }
@@ -46,7 +46,7 @@ public class bl_MiniMapItem : MonoBehaviour {
 public class bl_IconItem : MonoBehaviour {
 	public Text InfoText;
 
-	public void DestroyIcon (bool inmediate) {
+	public void DestroyIcon (bool immediately) {
 		Destroy (gameObject);
 	}
 }

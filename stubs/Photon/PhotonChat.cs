@@ -26,16 +26,13 @@ namespace ExitGames.Client.Photon.Chat {
 	public class ChatClient {
 		readonly IChatClientListener listener;
 		PhotonLink link;
-		string userId;
-		int lastTry;
 		public string ChatRegion = "EU";
 		public ChatState State { get; private set; }
 
 		public ChatClient (IChatClientListener listener) { this.listener = listener; }
 
 		public bool Connect (string appId, string appVersion, AuthenticationValues authValues) {
-			userId = authValues != null ? authValues.UserId : "";
-			lastTry = System.Environment.TickCount;
+			string userId = authValues != null ? authValues.UserId : "";
 			link = new PhotonLink(PhotonNetwork.PhotonServerSettings.ServerAddress, PhotonNetwork.PhotonServerSettings.ServerPort, new JsonObject { ["op"] = "chat", ["user"] = userId });
 			SetState(ChatState.ConnectingToFrontEnd);
 			return true;
@@ -43,11 +40,6 @@ namespace ExitGames.Client.Photon.Chat {
 
 		// Handles what arrived; each message comes to the listener as it arrived.
 		public void Service () {
-			if (link == null) {
-				// The server was not reachable: try again once the game's own connection is up.
-				if (userId != null && PhotonNetwork.connectedAndReady && System.Environment.TickCount - lastTry > 2000) Connect(null, null, new AuthenticationValues(userId));
-				return;
-			}
 			while (link != null && link.inbox.TryDequeue(out JsonObject msg)) {
 				switch ((string)msg["op"]) {
 					case "chatok":
@@ -107,7 +99,6 @@ namespace ExitGames.Client.Photon.Chat {
 		public void Disconnect () {
 			link?.Close();
 			link = null;
-			userId = null;
 			State = ChatState.Disconnected;
 		}
 	}

@@ -33,7 +33,7 @@ public static class PhotonNetwork {
 	public static bool ConnectUsingSettings (string gameVersion) {
 		if (state != State.Off) return false;
 		if (handler == null) {
-			GameObject go = new GameObject("PhotonMono");
+			GameObject go = new GameObject("NetworkHandler");
 			Object.DontDestroyOnLoad(go);
 			handler = go.AddComponent<PhotonHandler>();
 		}
@@ -237,7 +237,7 @@ public static class PhotonNetwork {
 				break;
 			case "randomfail":
 				state = State.Master;
-				Raise("OnPhotonRandomJoinFailed", new object[] { (short)32760, "No match found" });
+				Raise("OnPhotonRandomJoinFailed", new object[] { (short)1, "no open room has a free place" });
 				break;
 			case "joined":
 				currentRoom = new Room { Name = (string)msg["room"], MaxPlayers = (int)msg["max"], isOpen = (bool)msg["open"] };
@@ -300,7 +300,7 @@ public static class PhotonNetwork {
 	#endregion
 }
 
-// Stand-in for PUN's hidden PhotonMono object: handles what arrived, once a frame, on the main thread.
+// The hidden object kept across scene loads: handles what arrived, once a frame, on the main thread.
 internal class PhotonHandler : UnityEngine.MonoBehaviour {
 	void Update () {
 		PhotonNetwork.Pump();

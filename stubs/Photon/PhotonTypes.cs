@@ -12,8 +12,9 @@ public class ServerSettings {
 	public enum CloudRegionCode { eu, us }
 	public string ChatAppID = "chat";
 	public CloudRegionCode PreferredRegion = CloudRegionCode.eu;
-	public string ServerAddress = "127.0.0.1";
-	public int ServerPort = 5055;
+	/// Set by the host from its environment.
+	public string ServerAddress;
+	public int ServerPort;
 }
 
 public class RoomOptions {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class PhotonView : UnityEngine.MonoBehaviour {
 	internal static Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
-	int id;
+	int assignedID;
 	// Actor that owns the view; 0 means the room's (the master client's). Scene views start at 0.
 	public int ownerId;
 	// Actor that network-instantiated it (0 for scene objects made at run time, -1 for views placed in the scene).
@@ -12,11 +12,11 @@ public class PhotonView : UnityEngine.MonoBehaviour {
 	public object[] instantiationData;
 
 	public int viewID {
-		get { return id; }
+		get { return assignedID; }
 		set {
 			Unlist();
-			id = value;
-			if (id != 0) views[id] = this;
+			assignedID = value;
+			if (assignedID != 0) views[assignedID] = this;
 		}
 	}
 
@@ -45,6 +45,6 @@ public class PhotonView : UnityEngine.MonoBehaviour {
 	}
 
 	void Unlist () {
-		if (views.TryGetValue(id, out PhotonView listed) && listed == this) views.Remove(id);
+		if (views.TryGetValue(assignedID, out PhotonView listed) && listed == this) views.Remove(assignedID);
 	}
 }
