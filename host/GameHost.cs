@@ -18,7 +18,7 @@ namespace Host {
 	/// typed command turned into the touch the player would make. Execute returns what changed on screen.
 	/// </summary>
 	public class GameHost {
-		const string Usage = "commands: offline | online | move X Y | stop | attack | jump | invincible | lightning | fireball | frostball | eat | drink | stopdrink | help | fly | land | port | menu | resume | map | restart | home | upgrades | buy PRODUCT | restore | volume MUSIC SFX | chat | say TEXT | closechat | leave | close | share TEXT | pause | unpause | wait SECONDS | quit";
+		const string Usage = "commands: offline | online | move X Y | stop | attack | jump | invincible | lightning | fireball | frostball | eat | drink | stopdrink | help | fly | land | port | menu | resume | map | restart | home | upgrades | edit | closeedit | adventure | buy PRODUCT | restore | volume MUSIC SFX | chat | say TEXT | closechat | leave | close | share TEXT | pause | unpause | wait SECONDS | quit";
 
 		public bool Quit;
 		Dictionary<string, string> shown = new Dictionary<string, string> ();
@@ -81,6 +81,9 @@ namespace Host {
 				case "restart": gc.RestartPressed (); break;
 				case "home": gc.HomePressed (); break;
 				case "upgrades": gc.UpgradesPressed (); break;
+				case "edit": gc.ShowEditScreen (); break;
+				case "closeedit": gc.HideEditScreen (); break;
+				case "adventure": gc.AdventuresPlayClicked (); break;
 				case "buy": KTInApp.SharedController ().PurchaseProduct (arg.Contains (".") ? arg : "com.quatalin.owl.multiplayer." + arg); break;
 				case "restore": KTInApp.SharedController ().RestorePurchases (); break;
 				case "volume":

@@ -47,6 +47,7 @@ namespace Host {
 			preview.AddComponent<Rigidbody> ();
 			KTPlayer menuPlayer = Add<KTPlayer> (preview);
 			menuPlayer.model = previewModel;
+			menuPlayer.materials = new[] { new Material ("skin0"), new Material ("skin1") };
 
 			Transform spawns = Obj ("SpawnPoints", null).transform;
 			PlayerSpawnPoint[] spawnPoints = new PlayerSpawnPoint[4];

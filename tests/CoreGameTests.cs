@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start and the core of the offline game (J1, J2, J3, J5, J6, J12, J16) and the rules they rest on.
+/// The start and the core of the offline game (J1, J2, J3, J5, J6, J12, J16, J33, J34) and the rules they rest on.
 /// </summary>
 public class CoreGameTests {
 
@@ -160,6 +160,36 @@ public class CoreGameTests {
 			Assert.True (Controller.shouldSwitchToUpgrades);
 			play.Do ("quit");
 			Assert.True (play.Host.Quit);
+		}
+	}
+
+	[Fact]
+	public void EditScreenHidesTheMenuAndClosingBringsItBackWithTheFirstMaterial () {
+		using (Play play = new Play ()) {
+			Assert.Contains ("panel MenuUI: hidden", play.Do ("edit"));
+			Assert.False (play.Game.miniMap.activeSelf);
+			Assert.Contains ("panel MenuUI: shown", play.Do ("closeedit"));
+			Assert.True (play.Game.miniMap.activeSelf);
+			Assert.Equal ("skin0", play.Player.model.GetComponent<Renderer> ().material.name);
+		}
+	}
+
+	[Fact]
+	public void AdventurePlayMovesOnUpToTwelveAndRestartsButOnlyMarksTheStartBeforeAGame () {
+		using (Play play = Play.Started ()) {
+			Controller.adventureNumber = 11;
+			GameController before = play.Game;
+			Assert.Contains ("panel MenuUI: shown", play.Do ("adventure"));
+			Assert.NotSame (before, play.Game);
+			Assert.Equal (12, Controller.adventureNumber);
+			// Just loaded, before the menu pauses it, the scene has no game yet.
+			before = play.Game;
+			play.Do ("adventure");
+			Assert.Same (before, play.Game);
+			Assert.True (play.Game.HasGameStarted);
+			play.Do ("offline", "wait 3", "adventure");
+			Assert.NotSame (before, play.Game);
+			Assert.Equal (12, Controller.adventureNumber);
 		}
 	}
 
