@@ -8,8 +8,9 @@ namespace Host {
 	/// <summary>
 	/// The game's one scene, built as the editor would load it. The player starts at the origin facing
 	/// north (+z). North: mushroom (0,0,12), wolf pack trigger (0,0,60), bear boss (0,0,155). East: water
-	/// (25,0,0), first clan boss (160,0,0). West: family member (-20,0,0), second clan boss (-160,0,0). South: portal (0,0,-4), food
-	/// (0,0,-14), bonfire (0,0,-30), rock (0,0,-45) and a fragment. The second portal is at (120,0,-120).
+	/// (25,0,0), first clan boss (160,0,0). West: family member (-20,0,0), second clan boss (-160,0,0).
+	/// South: portal (0,0,-4), food (0,0,-14), bonfire (0,0,-30), rock (0,0,-45) and a fragment. The
+	/// second portal is at (120,0,-120).
 	/// </summary>
 	static class Scene {
 		public const string Name = "Birds";

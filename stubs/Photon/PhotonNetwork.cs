@@ -17,7 +17,7 @@ public static class PhotonNetwork {
 	static bool lobby;
 	static Room currentRoom;
 	static PhotonLink link;
-	static PhotonHandler handler;
+	static NetworkHandler handler;
 	static int lastViewNumber;
 	static float sendTimer;
 
@@ -35,7 +35,7 @@ public static class PhotonNetwork {
 		if (handler == null) {
 			GameObject go = new GameObject("NetworkHandler");
 			Object.DontDestroyOnLoad(go);
-			handler = go.AddComponent<PhotonHandler>();
+			handler = go.AddComponent<NetworkHandler>();
 		}
 		state = State.Connecting;
 		link = new PhotonLink(PhotonServerSettings.ServerAddress, PhotonServerSettings.ServerPort, new JsonObject { ["op"] = "hello", ["nick"] = player.NickName });
@@ -182,7 +182,7 @@ public static class PhotonNetwork {
 
 	#endregion
 
-	#region Main-thread pump (PhotonHandler.Update)
+	#region Main-thread pump (NetworkHandler.Update)
 
 	internal static void Pump () {
 		// What arrives meanwhile (an echo of what this frame sent) waits for the next frame, and an instantiation
@@ -301,7 +301,7 @@ public static class PhotonNetwork {
 }
 
 // The hidden object kept across scene loads: handles what arrived, once a frame, on the main thread.
-internal class PhotonHandler : UnityEngine.MonoBehaviour {
+internal class NetworkHandler : UnityEngine.MonoBehaviour {
 	void Update () {
 		PhotonNetwork.Pump();
 	}
