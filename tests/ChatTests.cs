@@ -14,6 +14,9 @@ public class ChatTests {
 	[Fact]
 	public void ALineSaidAppearsCensoredOnBothCountsAsUnreadWhileClosedAndLeavingLeavesTheChannel () {
 		using (Online online = new Online ()) {
+			// A room joined before the chat is connected has no channel (ChatController.JoinChatRoom).
+			online.Expect ("Photon Chat Connected!");
+			online.Until (() => online.Play.Printed.ToString ().Contains ("Photon Chat Connected!"));
 			online.Join ();
 			ChatUIPanel panel = online.Play.Game.uiController.chatPanel;
 			online.Play.Do ("chat");
