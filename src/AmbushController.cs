@@ -30,9 +30,9 @@ public class AmbushController : MonoBehaviour {
 			random_range = ambushStartingTimeRange;
 		}
 		else if(random_range_choice < 10) {//range = 5/15
-			// The middle third uses the difference of the two ranges; the defaults give 1, 2 or 3
+			// The middle third uses the midpoint of the two ranges; the defaults give 1, 2 or 3
 			// minutes.
-			random_range = (ambushEndingTimeRange - ambushStartingTimeRange);
+			random_range = (ambushStartingTimeRange + ambushEndingTimeRange) / 2f;
 		}
 		else {//range = 5/15
 			random_range = ambushEndingTimeRange;

@@ -171,9 +171,9 @@ public class Enemy : MonoBehaviour {
 	
 	void OnCollisionExit(Collision other){
 		if (other.gameObject.CompareTag("Water")) {
-			// Water-only enemies that leave water turn round to face back. The state check keeps a
-			// turn already under way from being retargeted.
-			if (onWaterOnly && state != Constants.EnemyState.kEnemeyChangingForcedDirection) {
+			// Live water-only enemies that leave water turn round to face back. The state check keeps
+			// a turn already under way from being retargeted.
+			if (onWaterOnly && state != Constants.EnemyState.kEnemeyChangingForcedDirection && state != Constants.EnemyState.kEnemyDead) {
 				targetForcedDir = myTransform.forward * -1f;
 				state = Constants.EnemyState.kEnemeyChangingForcedDirection;
 			}
@@ -1054,7 +1054,10 @@ public class Enemy : MonoBehaviour {
 	}
 	
 	private void RegisterForVolumeEvents(){
-		GameController.SharedController().soundManager.AdjustVolume += HandleAdjustVolume;
+		// An enemy that died before this delayed call stays unregistered, as Die left it.
+		if (state != Constants.EnemyState.kEnemyDead && state != Constants.EnemyState.kEnemyEaten) {
+			GameController.SharedController().soundManager.AdjustVolume += HandleAdjustVolume;
+		}
 	}
 
 	private void UnRegisterForVolumeEvents(){

@@ -57,7 +57,7 @@ public class EnemyGenerator : MonoBehaviour
         int tryTimeout = 0;
 
         // Each pass tries one type, and a different type is drawn when it fails. Drawing
-        // kEnemyNone ends the search, and a fourth pass returns null even if it found an enemy.
+        // kEnemyNone ends the search, and the search gives up after a fourth pass finds nothing.
         do
         {
             /*check for current types */
@@ -120,7 +120,6 @@ public class EnemyGenerator : MonoBehaviour
 
             if (tryTimeout > 3)
             {
-                enemyToAdd = null;
                 break;
             }
         } while (shouldContinue);
@@ -228,18 +227,16 @@ public class EnemyGenerator : MonoBehaviour
                 for (i = 0; i < enemiesToAdd; i++)
                 {
                     // In battles the first pool entries are passed directly by index instead of
-                    // being picked by type and area.
+                    // being picked by type and area, while they are still free.
                     if (Controller.GetGameType() == Constants.GameType.kGameTypeBattles)
                     {
-                        AddEnemy(enemyDirs[i], areInitialOnes, enemyXZAddVector[i], enemyList[i]);
+                        AddEnemy(enemyDirs[i], areInitialOnes, enemyXZAddVector[i], enemyList[i].IsFree() ? enemyList[i] : null);
                     }
                     else
                     {
                         AddEnemy(enemyDirs[i], areInitialOnes, enemyXZAddVector[i], null);
                     }
                 }
-
-                totalEnemies += enemiesToAdd;
             }
         }
     }
@@ -341,6 +338,7 @@ public class EnemyGenerator : MonoBehaviour
 
             if (shouldShowEnemy)
             {
+                totalEnemies++;
                 enemy.gameObject.SetActive(true);
                 enemy.Init(mate);
 
@@ -436,6 +434,21 @@ public class EnemyGenerator : MonoBehaviour
             extraEnemyDir2 = new Vector3(1, 0, 0);
             extraEnemyDir3 = new Vector3(1, 0, totalDifference);
             extraEnemyDir4 = new Vector3(1, 0, totalDifference * 1.5f);
+        }
+
+        for (int i = 0; i < enemiesData.Length; i++)
+        {
+            if (enemiesData[i].prefab.type == parentType)
+            {
+                if (enemiesData[i].prefab.extra == extra)
+                {
+                    extraEnemy = enemiesData[i].prefab;
+                }
+                else
+                {
+                    enemyIndex = i;
+                }
+            }
         }
 
         float addVal = GetAddValue(false);
@@ -542,7 +555,7 @@ public class EnemyGenerator : MonoBehaviour
         if (enemyList.Contains(enemy))
         {
             enemyList.Remove(enemy);
-            Destroy(enemy);
+            Destroy(enemy.gameObject);
         }
     }
 

@@ -61,6 +61,13 @@ public class Food : MonoBehaviour {
     /// the surface below. If nothing is hit, it stays where it is.
     /// </summary>
     public void Drop () {
+        // The ray is cast while the colliders are still off, so it cannot land on the food itself.
+        RaycastHit hitInfo;
+        Vector3 startPos = transform.position + new Vector3 (0, 10, 0);
+        if (Physics.Raycast (startPos, -Vector3.up, out hitInfo)) {
+            transform.position = hitInfo.point;
+        }
+
         if (mySphereCollider) {
             mySphereCollider.enabled = true;
         }
@@ -71,12 +78,6 @@ public class Food : MonoBehaviour {
 
         if (myRigidbody) {
             myRigidbody.isKinematic = false;
-        }
-
-        RaycastHit hitInfo;
-        Vector3 startPos = transform.position + new Vector3 (0, 10, 0);
-        if (Physics.Raycast (startPos, -Vector3.up, out hitInfo)) {
-            transform.position = hitInfo.point;
         }
     }
 

@@ -109,6 +109,7 @@ public class NetworkCharacter : Photon.MonoBehaviour {
 			Camera.main.GetComponent<KTCamera> ().onCameraRotationComplete -= CameraRotationComplete;
 		}
 		GameController.SharedController().onMove -= Move;
+		PhotonMatchMaker.SharedInstance().onGameEnd -= OnGameEnd;
 		if (GetComponent<MiniMapItemPlacer>()) {
 			GetComponent<MiniMapItemPlacer>().DestroyMiniMapItem();
 		}

@@ -63,6 +63,10 @@ public class NetworkEnemy : Photon.MonoBehaviour {
 	[PunRPC]
 	void Provoked(bool isForced, int viewId) {
 		PhotonView photonView = PhotonView.Find(viewId);
+		// The provoking player may have left during the delay before this call arrived.
+		if (photonView == null) {
+			return;
+		}
 		KTPlayer player = photonView.GetComponent<KTPlayer> ();
 		enemyActions.Provoked (player, isForced);
 	}

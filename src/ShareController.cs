@@ -87,7 +87,11 @@ public class ShareController : MonoBehaviour {
 				AndroidJavaObject context = UnityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 					
 				sharedController.CallStatic ("Share", message, imageUri, context, gameObject.name, imagePath);
+				context.Dispose();
+				UnityPlayer.Dispose();
 			}
+			imageUri.Dispose();
+			AndroidUri.Dispose();
 		}
 	}
 	

@@ -127,6 +127,20 @@ public class CoreGameTests {
 	}
 
 	[Fact]
+	public void AFlierWithNoFreeNestInReachIsNotCountedAndLandsOnceANestIs () {
+		using (Play play = new Play ()) {
+			play.Game.enemyGenerator.enemiesData = new[] { new EnemyData { prefab = Resources.Load<Enemy> ("Enemies/Eagle"), maxCount = 1, areaTypes = new[] { EnemyAreaType.AllArea }, exculdedAreaTypes = new EnemyAreaType[0] } };
+			play.Do ("offline", "wait 3");
+			play.Player.transform.eulerAngles = new Vector3 (0, 90, 0);
+			play.Do ("wait 18");
+			Assert.Empty (PlacedEnemies (play));
+			play.Player.transform.eulerAngles = Vector3.zero;
+			play.Do ("wait 20");
+			Assert.Single (PlacedEnemies (play));
+		}
+	}
+
+	[Fact]
 	public void PlayerDiesAtZeroHealthWithGameOverAndRestartReloads () {
 		using (Play play = Play.Started ()) {
 			play.Player.ApplyDamage (1000, false, true);
