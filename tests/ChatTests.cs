@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Chat in online rooms (J32) and the rules it rests on.
+/// Chat in online rooms and the rules it rests on.
 /// </summary>
 public class ChatTests {
 

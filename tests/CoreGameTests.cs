@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start and the core of the offline game (J1, J2, J3, J5, J6, J12, J16, J33, J34) and the rules they rest on.
+/// The start and the core of the offline game and the rules they rest on.
 /// </summary>
 public class CoreGameTests {
 
@@ -75,9 +75,9 @@ public class CoreGameTests {
 			play.Do ("attack", "attack");
 			Assert.Equal (40, wolf.health);
 			Assert.Equal (Color.green, wolf.energyBar.GetComponent<EnergyBarToolkit.FilledRendererUGUI> ().spriteBarColor);
-			string screen = play.Do ("attack");
+			play.Do ("attack");
 			Assert.Equal (Color.yellow, wolf.energyBar.GetComponent<EnergyBarToolkit.FilledRendererUGUI> ().spriteBarColor);
-			screen = play.Do ("attack", "wait 1");
+			string screen = play.Do ("attack", "wait 1");
 			Assert.Equal (Constants.EnemyState.kEnemyDead, wolf.State);
 			Assert.Contains ("text GameUI/CurrencyText: \"" + wolf.rewardValue + "\"", screen);
 			Assert.Contains ("Level Up", screen);

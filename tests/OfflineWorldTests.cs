@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The rest of the offline game (J4, J7–J11, J13–J15) and the rules they rest on.
+/// The rest of the offline game and the rules they rest on.
 /// </summary>
 public class OfflineWorldTests {
 	const string Store = "com.quatalin.owl.multiplayer.";

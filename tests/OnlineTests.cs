@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Online play (J27-J31) between the test's game and a host process through the server stand-in,
+/// Online play between the test's game and a host process through the server stand-in,
 /// and the rules it rests on.
 /// </summary>
 public class OnlineTests {

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The world (J17–J26): mushroom, eating and drinking, bonfire and fire, family, question marks, map,
+/// The world: mushroom, eating and drinking, bonfire and fire, family, question marks, map,
 /// out of view, props, share, tracking; and the rules they rest on.
 /// </summary>
 public class WorldTests {
