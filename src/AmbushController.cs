@@ -44,7 +44,7 @@ public class AmbushController : MonoBehaviour {
 	}
 
 	void CreateAmbush() {
-		Enemy enemyObj = (Enemy) Instantiate(ambushEnemyPrefabs[Random.Range(0, ambushEnemyPrefabs.Length)]);
+		Enemy enemyObj = Instantiate(ambushEnemyPrefabs[Random.Range(0, ambushEnemyPrefabs.Length)]);
 		enemyObj.isColliderTriggerEnemy = true;
 		enemyObj.canColliderTriggerEnemyBeAttacked = true;
 

@@ -136,7 +136,7 @@ public class EnemyActions : MonoBehaviour {
             enemy.health -= damageToApply;
             enemy.energyBar.SetValueCurrent(enemy.health);
             // Health as a whole percentage, truncated, e.g. 29 of 100 gives 29, which is yellow.
-            float healthPerccentage = ((float)enemy.health / (float)enemy.maxHealth) * 100f;
+            float healthPerccentage = ((float)enemy.health / enemy.maxHealth) * 100f;
             int currentHealthPercentage = (int)healthPerccentage;
 
             if (enemy.health <= 0) {

@@ -35,7 +35,7 @@ public class EnemyGenerator : MonoBehaviour
             for (int j = 0; j < enemyData.maxCount; j++)
             {
                 // Pool entries start reset, with components disabled and the object inactive.
-                Enemy newEnemy = Instantiate(enemyData.prefab) as Enemy;
+                Enemy newEnemy = Instantiate(enemyData.prefab);
                 newEnemy.Reset();
                 newEnemy.EnableComponents(false, false);
                 newEnemy.gameObject.SetActive(false);
@@ -482,7 +482,7 @@ public class EnemyGenerator : MonoBehaviour
     {
         // Unlike pooled enemies, these are fresh instances added to enemyList and shown at once,
         // so the list grows with every call.
-        Enemy newEnemy = Instantiate(prefab) as Enemy;
+        Enemy newEnemy = Instantiate(prefab);
         newEnemy.Reset();
         newEnemy.transform.position = pos;
         newEnemy.gameObject.SetActive(true);

@@ -66,7 +66,7 @@ public class FullScreenMap : MonoBehaviour
 			// Height is dropped so only the horizontal position is projected onto the map.
 			Vector3 pos = mergeItems[i].Target.position; pos.y = 0;
 			Vector3 offset = mergeItems[i].OffSet; // Get offset of MiniMapItem, if it has, to use the current.
-			bl_IconItem item = Instantiate(buttonItemPrefab) as bl_IconItem;
+			bl_IconItem item = Instantiate(buttonItemPrefab);
 			item.GetComponent<Image>().sprite = icon;
 			// Map icons are 1.25 times the minimap size, so a size of 20 gives 25x25.
 			item.GetComponent<RectTransform>().sizeDelta = (Vector2.one * size) * 1.25f;

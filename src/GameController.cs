@@ -853,7 +853,7 @@ public class GameController : MonoBehaviour
 	public void InitializeOfflinePlayer ()
 	{
 		KTPlayer player = (KTPlayer) Resources.Load ("Player", typeof(KTPlayer));
-		KTPlayer newPlayer = (KTPlayer) Instantiate (player);
+		KTPlayer newPlayer = Instantiate (player);
 		newPlayer.transform.position = player.transform.position;
 		newPlayer.transform.localScale = Vector3.one;
 

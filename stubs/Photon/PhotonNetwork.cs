@@ -128,7 +128,7 @@ public static class PhotonNetwork {
 			Debug.Log("Photon: no prefab '" + prefabName + "' in Resources");
 			return null;
 		}
-		GameObject go = (GameObject)Object.Instantiate(prefab, position, rotation);
+		GameObject go = Object.Instantiate(prefab, position, rotation);
 		PhotonView[] views = go.GetComponentsInChildren<PhotonView>(true);
 		for (int i = 0; i < views.Length; i++) {
 			views[i].viewID = ids != null && i < ids.Length ? ids[i] : player.ID * 1000 + (++lastViewNumber);
