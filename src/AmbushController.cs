@@ -54,8 +54,7 @@ public class AmbushController : MonoBehaviour {
 		enemyObj.maxHealth = (int) (enemyObj.maxHealth * enemyAttributesMult);
 		enemyObj.damageValue = (int) (enemyObj.damageValue * enemyAttributesMult);
 
-		string message = "Enemy Owl Attack!";
-		GameController.SharedController().ShowAchNotification(message, 12);
+		GameController.SharedController().ShowAchNotification("Enemy Owl Attack!", 12);
 		GameController.SharedController().soundManager.PlayAmbushSound();
 
 		float xRand = -0.5f;

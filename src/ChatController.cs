@@ -233,8 +233,6 @@ public class ChatController: MonoBehaviour, IChatClientListener {
 	/// one array.
 	/// </summary>
 	public void OnGetMessages (string channelName, string [] senders, object [] messages) {
-		string msg = string.Empty;
-
 		List <ChatMessageGroup> groups = new List<ChatMessageGroup> ();
 
 		for (int i = 0; i < senders.Length; i++) {

@@ -21,8 +21,7 @@ public class ChatUIPanel : MonoBehaviour {
 	}
 
     string FilterText (string text) {
-        string inputText = ChatController.SharedController ().FilterMessage (text);
-		return inputText;
+        return ChatController.SharedController ().FilterMessage (text);
     }
 
 	void CheckForValidValue (string val, bool filterText) {

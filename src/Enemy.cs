@@ -977,8 +977,7 @@ public class Enemy : MonoBehaviour {
 						Die(false);
 						Remove(true);
 					} else {
-						Vector3 tempPos = hit.point;
-						myTransform.position = tempPos;
+						myTransform.position = hit.point;
 
 						Quaternion rotAmount = Quaternion.FromToRotation(transform.up, hit.normal) * myTransform.rotation;
 						rotAmount.eulerAngles = new Vector3(rotAmount.eulerAngles.x, rotAmount.eulerAngles.y, rotAmount.eulerAngles.z);

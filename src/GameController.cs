@@ -490,9 +490,7 @@ public class GameController : MonoBehaviour
 		if (currentLevel > prevLevel) {
 			prevLevel = currentLevel;
 			soundManager.PlayLevelUpSound ();
-			int l_val = 5;
-			string l_text = "Level Up";
-			ShowAchNotification (l_text, l_val);
+			ShowAchNotification ("Level Up", 5);
 		}
 		if (val > 0 && Controller.GetGameType () == Constants.GameType.kGameTypeBattles) {
 			UpdateBattleWonCount ();

@@ -81,9 +81,7 @@ public static class KTPlayerPrefs {
 	/// The key's hash is computed the same way on every run, so stored keys match after a restart.
 	/// </summary>
 	private static string GetKey(string key){
-		string keyValue = string.Empty;
-		keyValue = string.Empty + GetStableHashCode(key) + key;
-		return keyValue;
+		return string.Empty + GetStableHashCode(key) + key;
 	}
 
 	private static int GetStableHashCode(string key){
@@ -94,14 +92,10 @@ public static class KTPlayerPrefs {
 		return hash;
 	}
 	private static string GetValue(int val){
-		string keyValue = string.Empty;
-		keyValue = string.Empty + val.GetHashCode() + "$" + val;
-		return keyValue;
+		return string.Empty + val.GetHashCode() + "$" + val;
 	}
 
 	private static string GetLongValue(long val){
-		string keyValue = string.Empty;
-		keyValue = string.Empty + val.GetHashCode() + "$" + val;
-		return keyValue;
+		return string.Empty + val.GetHashCode() + "$" + val;
 	}
 }

@@ -164,8 +164,7 @@ public class NetworkCharacter : Photon.MonoBehaviour {
 
 	[PunRPC]
 	void MakePlayerDie(int scoreToAdd, int killingId) {
-		Constants.PlayerState currentPlayerState = player.State;
-		if (currentPlayerState != Constants.PlayerState.kPlayerDead) {
+		if (player.State != Constants.PlayerState.kPlayerDead) {
 			playerActions.PlayerDeath ();
 			if (networkHealth) {
 				networkHealth.energyBar.gameObject.SetActive(false);
@@ -313,8 +312,7 @@ public class NetworkCharacter : Photon.MonoBehaviour {
 
 	void OnStartFeetBurn() {
 		if (photonView.isMine) {
-			int damageToApply = (int)(player.damageValue * 0.25f);
-			feetBurningDamageValue = damageToApply;
+			feetBurningDamageValue = (int)(player.damageValue * 0.25f);
 			InvokeRepeating("ApplyDamageToSelf", 2, 2);
 			photonView.RPC("StartBurning", PhotonTargets.AllViaServer);
 		}

@@ -149,13 +149,12 @@ public class PhotonMatchMaker : Photon.PunBehaviour
 
 		// Spawns two units above the point so the player does not start inside the ground.
 		Vector3 location = spawnPoints[myIndex].transform.position + new Vector3(0, 2, 0);
-		int id = players[myIndex].ID;
 		int textureIndex = Controller.GetTextureIndex(0);
 		int tatooIndex = Controller.GetTatooIndex(0);
 		int str = Controller.GetStrength();
 		string username = Controller.GetUserName();
 
-		myId = id;
+		myId = players[myIndex].ID;
 
 		// The instantiation data order (texture, tattoo, strength, name) must match what the
 		// receiving Player prefab reads.
