@@ -45,7 +45,7 @@ public class BonusWizard : Photon.MonoBehaviour
 			// Ownership is requested and the RPC is sent half a second later so the toucher owns
 			// the view when Touch runs and gets the points.
 			photonView.RequestOwnership();
-			Invoke("SendRPCAfterDelay", 0.5f);
+			Invoke("SendRPCAfterDelay", PhotonMatchMaker.ownershipTransferCallDelay);
 		}
 	}
 

@@ -13,7 +13,7 @@ public class NetworkBonFire: Photon.MonoBehaviour {
 	public void TouchBonFire () {
 		if (!isTouched) {
             photonView.RequestOwnership ();
-			Invoke ("SendRPCAfterDelay", 0.5f);
+			Invoke ("SendRPCAfterDelay", PhotonMatchMaker.ownershipTransferCallDelay);
 		}
 	}
 

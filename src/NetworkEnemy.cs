@@ -53,7 +53,7 @@ public class NetworkEnemy : Photon.MonoBehaviour {
 	}
 
 	IEnumerator CallProvoked(KTPlayer player, bool isForced) {
-		yield return new WaitForSeconds (0.5f);
+		yield return new WaitForSeconds (PhotonMatchMaker.ownershipTransferCallDelay);
 		enemy.isControllable = photonView.isMine;
 		if (photonView.isMine) {
 			photonView.RPC ("Provoked", PhotonTargets.All, isForced, player.GetComponent<PhotonView> ().viewID);
@@ -138,7 +138,7 @@ public class NetworkEnemy : Photon.MonoBehaviour {
 	}
 
 	IEnumerator CallCanBeEaten(bool canBeEaten) {
-		yield return new WaitForSeconds (0.5f);
+		yield return new WaitForSeconds (PhotonMatchMaker.ownershipTransferCallDelay);
 		if (photonView.isMine) {
 			photonView.RPC("SetEnemyCanBeEaten", PhotonTargets.All, canBeEaten);
 		}

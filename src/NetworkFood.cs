@@ -14,7 +14,7 @@ public class NetworkFood : Photon.MonoBehaviour {
 		print ("Before myOwner = " + photonView.ownerId + " playerId = " + PhotonNetwork.player.ID);
 		if (photonView.ownerId != PhotonNetwork.player.ID) {
 			photonView.RequestOwnership ();
-			Invoke ("PrintOwnerInfo", 0.5f);
+			Invoke ("PrintOwnerInfo", PhotonMatchMaker.ownershipTransferCallDelay);
 		}
 	}
 
@@ -24,6 +24,6 @@ public class NetworkFood : Photon.MonoBehaviour {
 
 	public void DestroySelf() {
 		RequestOwnership ();
-		Invoke ("DestroyAfterDelay", 0.5f);
+		Invoke ("DestroyAfterDelay", PhotonMatchMaker.ownershipTransferCallDelay);
 	}
 }
