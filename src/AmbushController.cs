@@ -57,11 +57,11 @@ public class AmbushController : MonoBehaviour {
 		GameController.SharedController().ShowAchNotification("Enemy Owl Attack!", 12);
 		GameController.SharedController().soundManager.PlayAmbushSound();
 
-		float xRand = -0.5f;
+		float xOffset = -0.5f;
 
-		float quarterRange = GameController.SharedController().enemyGenerator.placementDifference * 0.5f;
+		float spawnDistance = GameController.SharedController().enemyGenerator.placementDifference * 0.5f;
 		// The enemy spawns behind and slightly left of the player, at half of placementDifference.
-		Vector3 pos = GameController.SharedController().player.transform.TransformPoint(new Vector3(xRand, 0, -1) * quarterRange);
+		Vector3 pos = GameController.SharedController().player.transform.TransformPoint(new Vector3(xOffset, 0, -1) * spawnDistance);
 		// The enemy starts 20 units above the player, then drops onto the first surface below. If
 		// nothing is hit, it stays in the air.
 		pos.y = GameController.SharedController().player.transform.position.y + 20.0f;

@@ -453,21 +453,21 @@ public class EnemyGenerator : MonoBehaviour
 
         float addVal = GetAddValue(false);
         addVal += 30.0f;
-        Vector2 xyz = GetXAndZRandomAddValues(false);
+        Vector2 xzAddVal = GetXAndZRandomAddValues(false);
 
         Vector3 extraPos1 = GameController.SharedController().player.transform.TransformPoint(extraEnemyDir1 * addVal);
         Vector3 extraPos2 = GameController.SharedController().player.transform.TransformPoint(extraEnemyDir2 * addVal);
         Vector3 extraPos3 = GameController.SharedController().player.transform.TransformPoint(extraEnemyDir3 * addVal);
         Vector3 extraPos4 = GameController.SharedController().player.transform.TransformPoint(extraEnemyDir4 * addVal);
         // All four positions share one world shift, so the group keeps its spacing.
-        extraPos1.x += xyz.x;
-        extraPos1.z += xyz.y;
-        extraPos2.x += xyz.x;
-        extraPos2.z += xyz.y;
-        extraPos3.x += xyz.x;
-        extraPos3.z += xyz.y;
-        extraPos4.x += xyz.x;
-        extraPos4.z += xyz.y;
+        extraPos1.x += xzAddVal.x;
+        extraPos1.z += xzAddVal.y;
+        extraPos2.x += xzAddVal.x;
+        extraPos2.z += xzAddVal.y;
+        extraPos3.x += xzAddVal.x;
+        extraPos3.z += xzAddVal.y;
+        extraPos4.x += xzAddVal.x;
+        extraPos4.z += xzAddVal.y;
 
         AddSpecialEnemy(enemiesData[enemyIndex].prefab, extraPos1);
         AddSpecialEnemy(extraEnemy, extraPos2);

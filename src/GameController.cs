@@ -850,9 +850,9 @@ public class GameController : MonoBehaviour
 	}
 	public void InitializeOfflinePlayer ()
 	{
-		KTPlayer player = (KTPlayer) Resources.Load ("Player", typeof(KTPlayer));
-		KTPlayer newPlayer = Instantiate (player);
-		newPlayer.transform.position = player.transform.position;
+		KTPlayer playerPrefab = (KTPlayer) Resources.Load ("Player", typeof(KTPlayer));
+		KTPlayer newPlayer = Instantiate (playerPrefab);
+		newPlayer.transform.position = playerPrefab.transform.position;
 		newPlayer.transform.localScale = Vector3.one;
 
 		Destroy (newPlayer.gameObject.GetComponent<PhotonView> ());

@@ -68,10 +68,10 @@ public static class KTPlayerPrefs {
 			string[] keyValues = keyValue.Split(new char[]{'$'});
 			if(keyValues.Length>1){
 				string actualValue = keyValues[1];
-				long actualValueInt = 0;
-				long.TryParse(actualValue,out actualValueInt);
+				long actualValueLong = 0;
+				long.TryParse(actualValue,out actualValueLong);
 				
-				return actualValueInt;
+				return actualValueLong;
 			}
 		}
 		return 0;

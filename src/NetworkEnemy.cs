@@ -62,12 +62,12 @@ public class NetworkEnemy : Photon.MonoBehaviour {
 
 	[PunRPC]
 	void Provoked(bool isForced, int viewId) {
-		PhotonView photonView = PhotonView.Find(viewId);
+		PhotonView playerView = PhotonView.Find(viewId);
 		// The provoking player may have left during the delay before this call arrived.
-		if (photonView == null) {
+		if (playerView == null) {
 			return;
 		}
-		KTPlayer player = photonView.GetComponent<KTPlayer> ();
+		KTPlayer player = playerView.GetComponent<KTPlayer> ();
 		enemyActions.Provoked (player, isForced);
 	}
 

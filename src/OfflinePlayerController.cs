@@ -133,10 +133,10 @@ public class OfflinePlayerController : MonoBehaviour {
 
 	void MagicInvincible()
 	{
-		// Heal grows with stamina, with the fractional part truncated: 10 stamina points give 4 +
-		// 5 = 9.
-		int healingAmount = (int)(4f + Controller.GetStaminaPoints() * 0.5f);
-		playerActions.MagicInvincible(healingAmount);
+		// Invincibility time grows with stamina, with the fractional part truncated: 10 stamina
+		// points give 4 + 5 = 9 seconds.
+		int invincibleTime = (int)(4f + Controller.GetStaminaPoints() * 0.5f);
+		playerActions.MagicInvincible(invincibleTime);
 	}
 	
 	void MagicLightening()
